@@ -5,7 +5,7 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvroNo.Grasshopper;
+using EvroNo.GH;
 
 namespace EvroNo
 {

@@ -1,8 +1,6 @@
-using RR;
 using System;
 using System.Collections.Generic;
 using Rhino.Geometry;
-using RR.Geometry.Polyline;
 using System.Net.Http.Headers;
 using EvroNo.Kernel;
 using EvroNo.Kernel.Segments;
@@ -121,7 +119,7 @@ namespace EvroNo
             // the node valid.
             IsValid = true;
 
-            if (LeftSegmentType == SegmentType.Undefined)
+            if (LeftSegmentType == SegmentType.None)
             {
                 if (RightSegmentType == SegmentType.Panels)
                 {
@@ -147,7 +145,7 @@ namespace EvroNo
 
             else if (LeftSegmentType == SegmentType.Panels)
             {
-                if (RightSegmentType == SegmentType.Undefined)
+                if (RightSegmentType == SegmentType.None)
                 {
                     LeftEdgeSettings = BuildSettingsLeft(0, 0, 19, "inside", 0, 0);
 
@@ -420,7 +418,7 @@ namespace EvroNo
                 }
                 else if (LeftSegmentType == SegmentType.Closet)
                 {
-                    if (RightSegmentType == SegmentType.Undefined)
+                    if (RightSegmentType == SegmentType.None)
                     {
                         
                     }
@@ -461,7 +459,7 @@ namespace EvroNo
                 }
                 else if (LeftSegmentType == SegmentType.Glass)
                 {
-                    if (RightSegmentType == SegmentType.Undefined)
+                    if (RightSegmentType == SegmentType.None)
                     {
                         PossiblyRounded = false;
 

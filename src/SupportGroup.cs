@@ -4,7 +4,6 @@ using Rhino.Geometry;
 using EvroNo.Profiles;
 using EvroNo.Kernel;
 using System.Linq;
-using EvroNo.Utils;
 using Grasshopper;
 using System.Xml.Linq;
 

@@ -81,7 +81,7 @@ namespace EvroNo
                     {
                         var firstOffset = defSegment.LeftEdgeSettings.CorniceOffset;
                         var lastOffset = defSegment.RightEdgeSettings.CorniceOffset;
-                        var trimmedCornice = cornice.TrimLine(firstOffset, lastOffset);
+                        var trimmedCornice = Utils.TrimLine(cornice, firstOffset, lastOffset);
                         // Trimming can leave an invalid line when the offsets use up the whole
                         // edge; such pieces are dropped.
                         if (trimmedCornice.IsValid)
@@ -91,7 +91,7 @@ namespace EvroNo
                     {
                         var firstOffset = defSegment.LeftEdgeSettings.PlinthOffset;
                         var lastOffset = defSegment.RightEdgeSettings.PlinthOffset;
-                        var trimmedCornice = cornice.TrimLine(firstOffset, lastOffset);
+                        var trimmedCornice = Utils.TrimLine(cornice, firstOffset, lastOffset);
                         if (trimmedCornice.IsValid)
                             plinths.Add(trimmedCornice);
                     }

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Security.Principal;
 using EvroNo.Hooks;
 using EvroNo.Profiles;
-using EvroNo.Project;
 
 namespace EvroNo.GH
 {

@@ -20,7 +20,6 @@ using Google.Apis.Util.Store;
 
 using EvroNo.Kernel;
 using EvroNo.Kernel.Panels;
-using EvroNo.Core;
 using Rhino;
 using EvroNo.Sheets;
 

@@ -27,11 +27,58 @@ namespace EvroNo.Hooks
 
         public override string ToString()
         {
-            // Y is written before X, so Top with Outer yields "TopOuter"; hole names are built on
+            // Y is written before X, so A with S yields "AS"; hole names are built on
             // this string.
             return $"{Y}{X}";
         }
     }
-    public enum YaxisHookPosition { Top, Bottom };
-    public enum XaxisHookPosition { Outer, Inner };
+    /// <summary>
+    /// Конкретная позиция на хуке по оси X
+    /// Ось -1;1 -> Xaxis
+    /// S - 1  0, Очень левых вариант
+    /// T - 1 -1, Левый вариант
+    /// U   -1, Близкий к левому крайнему варианту
+    /// U    1, Близкий к правому крайнему варианту
+    /// T   -1, Правый вариант
+    /// S    1, Очень правый вариант
+    /// </summary>
+    public enum XaxisHookPosition
+    {
+        /// <summary>
+        /// S is zero, so a position that was never set reads as S, not as an unknown value.
+        /// </summary>
+        S,
+        T,
+        U
+    }
+
+    /// <summary>
+    /// Конкретная позиция на хуке по оси Y
+    /// Ось -1;1 -> Yaxis
+    /// A   -1, Очень нижний вариант
+    /// B   -1, Противоположность левому нижнему
+    /// C   -1, Округление потока отверстий в пределах хука
+    /// Центр  A - Z
+    /// D    1, Противоположность правому верхнему
+    /// E    1, Очень верхний вариант
+    /// F   -1, Левый нижний 
+    /// G   -1, Правый нижний
+    /// H    1, Левый верхний
+    /// I    1, Правый верхний
+    /// </summary>
+    public enum YaxisHookPosition
+    {
+        /// <summary>
+        /// A is zero and so is the default; the signs in the summary are not stored in the values.
+        /// </summary>
+        A,
+        B,
+        C,
+        D,
+        E,
+        F,
+        G,
+        H,
+        I
+    }
 }

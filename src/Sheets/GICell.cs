@@ -1,4 +1,3 @@
-using EvroNo.Props;
 
 namespace EvroNo.Sheets
 {
@@ -10,7 +9,7 @@ namespace EvroNo.Sheets
         public string Name;
         public string HAlignment;
         public bool TextBold;
-        public GICell(string name, string hAlignment, bool textBold)
+        public GICell(string name, string hAlignment, bool textBold = false)
         {
             Name = name;
             HAlignment = hAlignment;

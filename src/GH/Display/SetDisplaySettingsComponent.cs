@@ -14,7 +14,6 @@ using Rhino.DocObjects;
 using Rhino.FileIO;
 using Rhino.Geometry;
 
-using EvroNo.GH.Load;
 
 namespace EvroNo.GH.Display
 {
@@ -145,8 +144,8 @@ namespace EvroNo.GH.Display
                 curDisplayMode.DisplayAttributes.ViewSpecificAttributes.DrawGridAxes = true;
                 curDisplayMode.DisplayAttributes.MeshSpecificAttributes.MeshWireThickness = 0;
                 curDisplayMode.DisplayAttributes.MeshSpecificAttributes.ShowMeshWires = false;
-                // Constant fill paints the background with the single colour set below.
-                curDisplayMode.DisplayAttributes.FillMode = DisplayPipelineAttributes.FrameBufferFillMode.Constant;
+                // SolidColor fill paints the background with the single colour set below.
+                curDisplayMode.DisplayAttributes.FillMode = DisplayPipelineAttributes.FrameBufferFillMode.SolidColor;
 
                 curDisplayMode.DisplayAttributes.SetFill(Color.Gray);
 

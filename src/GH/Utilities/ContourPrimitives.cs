@@ -22,7 +22,6 @@ using Google.Apis;
 using EvroNo;
 using EvroNo.Kernel.Segments;
 using System.Xml.Serialization;
-using EvroNo.Systems;
 using EvroNo.Hooks;
 
 namespace EvroNo.GH.Utilities

@@ -64,7 +64,7 @@ namespace EvroNo.GH.Utilities
 
             // This overwrites the user's global object snap modes and does not restore them
             // afterwards.
-            ApplicationSettings.ModelAidSettings.OsnapModes = enabledModes;
+            ModelAidSettings.OsnapModes = enabledModes;
 
             GetObject go = new GetObject();
             go.SetCommandPrompt("Выберите контур, узел которого хотите удалить.");

@@ -13,7 +13,6 @@ using Rhino.Render;
 using Newtonsoft.Json;
 using Rhino.Commands;
 
-using Instruction = EvroNo.GH.Utilities.Instruction;
 using Rhino.DocObjects;
 using System.Net.Http;
 

@@ -10,7 +10,7 @@ using Rhino;
 using Rhino.Geometry;
 
 
-namespace EvroNo.Grasshopper.Utilities
+namespace EvroNo.GH.Utilities
 {
     /// <summary>
     /// Splits a colour-coded cross-section into white (open) and black (closed) faces, then builds

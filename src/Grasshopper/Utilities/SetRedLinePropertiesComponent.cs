@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Reflection;
 using EvroNo.Kernel.Segments;
 
-namespace EvroNo.Grasshopper.Utilities
+namespace EvroNo.GH.Utilities
 {
     /// <summary>
     /// Sets one double-typed PolyProps property, chosen by name, in the Properties JSON stored on

@@ -36,7 +36,7 @@ namespace EvroNo.Kernel.Segments
         /// <summary>
         /// Initializes a new instance of type <see cref="EdgeSettings"/>
         /// </summary>
-        public EdgeSettings(float seamTrim, double edgeTrim, double offset, HookSide hookSide, double plinth, double cornice)
+        public EdgeSettings(float seamTrim, double edgeTrim, double offset, HookSide hookSide, double plinth = 0, double cornice = 0)
         {
             // The edgeTrim argument is stored as EdgeExtend.
             SeamTrim = seamTrim;

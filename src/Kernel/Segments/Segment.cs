@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvroNo.Hooks;
-using EvroNo.Kernel.Doors;
 using EvroNo.Kernel.Panels;
 
 namespace EvroNo.Kernel.Segments
@@ -105,9 +104,9 @@ namespace EvroNo.Kernel.Segments
         /// Builds one panel per Panel cell. Order matters: PanelCurve is rebuilt first, because the
         /// T-axis decision reads its length.
         /// </summary>
-        public List<Panels.Panel> BuildPanels(PanelType type, PolyProps polyProps, ProjectSettings projectSettings)
+        public List<Panel> BuildPanels(PanelType type, PolyProps polyProps, ProjectSettings projectSettings)
         {
-            var panels = new List<Panels.Panel>();
+            var panels = new List<Panel>();
 
             GetPanelBaseCurve(BendType, polyProps);
 
