@@ -109,7 +109,7 @@ namespace Grasshopper.Kernel.Types
                     case GeometryBase g: return g.GetBoundingBox(true);
                     case Point3d p: return new BoundingBox(p, p);
                     case Plane pl: return new BoundingBox(pl.Origin, pl.Origin);
-                    case Line l: return new BoundingBox(new Polyline(new[] { l.From, l.To }));
+                    case Line l: return new BoundingBox(new[] { l.From, l.To });
                     case Rectangle3d r: return r.BoundingBox;
                     default: return BoundingBox.Empty;
                 }

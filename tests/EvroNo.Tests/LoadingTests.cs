@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace EvroNo.Tests
+{
+    public class LoadingTests
+    {
+        [Fact]
+        public void InfoNamesThePlugIn()
+        {
+            Assert.Equal("EvroNo", new EvroNoInfo().Name);
+        }
+    }
+}
