@@ -6,6 +6,8 @@ using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EvroNo.Tests
 {
     /// <summary>
