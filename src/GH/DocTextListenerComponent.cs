@@ -265,7 +265,7 @@ namespace EvroNo.GH
 
         /// <summary>
         /// Reads the comma-separated ids from "RedLineGuids" and keeps those found in the active
-        /// document; returns an empty list if the key is absent.
+        /// document; returns an empty list if the key is absent or empty.
         /// </summary>
         private List<System.Guid> GetDUT()
         {
@@ -273,7 +273,7 @@ namespace EvroNo.GH
 
             // Считываем UserString
             string guidListString = RhinoDoc.ActiveDoc.Strings.GetValue("RedLineGuids");
-            if (guidListString != null)
+            if (!string.IsNullOrEmpty(guidListString))
             {
                 var list = guidListString.Split(',').ToList();
                 foreach (var item in list)

@@ -94,8 +94,8 @@ namespace EvroNo.GH.Utilities
             DefParams = defParams.ToDictionary(x=>x.Key, x=>x.Value);
 
 
-            // Turning On off does not unhook the events; UnhookRhinoEvents is never called here,
-            // so the listeners stay active.
+            // Always unhooks first, so turning On off removes the listeners.
+            UnhookRhinoEvents();
             if (on)
             {
                 HookRhinoEvents();
@@ -189,7 +189,11 @@ namespace EvroNo.GH.Utilities
 
         private void OnIdle(object sender, EventArgs e)
         {
-            switch (m_event_type)
+            // The Idle hook is removed before the run, so each triggering event is handled
+            // exactly once and a default written here schedules its own pass.
+            var eventType = m_event_type;
+            UnhookRhinoIdle();
+            switch (eventType)
             {
                 case EventType.EndOpenDocument:
                     AddDefParams();
@@ -203,7 +207,7 @@ namespace EvroNo.GH.Utilities
                     {
                         ParamVal = sVal;
                         RhinoApp.WriteLine($"Параметр проекта [{ParamKey}] изменен на [{ParamVal}].");
-                        ExpireSolution(false);
+                        ExpireSolution(true);
                     }
                     else
                     {
@@ -213,10 +217,6 @@ namespace EvroNo.GH.Utilities
                 default:
                     break;
             }
-
-            // The Idle hook is removed after a single run, so each triggering event is handled
-            // exactly once.
-            UnhookRhinoIdle();
         }
         /// <summary>
         /// Reads the parameter from the "ProjectInfo" section, not from Section. If it is missing,
