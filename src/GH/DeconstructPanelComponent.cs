@@ -73,7 +73,7 @@ namespace EvroNo.GH
             // The label puts name, X, Y, diameter and Z depth on separate lines; X and Y are
             // rounded to two decimals, so 12.345 shows as "12.35".
             DA.SetDataList(8, holes.Select(l => $"{l.Name}\nX: {l.CNCPosition.X:0.00}\nY: {l.CNCPosition.Y:0.00}\nD: {l.Diameter}\nZdepth: {l.ZDepth}"));
-            DA.SetDataList(9, holes.Select(p => p.CNCPosition));
+            DA.SetDataList(9, holes.Select(p => new Rhino.Geometry.Plane(new Rhino.Geometry.Point3d(p.CNCPosition.X, p.CNCPosition.Y, 0), Rhino.Geometry.Vector3d.XAxis, Rhino.Geometry.Vector3d.YAxis)));
             DA.SetDataList(10, holes.Select(l => l.Diameter));
             // Material is dereferenced without a null check, unlike the cell material in the
             // elevation component.

@@ -264,9 +264,8 @@ namespace EvroNo.GH
                 else
                 {
                     // The first naked edge curve of the brep is used as the outline, and holes and
-                    // other edges are discarded. The raw curve is cast to Q, not wrapped in
-                    // GH_Curve.
-                    target = (Q)(object)this.Value.Surface.ToBrep().DuplicateNakedEdgeCurves(true, false)[0];
+                    // other edges are discarded.
+                    target = (Q)(object)new GH_Curve(this.Value.Surface.ToBrep().DuplicateNakedEdgeCurves(true, false)[0]);
                 }
                 return true;
             }
