@@ -12,6 +12,7 @@ using Google.Apis.Sheets.v4.Data;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Newtonsoft.Json;
+using Rhino.Geometry;
 using Xunit;
 
 namespace EvroNo.Tests
@@ -29,10 +30,13 @@ namespace EvroNo.Tests
             "McNeel", "Rhinoceros", "packages", "8.0", "EvroNo", typeof(EvroNoInfo).Assembly.GetName().Version.ToString(),
             "Resources", "client_secrets.json");
 
+        readonly string usersSecrets = File.Exists(Secrets) ? File.ReadAllText(Secrets) : null;
+
         public GoogleJobsTests()
         {
             var token = Path.Combine(Path.GetTempPath(), "googletoken.json");
             if (Directory.Exists(token)) Directory.Delete(token, true);
+            File.Delete(Secrets);
             Console.SetOut(TextWriter.Synchronized(console));
         }
 
@@ -40,6 +44,7 @@ namespace EvroNo.Tests
         {
             Console.SetOut(stdout);
             File.Delete(Secrets);
+            if (usersSecrets != null) File.WriteAllText(Secrets, usersSecrets);
         }
 
         static void WriteSecrets() =>
@@ -52,7 +57,11 @@ namespace EvroNo.Tests
             var doc = new GH_Document();
             doc.AddObject(component, false);
             for (int i = 0; i < inputs.Length; i++)
-                component.Params.Input[i].AddVolatileData(new GH_Path(0), 0, inputs[i]);
+            {
+                var items = inputs[i] as object[] ?? new[] { inputs[i] };
+                for (int j = 0; j < items.Length; j++)
+                    component.Params.Input[i].AddVolatileData(new GH_Path(0), j, items[j]);
+            }
             doc.NewSolution(false);
             return component.Params.Output.FirstOrDefault()?.VolatileData.AllData(true).FirstOrDefault()?.ToString();
         }
@@ -96,6 +105,69 @@ namespace EvroNo.Tests
                 elements.Select(e => $"{e.InstructionID}|{e.Article}|{e.Name}|{e.Description}|{e.Units}|{e.NumberPerPackage}"));
             Assert.Contains("Отсутствует номер по инструкции у элемента в строке 3", console.ToString());
             Assert.Contains("Отсутствует артикул у элемента в строке 4", console.ToString());
+        }
+
+        [Fact]
+        public void SpecSenderStoresAndSharesTheSpecification()
+        {
+            var k = new Kernel();
+            var id = k.AddRedLine(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(2000, 0, 0), new Point3d(2000, 1500, 0) }));
+            k.Build(id);
+            var flat = k.Panels[0];
+            var corner = k.Panels.First(p => p.Type == PanelType.Corner);
+            var dir = Environment.GetEnvironmentVariable("EVRONO_GOOGLE_DIR") ?? Path.Combine(Path.GetTempPath(), "google-sheets");
+            Directory.CreateDirectory(dir);
+            string Send()
+            {
+                var before = Directory.GetFiles(dir);
+                console.GetStringBuilder().Clear();
+                Solve(new SpecSenderComponent(), new object[] { new PanelGoo(flat), new PanelGoo(corner) }, k.SupportTable, true);
+                // The send runs on a worker task that reports its end on the command line.
+                for (int i = 0; i < 300 && !console.ToString().Contains("пецификаци"); i++) System.Threading.Thread.Sleep(100);
+                return Directory.GetFiles(dir).Except(before).Select(Path.GetFileName).SingleOrDefault(f => !f.Contains(".permissions"))?.Replace(".json", "");
+            }
+
+            Assert.Null(Send());
+            Assert.Contains("Login failed: Could not find file", console.ToString());
+            Assert.Contains("Ошибка отправки спецификации!", console.ToString());
+
+            WriteSecrets();
+            var sheetId = Send();
+            var stored = JsonConvert.DeserializeObject<Spreadsheet>(File.ReadAllText(Path.Combine(dir, sheetId + ".json")));
+            Assert.EndsWith(" SP SM SOLTEVIA CENTER ST. PETERSBURG Этап: 0 Блок: 0", stored.Properties.Title);
+            Assert.Equal(new[] { "Панели", "Подсистема" }, stored.Sheets.Select(x => x.Properties.Title));
+            var share = JsonConvert.DeserializeObject<List<Google.Apis.Drive.v3.Data.Permission>>(File.ReadAllText(Path.Combine(dir, sheetId + ".permissions.json")));
+            Assert.Equal("reader anyone", string.Join(";", share.Select(p => p.Role + " " + p.Type)));
+
+            var sheets = new SheetsService(new BaseClientService.Initializer
+            {
+                HttpClientInitializer = new UserCredential("reader", new TokenResponse { Scope = SheetsService.Scope.Spreadsheets })
+            });
+            var rows = sheets.Spreadsheets.Values.Get(sheetId, "Панели").Execute().Values.Select(r => r.Cast<string>().ToList()).ToList();
+            Assert.Equal("Project|Soltevia Center St. Petersburg|Quantity of parts||||||Panel straight||1", string.Join("|", rows[3]));
+            Assert.Equal("Stage|0|Total area parts||||||Panel corner||1", string.Join("|", rows[5]));
+            // Seam, title, seam, five info rows, seam, two header rows, then one row per panel of
+            // 26 cells, 45 hole groups of X/Y/D/Z and 4 closing cells.
+            Assert.Equal(13, rows.Count);
+            string F(double v) => v.ToString("0.0");
+            string[] Hole(Panel p, string hook) => p.Hooks.First(h => h.Name == hook).Holes.Take(1)
+                .SelectMany(h => new[] { h.CNCPosition.X, h.CNCPosition.Y, h.Diameter, h.ZDepth }).Select(F).ToArray();
+            var f = rows[11];
+            Assert.Equal(new[] { flat.ID, "s", "1", "1", F(flat.Length), F(flat.Height) }, new[] { f[0], f[2], f[4], f[5], f[8], f[9] });
+            Assert.Equal(Hole(flat, "AS"), f.Skip(26).Take(4));
+            Assert.Equal(Hole(flat, "AT"), f.Skip(38).Take(4));
+            Assert.Equal(new[] { F(flat.Length), F(flat.Height) }, f.Skip(208));
+            // The corner panel is turned for fabrication and has no AT hook.
+            var c = rows[12];
+            Assert.Equal(new[] { corner.ID, "c", "2", "1", F(corner.Height), F(corner.Length) }, new[] { c[0], c[2], c[4], c[5], c[8], c[9] });
+            Assert.Equal(Hole(corner, "AS"), c.Skip(26).Take(4));
+            Assert.All(c.Skip(38).Take(12), v => Assert.Equal("", v));
+            Assert.Equal(new[] { F(corner.Length), F(corner.Height) }, c.Skip(208));
+
+            var sub = sheets.Spreadsheets.Values.Get(sheetId, "Подсистема").Execute().Values;
+            Assert.Equal("No|ID|Артикул|Название|Полное название|Кол-во|Ед. изм.|Кол-во упаковок|Ед. изм.", string.Join("|", sub[0]));
+            Assert.Equal(k.Tables.SelectMany(t => t.Rows.Cast<System.Data.DataRow>()).Select(r => string.Join("|", r.ItemArray).TrimEnd('|')),
+                sub.Skip(1).Select(r => string.Join("|", r)));
         }
     }
 }
