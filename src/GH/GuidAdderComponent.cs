@@ -80,12 +80,12 @@ namespace EvroNo.GH
                 return;
             }
 
-            // The document string holds object ids joined by commas, and a missing key means the
-            // list is empty.
+            // The document string holds object ids joined by commas, and a missing key or an empty
+            // string (GuidRemover's empty list) means the list is empty.
             string value = doc.Strings.GetValue("RedLineGuids");
             List<string> listOfGuids = new List<string>();
             //  Если уже есть значения, то парсим их в список и добавляем их в  listOfGuids
-            if (value != null)
+            if (!string.IsNullOrEmpty(value))
             {
                 listOfGuids.AddRange(value.Split(',').ToList());
 

@@ -209,9 +209,8 @@ namespace EvroNo.GH.Utilities
             // if no interval includes the parameter.
             var interval = polyPointsT.Select((d, i) => new { dom = d, index = i }).Where(o => o.dom.IncludesParameter(insertionPointTs)).First().index;
             var newNodes = new Dictionary<int, PPNode>();
-            // The new vertex gets key `interval`, which can be the same as an existing node key
-            // that is also copied, making Add throw on a duplicate key.
-            if (pNode != null) newNodes.Add(interval, pNode);
+            // The new vertex follows vertex `interval`, so it gets key interval + 1.
+            if (pNode != null) newNodes.Add(interval + 1, pNode);
             var newSegs = new Dictionary<int, PPSegProp>();
             foreach (var node in nodes)
             {

@@ -23,7 +23,7 @@ namespace EvroNo.GH.Utilities
     }
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-      pManager.AddIntegerParameter("Type", "T", "0 - Panels, 1 - Door, 2 - Closet, 3 - Glass", GH_ParamAccess.item);
+      pManager.AddIntegerParameter("Type", "T", "1 - Panels, 2 - Door, 3 - Closet, 4 - Glass", GH_ParamAccess.item);
       pManager.AddBooleanParameter("Run", "R", "", GH_ParamAccess.item);
     }
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)

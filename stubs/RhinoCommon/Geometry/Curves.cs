@@ -884,6 +884,17 @@ namespace Rhino.Geometry
         {
             var br = Breaks();
             double best = double.MaxValue, bt = br[0], step = 0;
+            if (degree == 1 && !IsRational)
+            {
+                // a polyline: the nearest point of every span (a vertex gives its knot exactly)
+                for (int s = 0; s + 1 < br.Count; s++)
+                {
+                    double u = Math.Max(0, Math.Min(1, new Line(PointAt(br[s]), PointAt(br[s + 1])).ClosestParameter(p)));
+                    double t = u >= 1 ? br[s + 1] : br[s] + (br[s + 1] - br[s]) * u, d = PointAt(t).DistanceTo(p);
+                    if (d < best) { best = d; bt = t; }
+                }
+                return bt;
+            }
             for (int s = 0; s + 1 < br.Count; s++)
             {
                 int m = degree == 1 ? 1 : 64;
