@@ -144,13 +144,14 @@ namespace EvroNo.Tests
         public void SetSegmentTypeTypesPickedSegmentsAndResetsWholeCurves()
         {
             var k = new Kernel();
-            var closed = k.AddRedLine(Closed(), Props(p => p.Segments[0] = new PPSegProp { Type = "door" }));
+            var closed = k.AddRedLine(Closed(), Props(p => p.Segments[2] = new PPSegProp { Type = "glass" }));
             var open = k.AddRedLine(Open(), Props());
-            Answers($"{closed}#1", $"{open}#2", "");
+            Answers($"{closed}#0", $"{open}#2", "");
             var c = Solve(new SetSegmentTypeComponent(), 3, true);   // 3: Closet
             Assert.Equal(true, c.Params.Output[0].VolatileData.AllData(true).Single().ScriptVariable());
-            Assert.Equal(new[] { "0:door", "1:closet" }, Read(closed).Segments.Select(s => $"{s.Key}:{s.Value.Type}").OrderBy(s => s));
+            Assert.Equal(new[] { "0:closet", "2:glass" }, Read(closed).Segments.Select(s => $"{s.Key}:{s.Value.Type}").OrderBy(s => s));
             Assert.Equal("closet", Read(open).Segments[2].Type);
+            Assert.Single(k.Build(closed).Systems.Single().Closets);
 
             Answers(closed, "");
             Solve(new SetSegmentTypeComponent(), 1, true);            // 1: Panels, whole curve

@@ -26,6 +26,8 @@ namespace Rhino.Geometry
     public abstract class GeometryBase : CommonObject
     {
         Dictionary<string, string> userStrings = new Dictionary<string, string>();
+        // Geometry read from a model file is made without its initializers: no user strings there means none.
+        [System.Runtime.Serialization.OnDeserialized] void OnRead(System.Runtime.Serialization.StreamingContext c) { if (userStrings == null) userStrings = new Dictionary<string, string>(); }
         public abstract BoundingBox GetBoundingBox(bool accurate);
         public BoundingBox GetBoundingBox(Transform xform)
         {
