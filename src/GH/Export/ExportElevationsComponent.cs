@@ -31,7 +31,9 @@ namespace EvroNo.GH.Export
             // Export runs on every solve while Bake stays true, not once per toggle.
             if (bake == false) return;
 
-            ExportElevations.Export(elevations);
+            // The task is not awaited; a failure is written to the command line.
+            ExportElevations.Export(elevations).ContinueWith(t => Rhino.RhinoApp.WriteLine("Ошибка экспорта: " + t.Exception.InnerException.Message),
+                System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted | System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
         }
 
         protected override System.Drawing.Bitmap Icon => null;

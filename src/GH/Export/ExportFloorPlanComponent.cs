@@ -30,9 +30,9 @@ namespace EvroNo.GH.Export
             DA.GetData(1, ref bake);
             if (bake == false) return;
 
-            // The returned task is not awaited, so the solve ends before the file is written and
-            // any failure is not reported here.
-            ExportFloorPlan.Export(floorPlans);
+            // The returned task is not awaited; a failure is written to the command line.
+            ExportFloorPlan.Export(floorPlans).ContinueWith(t => Rhino.RhinoApp.WriteLine("Ошибка экспорта: " + t.Exception.InnerException.Message),
+                System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted | System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
         }
 
         protected override System.Drawing.Bitmap Icon => null;
