@@ -120,13 +120,11 @@ namespace EvroNo.GH.Display
                 ThickLineFrequency = 10,
             };
 
-            // The plane is set on whatever view is active now, before the switch to Perspective,
-            // so Perspective keeps its own plane unless it was already active.
-            RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetConstructionPlane(concPlane);
             // Find returns null when no view is named "Perspective", and the following lines would
             // then throw.
             var perspectiveView = RhinoDoc.ActiveDoc.Views.Find("Perspective", true);
             RhinoDoc.ActiveDoc.Views.ActiveView = perspectiveView;
+            RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetConstructionPlane(concPlane);
             RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ConstructionGridVisible = true;
             RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ConstructionAxesVisible = true;
             RhinoDoc.ActiveDoc.Views.ActiveView.Maximized = true;
