@@ -37,25 +37,26 @@ namespace EvroNo.Tests
         }
 
         [Fact]
-        public void SetDisplaySettingsExplore()
+        public void SetDisplaySettingsMaximisesPerspectiveOnTheRedWpscGrid()
         {
             var doc = RhinoDoc.CreateHeadless(null);
             RhinoDoc.ActiveDoc = doc;
             var id = doc.Objects.AddCurve(new LineCurve(new Point3d(0, 0, 0), new Point3d(2000, 0, 0)), null);
-            var c = Place(new SetDisplaySettingsComponent(), null, true);
-            Messages(c);
-            output.WriteLine($"active {doc.Views.ActiveView.MainViewport.Name}");
-            c = Place(new SetDisplaySettingsComponent(), new[] { id.ToString() }, true);
-            Messages(c);
-            foreach (var v in doc.Views)
-                output.WriteLine($"{v.MainViewport.Name} active={v == doc.Views.ActiveView} max={v.Maximized} cplane={v.MainViewport.GetConstructionPlane().Name} grid={v.MainViewport.ConstructionGridVisible} mode={v.MainViewport.DisplayMode.EnglishName}");
-            var r = DisplayModeDescription.FindByName("Rendered").DisplayAttributes;
-            output.WriteLine($"{r.FillMode} {r.ViewSpecificAttributes.DrawGrid} {r.MeshSpecificAttributes.ShowMeshWires}");
+            Place(new SetDisplaySettingsComponent(), null, true);
+            Assert.Equal("Top", doc.Views.ActiveView.MainViewport.Name); // no geometry input: no view touched
+
+            Place(new SetDisplaySettingsComponent(), new[] { id.ToString() }, true);
+            var view = doc.Views.ActiveView;
+            var cplane = view.ActiveViewport.GetConstructionPlane();
+            Assert.Equal(("Perspective", true), (view.MainViewport.Name, view.Maximized));
+            Assert.Equal(("WPSC", 100.0, 100, Color.Red.ToArgb()), (cplane.Name, cplane.GridSpacing, cplane.GridLineCount, cplane.ThinLineColor.ToArgb()));
+            Assert.Equal("Rendered", view.ActiveViewport.DisplayMode.EnglishName);
+            Assert.Equal(DisplayPipelineAttributes.FrameBufferFillMode.SolidColor, view.ActiveViewport.DisplayMode.DisplayAttributes.FillMode);
         }
 
         static Mesh Section()
         {
-            // three unwelded 10 x 2 quads in a row: white, black (the slot), white
+            // three unwelded 10 x 2 quads in a row: white, black (the slot in gap parts), white
             var m = new Mesh();
             for (int i = 0; i < 3; i++)
             {
@@ -68,30 +69,51 @@ namespace EvroNo.Tests
         }
 
         [Fact]
-        public void PreviewTestExplore()
+        public void PreviewTestReadsMeshAndColourAndDrawsNothing()
         {
             RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
             var c = Place(new ColorMeshComponent(), Section(), Color.Red);
-            Messages(c);
-            var pipe = new DisplayPipeline();
-            c.DrawViewportMeshes(new GH_PreviewArgs(pipe)); c.DrawViewportWires(new GH_PreviewArgs(pipe));
-            output.WriteLine($"drawn {pipe.Drawn.Count} capable {c.IsPreviewCapable}");
-            c = Place(new ColorMeshComponent(), null, Color.Red);
-            Messages(c);
+            var pipeline = new DisplayPipeline();
+            c.DrawViewportMeshes(new GH_PreviewArgs(pipeline));
+            c.DrawViewportWires(new GH_PreviewArgs(pipeline));
+            Assert.Equal((GH_SolutionPhase.Computed, GH_RuntimeMessageLevel.Blank), (c.Phase, c.RuntimeMessageLevel));
+            Assert.Empty(pipeline.Drawn);
         }
 
         [Fact]
-        public void ProfileBuilderExplore()
+        public void ProfileBuilderExtrudesOneClosedProfilePerLength()
         {
             RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
-            var c = Place(new ProfileBuilderComponent(), Section(), new Point3d(0, 0, 0), new[] { 300.0, 400.0 }, 150.0, null, null, null, null, new[] { 2 });
+            // Offset 150 spaces the profiles along Y; bottom 88, gap, solid and top 32 by default.
+            // 300: parts 88 | 32 32 32 32 32 | 52, void 2 merges the 2nd to 4th: 88 | 32 | 96 | 32 | 52
+            // 400: parts 88 | 32 x 7 | 88, void 2 gives 88 | 32 | 96 | 32 | 32 | 32 | 88
+            // faces: 8 walls per solid part, 8 walls and 2 slot caps per gap part, 3 + 3 end caps
+            var c = Place(new ProfileBuilderComponent(), Section(), new Point3d(0, 0, 0), new[] { 300.0, 400.0 }, 150.0,
+                null, null, null, null, new[] { 2 });
+            var meshes = c.Params.Output[0].VolatileData.AllData(true).Cast<GH_Mesh>().Select(g => g.Value).ToList();
+            Assert.Equal(new[] { 50, 68 }, meshes.Select(m => m.Faces.Count));
+            Assert.Equal(new[] { "0,150,0 - 30,152,300", "0,300,0 - 30,302,400" }, meshes.Select(m => m.GetBoundingBox(true).ToString()));
+            Assert.Equal(new[] { new Point3d(0, 150, 0), new Point3d(0, 300, 0) }, c.Params.Output[1].VolatileData.AllData(true).Cast<GH_Point>().Select(g => g.Value));
+            Assert.Equal(new[] { true, true }, c.Params.Output[2].VolatileData.AllData(true).Cast<GH_Boolean>().Select(g => g.Value));
+        }
+
+        [Fact]
+        public void TextOnViewportExplore()
+        {
+            RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
+            var empty = Newtonsoft.Json.JsonConvert.SerializeObject(WallSystem.GetAllElements(new System.Collections.Generic.List<SupportSystem>(), new System.Collections.Generic.Dictionary<string, EvroNo.GH.SupportElType>()));
+            output.WriteLine(empty);
+            var c = Place(new TextOnViewportComponent(), empty);
             Messages(c);
-            foreach (var o in c.Params.Output)
-                foreach (var path in o.VolatileData.Paths)
-                    foreach (var g in o.VolatileData.get_Branch(path))
-                        output.WriteLine($"{o.NickName} {path} {g} {(g is GH_Mesh gm ? gm.Value.Faces.Count + " faces " + gm.Value.GetBoundingBox(true) : "")}");
-            c = Place(new ProfileBuilderComponent(), Section(), new Point3d(0, 0, 0), null, 150.0, null, null, null, null, new[] { 2 });
+            var t = WallSystem.GetAllElements(new System.Collections.Generic.List<SupportSystem>(), new System.Collections.Generic.Dictionary<string, EvroNo.GH.SupportElType>());
+            foreach (var dt in t) { var r = dt.NewRow(); r["No"] = 0; r["Name"] = "X-" + dt.TableName; r["Value"] = 2; r["ID"] = "1"; r["Units"] = "шт."; dt.Rows.Add(r); }
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(t);
+            output.WriteLine(json);
+            c = Place(new TextOnViewportComponent(), json);
             Messages(c);
+            var pipe = new DisplayPipeline();
+            c.DrawViewportWires(new GH_PreviewArgs(pipe));
+            foreach (var d in pipe.Drawn) output.WriteLine(d.ToString());
         }
     }
 }
