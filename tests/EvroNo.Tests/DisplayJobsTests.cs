@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using EvroNo.GH;
 using EvroNo.GH.Display;
 using EvroNo.GH.Utilities;
 using Grasshopper.Kernel;
@@ -9,15 +10,11 @@ using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace EvroNo.Tests
 {
     public class DisplayJobsTests
     {
-        readonly ITestOutputHelper output;
-        public DisplayJobsTests(ITestOutputHelper output) { this.output = output; }
-
         static GH_Component Place(GH_Component component, params object[] inputs)
         {
             new GH_Document().AddObject(component, false);
@@ -28,12 +25,6 @@ namespace EvroNo.Tests
                     component.Params.Input[i].AddVolatileData(new GH_Path(0), 0, inputs[i]);
             component.OnPingDocument().NewSolution(false);
             return component;
-        }
-
-        void Messages(GH_Component c)
-        {
-            foreach (var level in new[] { GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Error })
-                foreach (var m in c.RuntimeMessages(level)) output.WriteLine($"{level}: {m}");
         }
 
         [Fact]
@@ -97,23 +88,50 @@ namespace EvroNo.Tests
             Assert.Equal(new[] { true, true }, c.Params.Output[2].VolatileData.AllData(true).Cast<GH_Boolean>().Select(g => g.Value));
         }
 
-        [Fact]
-        public void TextOnViewportExplore()
+        static Kernel TwoPointLine()
         {
-            RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
-            var empty = Newtonsoft.Json.JsonConvert.SerializeObject(WallSystem.GetAllElements(new System.Collections.Generic.List<SupportSystem>(), new System.Collections.Generic.Dictionary<string, EvroNo.GH.SupportElType>()));
-            output.WriteLine(empty);
-            var c = Place(new TextOnViewportComponent(), empty);
-            Messages(c);
-            var t = WallSystem.GetAllElements(new System.Collections.Generic.List<SupportSystem>(), new System.Collections.Generic.Dictionary<string, EvroNo.GH.SupportElType>());
-            foreach (var dt in t) { var r = dt.NewRow(); r["No"] = 0; r["Name"] = "X-" + dt.TableName; r["Value"] = 2; r["ID"] = "1"; r["Units"] = "шт."; dt.Rows.Add(r); }
-            var json = Newtonsoft.Json.JsonConvert.SerializeObject(t);
-            output.WriteLine(json);
-            c = Place(new TextOnViewportComponent(), json);
-            Messages(c);
-            var pipe = new DisplayPipeline();
-            c.DrawViewportWires(new GH_PreviewArgs(pipe));
-            foreach (var d in pipe.Drawn) output.WriteLine(d.ToString());
+            var k = new Kernel();
+            return k.Build(k.AddRedLine(new LineCurve(new Point3d(0, 0, 0), new Point3d(2000, 0, 0))));
+        }
+
+        [Fact]
+        public void CustomPanelPreviewShadesLabelsAndDrawsHolesOfEachPanel()
+        {
+            var k = TwoPointLine();
+            var c = Place(new CustomPanelPreviewComponent(), k.Panels.Select(p => new PanelGoo(p)).ToList(), Color.Orange);
+            var pipeline = new DisplayPipeline();
+            c.DrawViewportMeshes(new GH_PreviewArgs(pipeline));
+            c.DrawViewportWires(new GH_PreviewArgs(pipeline));
+            var drawn = pipeline.Drawn.ToLookup(d => d.Kind);
+            Assert.Equal(k.Panels.Select(p => Color.Orange.ToArgb()), drawn["MeshShaded"].Select(d => d.Color.ToArgb()));
+            // panels 2000 long (not under 500): ID and material on two lines
+            Assert.Equal(k.Panels.Select(p => p.ID + "\n(" + p.Material.Name + ")"), drawn["3dText"].Select(d => d.Text));
+            Assert.Equal(k.Panels.Sum(p => Utils.GetUnweldedEdges(p.Mesh).Count), drawn["Line"].Count());
+            Assert.Equal(k.Panels.Sum(p => p.GetAllHoles().Count), drawn["Circle"].Count());
+        }
+
+        [Fact]
+        public void TextOnViewportDrawsTheKernelsSupportTable()
+        {
+            var k = TwoPointLine();
+            var tables = k.Tables;
+            int rows = tables.Sum(t => t.Rows.Count);
+            foreach (var compact in new[] { false, true })
+            {
+                var pipeline = new DisplayPipeline();
+                Place(new TextOnViewportComponent(), k.SupportTable, null, null, compact).DrawViewportWires(new GH_PreviewArgs(pipeline));
+                // header band 5 + 14 + 5 high at y 30, body band under it, then the title and the cells
+                Assert.Matches("^0,30 \\d+x24 fill d2000000$", pipeline.Drawn[0].Text);
+                Assert.Matches("^0,54 \\d+x\\d+ fill 64000000$", pipeline.Drawn[1].Text);
+                var texts = pipeline.Drawn.Skip(2).ToList();
+                Assert.Equal(compact ? "ПОДСИСТЕМА" : "ЭЛЕМЕНТЫ ПОДСИСТЕМЫ", texts[0].Text);
+                // ID, Name, Value, Units per row; Compact drops Name
+                Assert.Equal(1 + rows * (compact ? 3 : 4), texts.Count);
+                // names in their table's colour
+                if (!compact)
+                    Assert.Equal(new[] { "#BA5156", "#E5CB7C" }.Select(h => ColorTranslator.FromHtml(h).ToArgb()),
+                        new[] { 0, 1 }.Select(t => texts.First(x => x.Text == (string)tables[t].Rows[0]["Name"]).Color.ToArgb()));
+            }
         }
     }
 }
