@@ -54,6 +54,16 @@ namespace EvroNo.Tests
             var placed = system.Support.VerticalProfiles.Count + system.Support.HorizontalProfiles.Count + system.Support.PieceElements.Count;
             Assert.Equal(placed, k.Doc.Objects.FindByGroup(k.Doc.Groups.FindName("WPSC_SS").Index).Length);
             Assert.NotNull(k.Doc.InstanceDefinitions.Find("HP-CD-3000_HP"));
+
+            // Handed to the outputs as SolveInstance hands them.
+            var outputs = new ConstructPanelsComponent().Params.Output;
+            outputs[0].AddVolatileDataList(new GH_Path(0), k.Panels.Select(p => new GH.PanelGoo(p)));
+            outputs[4].AddVolatileDataList(new GH_Path(0), k.Systems.Select(s => s.Elevation));
+            outputs[5].AddVolatileDataList(new GH_Path(0), k.Systems.Select(s => s.FloorPlan));
+            outputs[6].AddVolatileDataList(new GH_Path(0), new[] { k.SupportTable });
+            Assert.Equal(new[] { 3, 0, 0, 0, 1, 1, 1 }, outputs.Select(p => p.VolatileDataCount));
+            Assert.Same(system.Elevation, ((GH.ElevationGoo)outputs[4].VolatileData.AllData(true).Single()).Value);
+            Assert.Same(system.FloorPlan, ((GH.FloorPlanGoo)outputs[5].VolatileData.AllData(true).Single()).Value);
         }
 
         [Fact]
