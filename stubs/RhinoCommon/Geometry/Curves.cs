@@ -26,6 +26,8 @@ namespace Rhino.Geometry
     public abstract class GeometryBase : CommonObject
     {
         Dictionary<string, string> userStrings = new Dictionary<string, string>();
+        // Geometry read from a model file is made without its initializers: no user strings there means none.
+        [System.Runtime.Serialization.OnDeserialized] void OnRead(System.Runtime.Serialization.StreamingContext c) { if (userStrings == null) userStrings = new Dictionary<string, string>(); }
         public abstract BoundingBox GetBoundingBox(bool accurate);
         public BoundingBox GetBoundingBox(Transform xform)
         {
@@ -884,6 +886,17 @@ namespace Rhino.Geometry
         {
             var br = Breaks();
             double best = double.MaxValue, bt = br[0], step = 0;
+            if (degree == 1 && !IsRational)
+            {
+                // a polyline: the nearest point of every span (a vertex gives its knot exactly)
+                for (int s = 0; s + 1 < br.Count; s++)
+                {
+                    double u = Math.Max(0, Math.Min(1, new Line(PointAt(br[s]), PointAt(br[s + 1])).ClosestParameter(p)));
+                    double t = u >= 1 ? br[s + 1] : br[s] + (br[s + 1] - br[s]) * u, d = PointAt(t).DistanceTo(p);
+                    if (d < best) { best = d; bt = t; }
+                }
+                return bt;
+            }
             for (int s = 0; s + 1 < br.Count; s++)
             {
                 int m = degree == 1 ? 1 : 64;
