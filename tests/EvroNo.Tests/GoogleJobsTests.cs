@@ -113,7 +113,7 @@ namespace EvroNo.Tests
             var k = new Kernel();
             var id = k.AddRedLine(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(2000, 0, 0), new Point3d(2000, 1500, 0) }));
             k.Build(id);
-            var flat = k.Panels[0];
+            var flat = k.Panels.First(p => p.Type == PanelType.Flat);
             var corner = k.Panels.First(p => p.Type == PanelType.Corner);
             var dir = Environment.GetEnvironmentVariable("EVRONO_GOOGLE_DIR") ?? Path.Combine(Path.GetTempPath(), "google-sheets");
             Directory.CreateDirectory(dir);
