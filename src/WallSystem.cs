@@ -1035,7 +1035,6 @@ namespace EvroNo
             horizontalProfiles.Add(0, new Interval(0, 0));
             var floorPosition = 0.0;
             var elevationLength = 0.0;
-            var axisId = segments.First().Axis.LeftAxis.Name.ID;
             for (int i = 0; i < segments.Count; i++)
             {
                 var segment = segments[i];

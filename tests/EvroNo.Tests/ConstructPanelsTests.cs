@@ -153,6 +153,18 @@ namespace EvroNo.Tests
         }
 
         [Fact]
+        public void ClosedOutlineMayStartOnAUBend()
+        {
+            // A closed 242 x 2000 wall: both short edges are U-bends (two quarter arcs, 142
+            // between them, tails of 24, less the half seams as parameters of the joined curve).
+            // Drawn from a short edge, the first column is a U-bend, which keeps only middle axes.
+            var k = Build(Poly(0, 0, 242, 0, 242, 2000, 0, 2000, 0, 0));
+            Assert.Equal(new[] { 341.515, 1842, 341.515, 1842 }, Lengths(k));
+            Assert.Equal("O-00-00-u-001-1", k.Panels[0].ID);
+            Assert.Equal(2 * 351.515 + 2 * 1852, k.Systems[0].Elevation.Length, 2);
+        }
+
+        [Fact]
         public void HooksSitOnProfileSlotsWithMirroredHoles()
         {
             var k = Build(new LineCurve(new Point3d(0, 0, 0), new Point3d(2000, 0, 0)));
