@@ -4,8 +4,8 @@ using System;
 using System.Drawing;
 
 /// <summary>
-/// Grasshopper component that only reads a mesh and a colour; it has no outputs, and its viewport
-/// drawing methods are left empty.
+/// Grasshopper component that reads a mesh and a colour and previews the mesh shaded in that
+/// colour; it has no outputs.
 /// </summary>
 public class ColorMeshComponent : GH_Component
 {
@@ -48,8 +48,12 @@ public class ColorMeshComponent : GH_Component
         DA.GetData(1, ref _color); // Retrieve color, defaults to white if not set
     }
 
+    public override BoundingBox ClippingBox => _mesh == null ? BoundingBox.Empty : _mesh.GetBoundingBox(false);
+
     public override void DrawViewportMeshes(IGH_PreviewArgs args)
     {
+        if (_mesh == null) return;
+        args.Display.DrawMeshShaded(_mesh, new Rhino.Display.DisplayMaterial(_color));
     }
 
     public override void DrawViewportWires(IGH_PreviewArgs args)

@@ -31,7 +31,9 @@ namespace Grasshopper.Kernel.Types
     }
 
     // Conversions between raw values (and the values goo wraps): numbers, booleans, text, Guid,
-    // colours, and the geometry conversions Grasshopper makes (Surface -> Brep, Line/Rectangle -> Curve).
+    // colours, text "x,y,z" to a point, an object id (text or Guid) to a copy of that object's
+    // geometry in the active document (referenced geometry), and the geometry conversions
+    // Grasshopper makes (Surface -> Brep, Line/Rectangle -> Curve).
     static class GH_Cast
     {
         internal static bool To<Q>(object v, out Q target)
@@ -50,6 +52,9 @@ namespace Grasshopper.Kernel.Types
                 else if (t == typeof(bool) && v is string b)
                     r = new[] { "true", "yes", "1" }.Contains(b.Trim().ToLowerInvariant()) ? true
                       : new[] { "false", "no", "0" }.Contains(b.Trim().ToLowerInvariant()) ? false : (object)null;
+                else if (t == typeof(Point3d) && v is string text) r = ParsePoint(text);
+                else if (typeof(GeometryBase).IsAssignableFrom(t) && (v is Guid || v is string))
+                    r = Rhino.RhinoDoc.ActiveDoc?.Objects.FindId(Guid.Parse(v.ToString()))?.Geometry is GeometryBase geometry && t.IsInstanceOfType(geometry) ? geometry.Duplicate() : null;
                 else if (t.IsPrimitive && v is IConvertible) r = Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
                 else if (v is Surface srf && t.IsAssignableFrom(typeof(Brep))) r = srf.ToBrep();
                 else if (v is Line ln && t.IsAssignableFrom(typeof(LineCurve))) r = new LineCurve(ln);
@@ -59,6 +64,12 @@ namespace Grasshopper.Kernel.Types
             if (r == null) return false;
             target = (Q)r;
             return true;
+        }
+
+        static object ParsePoint(string s)
+        {
+            var c = s.Split(',').Select(x => double.Parse(x, NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
+            return c.Length == 3 ? new Point3d(c[0], c[1], c[2]) : (object)null;
         }
 
         static Color ParseColour(string s)

@@ -60,14 +60,19 @@ namespace EvroNo.Tests
         }
 
         [Fact]
-        public void PreviewTestReadsMeshAndColourAndDrawsNothing()
+        public void PreviewTestShadesTheMeshInItsColourAndDrawsNothingWithoutOne()
         {
             RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
             var c = Place(new ColorMeshComponent(), Section(), Color.Red);
             var pipeline = new DisplayPipeline();
             c.DrawViewportMeshes(new GH_PreviewArgs(pipeline));
             c.DrawViewportWires(new GH_PreviewArgs(pipeline));
-            Assert.Equal((GH_SolutionPhase.Computed, GH_RuntimeMessageLevel.Blank), (c.Phase, c.RuntimeMessageLevel));
+            Assert.Equal(new[] { ("MeshShaded", Color.Red.ToArgb()) }, pipeline.Drawn.Select(d => (d.Kind, d.Color.ToArgb())));
+            Assert.Equal("0,0,0 - 30,2,0", c.ClippingBox.ToString());
+
+            c = Place(new ColorMeshComponent(), null, Color.Red);
+            pipeline = new DisplayPipeline();
+            c.DrawViewportMeshes(new GH_PreviewArgs(pipeline));
             Assert.Empty(pipeline.Drawn);
         }
 
