@@ -81,6 +81,7 @@ namespace EvroNo
             // first because GetGrid reads its step count.
             Hooks = GetGrid(crockHookPath, xDirectionAxis, projectSettings);
             FlipToCNC();
+            Validation(projectSettings);
         }
         // Фрагмент панели
         public Panel(Position position, PanelType type, Material material, Surface surface, List<HookInProfile> hooks, double length, double height)

@@ -66,16 +66,18 @@ namespace EvroNo
 
             foreach (var guidStr in guids)
             {
-                Guid guid = Guid.Parse(guidStr); //Получаем guid из строки
+                if (!Guid.TryParse(guidStr, out Guid guid)) continue; //Получаем guid из строки
 
                 RhinoObject obj = RhinoDoc.ActiveDoc.Objects.FindId(guid); //Получаем объект по его guid
 
-                // Ids with no matching object in the active document are skipped without a
-                // message.
+                // Unreadable ids and ids with no matching object in the active document are
+                // skipped without a message.
                 if (obj != null)
                 {
                     string existingJson = obj.Attributes.GetUserString("Properties"); //Получение словаря со свойствами в виде json строки
-                
+                    // Objects without properties are not red lines and are skipped like missing ones.
+                    if (string.IsNullOrEmpty(existingJson)) continue;
+
                     PolyProps props = JsonConvert.DeserializeObject<PolyProps>(existingJson); //Десериализуем json в объект словаря свойств
 
                     // A fresh copy per object keeps the curves from sharing one list instance.

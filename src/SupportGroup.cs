@@ -988,16 +988,15 @@ namespace EvroNo
 						var profile = new VerticalProfile(verticalProfileType, "L", longProfLength, placePlaneVP, this.AxisName.ID, insertionPosition, ps.Profiles[VerticalProfileType.Default]);
 						VerticalProfiles.Add(profile);
 
-						// Each fastening level adds one U-104 fastening. The counted dowels,
-						// washers and screws are the number of levels times two, added once per
-						// level.
+						// Each fastening level adds one U-104 fastening with two dowels, washers
+						// and pan-head screws and two hex-head screws.
 						foreach (var wallFastLvl in profile.GetFastLvlsByProfLength())
 						{
 							Plane wallFastPlane = plane;
 							wallFastPlane.Origin = plane.Origin + Vector3d.ZAxis * wallFastLvl;
 							PieceElements.Add(new PieceElement("FASTENING-U-104", wallFastPlane));
 
-							var count = profile.GetFastLvlsByProfLength().Count * 2;
+							var count = 2;
 
 							AddFasteners("GYPSUM-DOWEL", count);
 							AddFasteners("WASHER-5", count);
@@ -1452,14 +1451,13 @@ namespace EvroNo
 				switch (fastBasis)
 				{
 					case "wall":
-						// Each fastening level adds the full level count, so n levels add n·n of
-						// each item.
-						AddFasteners("GYPSUM-DOWEL", profile.GetFastLvlsByProfLength().Count);
-						AddFasteners("WASHER-5", profile.GetFastLvlsByProfLength().Count);
-						AddFasteners("SCREW-PAN-HEAD", profile.GetFastLvlsByProfLength().Count);
+						// Each fastening level adds one of each item, as on the short profile.
+						AddFasteners("GYPSUM-DOWEL", 1);
+						AddFasteners("WASHER-5", 1);
+						AddFasteners("SCREW-PAN-HEAD", 1);
 						break;
 					case "profile":
-						AddFasteners("WASHER-5", profile.GetFastLvlsByProfLength().Count);
+						AddFasteners("WASHER-5", 1);
 						break;
 				}
 

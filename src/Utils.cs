@@ -2,6 +2,7 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
@@ -313,17 +314,17 @@ namespace EvroNo
                 // Width and Height are swapped when the panel is turned for fabrication, so the
                 // table always reports the sheet as it is cut.
                 string Width =
-                    data.TurnToFabrication ? data.Height.ToString("0.0") : data.Length.ToString("0.0");
+                    data.TurnToFabrication ? data.Height.ToString("0.0", CultureInfo.InvariantCulture) : data.Length.ToString("0.0", CultureInfo.InvariantCulture);
                 string Height = 
-                    data.TurnToFabrication ? data.Length.ToString("0.0") : data.Height.ToString("0.0");
+                    data.TurnToFabrication ? data.Length.ToString("0.0", CultureInfo.InvariantCulture) : data.Height.ToString("0.0", CultureInfo.InvariantCulture);
                 string Structure = "?";
-                string Thickness = data.Thickness.ToString("0.0"); //Толщина, мм
+                string Thickness = data.Thickness.ToString("0.0", CultureInfo.InvariantCulture); //Толщина, мм
                 string Square_meter =
-                    data.CalculateSquare().ToString("0.0");
+                    data.CalculateSquare().ToString("0.0", CultureInfo.InvariantCulture);
                 string Covering_front = "?";
                 string Edge_material = "?";
                 string Per_liniar_meter_edge =
-                    (Math.Ceiling((data.Length + data.Height)/1000*2*100)/100).ToString("0.0");
+                    (Math.Ceiling((data.Length + data.Height)/1000*2*100)/100).ToString("0.0", CultureInfo.InvariantCulture);
                 string Production_drawing = "?";
                 string Assembly_plan = "?";
                 string Miter = "?";
@@ -332,10 +333,10 @@ namespace EvroNo
                 string Miter_angle_right = "?";
                 string Deep_shadow_groove_left = "?";
                 string Deep_shadow_groove_right = "?";
-                string vl = data.VL.ToString("0.0");
-                string vr = data.VR.ToString("0.0");
+                string vl = data.VL.ToString("0.0", CultureInfo.InvariantCulture);
+                string vr = data.VR.ToString("0.0", CultureInfo.InvariantCulture);
                 // Заполнение отверстий
-                var usedHooks = GetHooksCoordinates(data.Hooks, hooksColumns);
+                var usedHooks = GetHooksCoordinates(data.Hooks, hooksColumns, CultureInfo.InvariantCulture);
 
                 // The dictionary is enumerated in insertion order, which follows the order of
                 // hooksColumns. That keeps the hole fields aligned with the X,Y,D,Z header groups.
@@ -357,7 +358,9 @@ namespace EvroNo
             return csvBuilder.ToString();
         }
 
-        public static Dictionary<string, List<string>> GetHooksCoordinates(List<HookInProfile> hooks, List<string> allPosibleHooksNames)
+        // Numbers are formatted with provider; null keeps the current culture, which SpecSender
+        // parses back. The CSV passes the invariant culture so no value carries a comma.
+        public static Dictionary<string, List<string>> GetHooksCoordinates(List<HookInProfile> hooks, List<string> allPosibleHooksNames, IFormatProvider provider = null)
         {
             Dictionary<string, List<string>> dict = new Dictionary<string, List<string>>();
             foreach (string hookName in allPosibleHooksNames)
@@ -371,10 +374,10 @@ namespace EvroNo
                         Hole hole = h.Holes[i];
                         List<string> coords = new List<string>()
                         {
-                            hole.CNCPosition.X.ToString("0.0"),
-                            hole.CNCPosition.Y.ToString("0.0"),
-                            hole.Diameter.ToString("0.0"),
-                            hole.ZDepth.ToString("0.0")
+                            hole.CNCPosition.X.ToString("0.0", provider),
+                            hole.CNCPosition.Y.ToString("0.0", provider),
+                            hole.Diameter.ToString("0.0", provider),
+                            hole.ZDepth.ToString("0.0", provider)
                         };
                         // Keys are the hook name plus the hole index, for example "AS0" or "AS1".
                         // A hook with more than three holes adds more keys than the header
@@ -414,7 +417,7 @@ namespace EvroNo
 
             List<Curve> floorOffsets = new List<Curve>();
 
-            List<Curve> offsets = polylineCurve.Offset(plane, -thickness, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, CurveOffsetCornerStyle.Sharp).ToList();
+            List<Curve> offsets = polylineCurve.Offset(plane, -thickness, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, CurveOffsetCornerStyle.Sharp)?.ToList() ?? new List<Curve>();
             Curve floorOffset = offsets.FirstOrDefault();
             // A null result means the offset failed or did not produce a polyline. Callers must
             // handle a null mesh.
@@ -895,7 +898,7 @@ namespace EvroNo
         {
             // The offset is joined first. It must form one curve, which is then closed with two
             // lines between matching ends to make a single outline.
-            Curve[] offsetted = Curve.JoinCurves(crv.Offset(Plane.WorldXY, -thickness, tolerance, CurveOffsetCornerStyle.Sharp));
+            Curve[] offsetted = Curve.JoinCurves(crv.Offset(Plane.WorldXY, -thickness, tolerance, CurveOffsetCornerStyle.Sharp) ?? new Curve[0]);
             if(offsetted.Length != 1)
             {
                 return null;
@@ -959,7 +962,7 @@ namespace EvroNo
                 .Range(0, elCount)
                 .Select(i => new { Id = i, Type = defaultValue })
                 .ToDictionary(el => el.Id, el => el.Type);
-            if (usString != null)
+            if (!string.IsNullOrEmpty(usString))
             {   
                 var ustDict = usString
                         .Split(',').ToList()

@@ -41,9 +41,9 @@ namespace EvroNo
             {
                 localAxis += values[i];
                 // Even entries end the start piece or a body, so each level sits at the bottom of
-                // a gap; with the defaults this gives 25.5+88=113.5, then 177.5, 241.5, a step of
-                // 64.
-                if (i % 2 == 0) result.Add(localAxis);
+                // a gap (the last entry, the end piece, has none above it); with the defaults
+                // this gives 25.5+88=113.5, then 177.5, 241.5, a step of 64.
+                if (i % 2 == 0 && i < values.Count - 1) result.Add(localAxis);
             }
             return result;
         }

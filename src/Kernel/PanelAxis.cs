@@ -82,10 +82,9 @@ namespace EvroNo.Kernel
         /// <returns>a new <see cref="PanelAxis"/> instance</returns>
         internal PanelAxis Duplicate()
         {
-            // Middle axes are copied into a new list but the Axis objects inside are shared,
-            // unlike the left and right axes, which are duplicated. LeftAxis and RightAxis must
-            // not be null.
-            return new PanelAxis { LeftAxis = LeftAxis.Duplicate(), MiddleAxis = MiddleAxis != null ? new List<Axis>(MiddleAxis) : null, RightAxis = RightAxis.Duplicate() };
+            // Every axis is duplicated, the middle ones too, so the copy shares no Axis with the
+            // source. LeftAxis and RightAxis must not be null.
+            return new PanelAxis { LeftAxis = LeftAxis.Duplicate(), MiddleAxis = MiddleAxis?.Select(a => a.Duplicate()).ToList(), RightAxis = RightAxis.Duplicate() };
         }
 
         /// <summary>

@@ -220,7 +220,7 @@ namespace EvroNo.Profiles
         {
             PolyCurve contour = GetContour();
             var curves = contour.Offset(Plane.WorldXY, -Parameters.Thickness, 0.001, CurveOffsetCornerStyle.Sharp);
-            if (curves.Length != 1) 
+            if (curves == null || curves.Length != 1) 
             {
                 return null;
             }
@@ -256,13 +256,13 @@ namespace EvroNo.Profiles
                         var arc1 = contourPart.Arc;
                         var arc2 = OffsetArc(arc1, Parameters.Thickness);
 
-                        // Arcs are approximated by chords of about 15°, so a 90° fillet becomes 6
-                        // quads. The outer and inner arcs share the same parameters, so their
-                        // chords pair up one to one.
+                        // Arcs are approximated by chords of about 15° (at least one), so a 90°
+                        // fillet becomes 6 quads. The outer and inner arcs share the same
+                        // parameters, so their chords pair up one to one.
                         var baseAngle = contourPart.Arc.AngleDegrees;
                         var angleDomain = 15;
 
-                        int count = (int)Math.Round(baseAngle / angleDomain);
+                        int count = Math.Max(1, (int)Math.Round(baseAngle / angleDomain));
 
                         var parameters = Enumerable.Range(0, count + 1)
                                                    .Select(n => (double)n / count)

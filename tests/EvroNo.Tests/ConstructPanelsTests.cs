@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;
@@ -43,6 +45,8 @@ namespace EvroNo.Tests
             Assert.Equal(new[] { 891.0, 1220, 594 }, k.Panels.Select(p => p.Height));
             Assert.Equal(new[] { new Interval(45, 936), new Interval(946, 2166), new Interval(2176, 2770) }, k.Panels.Select(p => p.VerticalInterval));
             Assert.All(k.Panels, p => Assert.Equal("501", p.Material.Name));
+            // All within the width limit of 2600.
+            Assert.All(k.Panels, p => Assert.True(p.IsValid));
             Assert.Equal(new[] { 9, 9, 6 }, k.Panels.Select(p => p.Hooks.Count));
 
             var system = k.Systems.Single();
@@ -212,6 +216,11 @@ namespace EvroNo.Tests
             Assert.Equal(2, horizontal["HP-CEILING-3000"]);
             Assert.Equal(3.7, horizontal["HP-CD-3000"], 6);
             Assert.Equal(4, Rows(k, 2)["FASTENING-CD"]);
+            // Each profile has four fastening levels: a U-032 fastening at each, fixed to the wall
+            // with one dowel, washer and pan-head screw.
+            Assert.Equal(12, Rows(k, 2)["FASTENING-U-032"]);
+            var fasteners = Rows(k, 3);
+            Assert.Equal(new[] { 12.0, 12, 12 }, new[] { "GYPSUM-DOWEL", "WASHER-5", "SCREW-PAN-HEAD" }.Select(n => fasteners[n]));
             // A 2000 trim takes 2 + floor(1800 / 500) screws, on the floor and on the ceiling.
             Assert.Equal(10, Rows(k, 3)["SCREW-CALC-SUL-FL"]);
             // All panels are 501, so the whole edge tape is W1000.
@@ -223,6 +232,37 @@ namespace EvroNo.Tests
             Assert.Equal("EN-022", screws["Article"]);
             Assert.Equal(1L, Convert.ToInt64(screws["PackValue"]));
             Assert.Equal("Упак. блок 100 шт. / упак.", screws["PackUnits"]);
+
+            // Beside the four profiles fixed to the wall (16 of each), a sharp corner's two
+            // profiles are fixed through the profile, a washer at each level, and its four L
+            // fastenings take two dowels and pan-head screws each.
+            fasteners = Rows(Build(Poly(0, 0, 2000, 0, 2000, 2000), nodeTypes: "1-s"), 3);
+            Assert.Equal(new[] { 16 + 8.0, 16 + 8, 16 + 8 }, new[] { "GYPSUM-DOWEL", "WASHER-5", "SCREW-PAN-HEAD" }.Select(n => fasteners[n]));
+            // Each U-bend's U-104 profile takes two of each at each of its four levels (16); two of
+            // the six U-032 profiles are fixed to the wall (8).
+            var uBends = Build(Poly(0, 0, 242, 0, 242, 2000, 0, 2000, 0, 0));
+            Assert.Equal(8, Rows(uBends, 2)["FASTENING-U-104"]);
+            fasteners = Rows(uBends, 3);
+            Assert.Equal(new[] { 16 + 8.0, 16 + 8, 16 + 8 }, new[] { "GYPSUM-DOWEL", "WASHER-5", "SCREW-PAN-HEAD" }.Select(n => fasteners[n]));
+        }
+
+        [Fact]
+        public void PanelTableKeepsItsColumnsUnderACommaDecimalCulture()
+        {
+            var k = Build(new LineCurve(new Point3d(0, 0, 0), new Point3d(2000, 0, 0)));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            string csv;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+                csv = Utils.CreateCSV(k.Panels);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            var lines = csv.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(',')).ToArray();
+            Assert.Equal(4, lines.Length);
+            Assert.All(lines, l => Assert.Equal(lines[0].Length, l.Length));
+            Assert.Equal("2000.0", lines[1][Array.IndexOf(lines[0], "Width")]);
+            Assert.Equal("16.6", lines[1][Array.IndexOf(lines[0], "Thickness")]);
         }
     }
 }

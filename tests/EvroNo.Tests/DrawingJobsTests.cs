@@ -180,6 +180,20 @@ namespace EvroNo.Tests
         }
 
         [Fact]
+        public void ConstructFloorPlaneLeavesOutAnOutlineThatCannotBeOffset()
+        {
+            // A corner radius of 10 under panels 16.6 thick: the corner's outline cannot be offset
+            // inwards, so only the two straight panels get an outline and a hatch.
+            var corner = new Kernel();
+            corner.Build(corner.AddRedLine(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(2000, 0, 0), new Point3d(2000, 2000, 0) }),
+                "{\"Height\":2800,\"vSizes\":[891,1220,594],\"Seam\":10,\"Plinth\":45,\"Cornice\":30,\"Thickness\":16.6,\"RCornerParam\":{\"Radius\":10,\"Tail\":19}}"));
+            var plan = Solve(new ConstructFloorPlaneComponent(), corner.Panels.Select(p => (object)new PanelGoo(p)).ToArray(), new object[] { false });
+            Assert.Empty(plan.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(2, plan.Curves.Count);
+            Assert.Equal(2, plan.Hatches.Count);
+        }
+
+        [Fact]
         public void DeconstructElevationGivesCellsAxesProfilesFloorAndCeiling()
         {
             var none = Solve(new DeconstructUnrollGrid());

@@ -95,7 +95,10 @@ namespace EvroNo.Tests
             var k = new Kernel();
             var closed = k.AddRedLine(Closed(), Props());
             var open = k.AddRedLine(Open(), Props());
-            Solve(new SetVSizesComponent(), new object[] { closed.ToString(), open.ToString() }, new object[] { "1000", "1200", "600" }, true);
+            // A curve without properties is no red line: it is passed over and the rest still change.
+            var bare = k.AddRedLine(Open());
+            Solve(new SetVSizesComponent(), new object[] { closed.ToString(), bare.ToString(), open.ToString() }, new object[] { "1000", "1200", "600" }, true);
+            Assert.Null(k.Doc.Objects.FindId(bare).Attributes.GetUserString("Properties"));
             foreach (var id in new[] { closed, open })
             {
                 var p = Read(id);
