@@ -126,9 +126,9 @@ namespace EvroNo.GH
                             for (int i3 = 0; i3 < el_Model2DF.Count; i3++)
                             {
                                 var item = el_Model2DF[i3];
-                                // The curves are transformed in place inside the element's own
-                                // list, so running the solve again over the same elevation objects
-                                // shifts them once more.
+                                // The curves are transformed in place inside the list that
+                                // Model2DF builds anew on each read, so the elevation's profiles
+                                // are not moved and a new solve starts from the same curves.
                                 item.Transform(transform);
                                 el_Model2DF[i3] = item;
                             }

@@ -265,7 +265,8 @@ namespace EvroNo.GH
 
         /// <summary>
         /// Reads the comma-separated ids from "RedLineGuids" and keeps those found in the active
-        /// document; returns an empty list if the key is absent or empty.
+        /// document, skipping empty or unparsable entries; returns an empty list if the key is
+        /// absent or empty.
         /// </summary>
         private List<System.Guid> GetDUT()
         {
@@ -279,7 +280,8 @@ namespace EvroNo.GH
                 foreach (var item in list)
                 {
                     // Проверяем есть ли такие объекты в рабочем окружении
-                    var dutGuid = new Guid(item);
+                    if (!Guid.TryParse(item, out var dutGuid))
+                        continue;
                     var dut = RhinoDoc.ActiveDoc.Objects.FindId(dutGuid);
                     if (dut != null)
                         guid.Add(dutGuid);

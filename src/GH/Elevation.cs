@@ -36,15 +36,15 @@ namespace EvroNo.GH
         public bool IsValid { get; set; }
 
         /// <summary>
-        /// Shallow copy: new lists, but the same item objects, and each profile list inside
-        /// SSElements is shared with the source.
+        /// Shallow copy: new lists (a null list stays null), but the same item objects, and each
+        /// profile list inside SSElements is shared with the source.
         /// </summary>
         public Elevation Duplicate()
         {
-            var axis = new List<UnrollAxis>(Axis);
-            var cells = new List<UnrollGridCell>(Cells);
-            var ssElements = new List<KeyValuePair<string, List<VerticalProfile>>>(SSElements);
-            var dims = new List<Interval>(XDimentions);
+            var axis = Axis == null ? null : new List<UnrollAxis>(Axis);
+            var cells = Cells == null ? null : new List<UnrollGridCell>(Cells);
+            var ssElements = SSElements == null ? null : new List<KeyValuePair<string, List<VerticalProfile>>>(SSElements);
+            var dims = XDimentions == null ? null : new List<Interval>(XDimentions);
             // IsValid is not carried over to the copy.
             var elevation = new Elevation(axis, cells, ssElements, dims, this.Length, this.Height);
             return elevation;

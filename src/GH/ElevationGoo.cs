@@ -108,7 +108,7 @@ namespace EvroNo.GH
 
                 // Empty cells give an empty box even when Length and Height are set, so nothing
                 // gets zoomed or clipped.
-                if (Value.Cells.Count == 0)
+                if (Value.Cells == null || Value.Cells.Count == 0)
                 {
                     return BoundingBox.Empty;
                 }
@@ -125,7 +125,7 @@ namespace EvroNo.GH
                 return BoundingBox.Empty;
             }
 
-            if (Value.Cells.Count == 0)
+            if (Value.Cells == null || Value.Cells.Count == 0)
             {
                 return BoundingBox.Empty;
             }
@@ -157,7 +157,7 @@ namespace EvroNo.GH
                 {
                     target = default;
                 }
-                else if (Value.Cells.Count==0)
+                else if (Value.Cells == null || Value.Cells.Count==0)
                 {
                     target = default;
                 }
@@ -215,7 +215,7 @@ namespace EvroNo.GH
         public void DrawViewportWires(GH_PreviewWireArgs args)
         {
             if (Value == null) { return; }
-            if (Value.Cells.Count > 0)
+            if (Value.Cells != null && Value.Cells.Count > 0)
             {
                 foreach (UnrollGridCell panel in Value.Cells)
                 {

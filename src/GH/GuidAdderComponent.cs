@@ -128,12 +128,11 @@ namespace EvroNo.GH
                 }
                 else
                 {
-                    // On curves that already have properties, only the deserialized copy is
-                    // changed; the serialized result is neither kept nor written back, so the
-                    // stored JSON stays as it was.
+                    // On curves that already have properties, only the height is replaced and
+                    // the properties are written back.
                     PolyProps polyProps = JsonConvert.DeserializeObject<PolyProps>(jsonString);
                     polyProps.Height = height;
-                    JsonConvert.SerializeObject(polyProps);
+                    obj.Attributes.SetUserString("Properties", JsonConvert.SerializeObject(polyProps));
                 }
             }
             string returnedValue = String.Join(",", listOfGuids);

@@ -112,7 +112,7 @@ namespace EvroNo.GH.Utilities
             UserCredential credential;
             using (FileStream stream = new FileStream(CredPath, FileMode.Open, FileAccess.Read))
             {
-               credential = await GoogleWebAuthorizationBroker.AuthorizeAsync(GoogleClientSecrets.FromStream(stream).Secrets, scopes, "user", CancellationToken.None, new FileDataStore(token, true));
+               credential = await GoogleWebAuthorizationBroker.AuthorizeAsync(GoogleClientSecrets.FromStream(stream).Secrets, scopes, "user", CancellationToken.None, new FileDataStore(token, true)).ConfigureAwait(false);
             }
 
                 SheetsService service = new SheetsService(new BaseClientService.Initializer()

@@ -407,8 +407,10 @@ namespace EvroNo.GH
         /// <param name="args">Аргументы предварительного просмотра.</param>
         public void DrawViewportMeshes(GH_PreviewMeshArgs args)
         {
+            // As in DrawViewportWires, a panel without a mesh draws nothing.
+            if (this.Value?.Mesh == null)
+                return;
             var displayMaterial = new Rhino.Display.DisplayMaterial(System.Drawing.Color.White);
-            // Value and Mesh are used without the null checks made in DrawViewportWires.
             args.Pipeline.DrawMeshShaded(this.Value.Mesh, displayMaterial);
         }
 

@@ -246,9 +246,9 @@ namespace EvroNo.GH
                 var propsSerial = rO.Attributes.GetUserString("Properties");
                 if (propsSerial == null)
                 {
-                    // An outline without "Properties" ends the whole rebuild, leaving height,
-                    // seam, ids and sizes from the previous pass in place.
-                    return;
+                    // An outline without "Properties" adds no height, seam or sizes; the other
+                    // outlines are still read.
+                    continue;
                 }
 
                 var props = JsonConvert.DeserializeObject<PolyProps>(propsSerial);

@@ -46,8 +46,9 @@ namespace EvroNo.GH
             int row = position.Row;
 
             var obj = doc.Objects.FindId(guid);
-            // The outline id comes from the panel; the object and its "Properties" string are used
-            // as found.
+            // The outline id comes from the panel; a deleted outline or one without a "Properties"
+            // string is left as it is.
+            if (obj == null || obj.Attributes.GetUserString("Properties") == null) { return; }
             var polyProps = JsonConvert.DeserializeObject<PolyProps>(obj.Attributes.GetUserString("Properties"));
 
             var segments = polyProps.Segments;

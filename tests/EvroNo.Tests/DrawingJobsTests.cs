@@ -212,6 +212,25 @@ namespace EvroNo.Tests
         }
 
         [Fact]
+        public void ElevationParameterTakesAnEmptyElevation()
+        {
+            // A fresh goo holds an Elevation without lists: it copies, has no bounds, casts to no
+            // count and previews nothing.
+            var goo = new ElevationGoo();
+            Assert.Null(((ElevationGoo)goo.Duplicate()).Value.Cells);
+            Assert.False(goo.GetBoundingBox(Transform.Identity).IsValid);
+            Assert.True(goo.CastTo(out GH_Number count));
+            Assert.Null(count);
+
+            var param = new ElevationParameter();
+            param.AddVolatileData(new GH_Path(0), 0, goo);
+            Assert.False(param.ClippingBox.IsValid);
+            var pipeline = new DisplayPipeline();
+            param.DrawViewportWires(new GH_PreviewArgs(pipeline));
+            Assert.Empty(pipeline.Drawn);
+        }
+
+        [Fact]
         public void ElevationPreviewDrawsCellsWithIdsAndWidths()
         {
             var none = Solve(new ElevationPreviewComponent());

@@ -70,7 +70,8 @@ namespace EvroNo.Tests
             Solve(new GuidAdderComponent(), true);
 
             Assert.Equal($"{closed},{open}", k.Doc.Strings.GetValue("RedLineGuids"));
-            Assert.Equal(3000, Read(closed).Height);
+            // A curve that has properties keeps them, with the adder's height 2800 written in.
+            Assert.Equal(2800, Read(closed).Height);
             var added = Read(open, out var line);
             Assert.Equal(new[] { 2800, 10, 45, 30, 16.6 }, new[] { added.Height, added.Seam, added.Plinth, added.Cornice, added.Thickness });
             Assert.Equal(new double[] { 891, 1220, 594 }, added.vSizes);

@@ -62,6 +62,11 @@ namespace EvroNo.Tests
             k.Doc.Strings.SetString("RedLineGuids", "");
             Idle();
             Assert.Empty(Out(c));
+
+            // A list saved with a trailing comma.
+            k.Doc.Strings.SetString("RedLineGuids", a + ",");
+            Idle();
+            Assert.Equal(new[] { a.ToString() }, Out(c));
             SetInput(c, 0, false);
         }
 

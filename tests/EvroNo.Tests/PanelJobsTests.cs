@@ -77,6 +77,14 @@ namespace EvroNo.Tests
                 Assert.Single(pipeline.Drawn, r => r.Kind == "Points");
                 Assert.Single(pipeline.Drawn, r => r.Kind == "MeshShaded");
             }
+
+            // An empty panel has no mesh, and its preview draws nothing.
+            var empty = new PanelParameter();
+            empty.AddVolatileData(new GH_Path(0), 0, new PanelGoo());
+            var blank = new DisplayPipeline();
+            empty.DrawViewportWires(new GH_PreviewArgs(blank));
+            empty.DrawViewportMeshes(new GH_PreviewArgs(blank));
+            Assert.Empty(blank.Drawn);
         }
 
         [Fact]
