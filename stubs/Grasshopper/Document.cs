@@ -28,7 +28,7 @@ namespace Grasshopper.Kernel
         public bool RemoveObject(IGH_DocumentObject obj, bool update)
         {
             if (!m_objects.Remove(obj)) return false;
-            if (obj is GH_DocumentObject d) d.m_document = null;
+            if (obj is GH_DocumentObject d) { d.m_document = null; d.RemovedFromDocument(this); }
             return true;
         }
 

@@ -77,6 +77,8 @@ namespace Grasshopper.Kernel
         public Bitmap Icon_24x24 => Icon;
 
         public virtual GH_Document OnPingDocument() => m_document ?? m_owner?.OnPingDocument();
+        // Called by GH_Document.RemoveObject once the object is out of the document.
+        public virtual void RemovedFromDocument(GH_Document document) { }
         // Expiring a param expires its component; recompute schedules a solution of the document
         // for the next time the host goes idle (RhinoApp.Idle).
         public virtual void ExpireSolution(bool recompute)

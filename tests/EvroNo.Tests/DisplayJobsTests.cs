@@ -6,6 +6,7 @@ using EvroNo.GH.Utilities;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
+using Newtonsoft.Json;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
@@ -113,6 +114,11 @@ namespace EvroNo.Tests
             Assert.Equal(k.Panels.Select(p => p.ID + "\n(" + p.Material.Name + ")"), drawn["3dText"].Select(d => d.Text));
             Assert.Equal(k.Panels.Sum(p => Utils.GetUnweldedEdges(p.Mesh).Count), drawn["Line"].Count());
             Assert.Equal(k.Panels.Sum(p => p.GetAllHoles().Count), drawn["Circle"].Count());
+            // the viewport is told the panels' extent
+            var box = BoundingBox.Empty;
+            foreach (var p in k.Panels) box.Union(p.Mesh.GetBoundingBox(false));
+            Assert.True(box.IsValid);
+            Assert.Equal(box.ToString(), c.ClippingBox.ToString());
         }
 
         [Fact]
@@ -137,6 +143,12 @@ namespace EvroNo.Tests
                     Assert.Equal(new[] { "#BA5156", "#E5CB7C" }.Select(h => ColorTranslator.FromHtml(h).ToArgb()),
                         new[] { 0, 1 }.Select(t => texts.First(x => x.Text == (string)tables[t].Rows[0]["Name"]).Color.ToArgb()));
             }
+
+            // nine unnamed tables: the eight colours start again with the ninth
+            var nine = Enumerable.Range(0, 9).Select(t => tables[t % tables.Count]).ToList();
+            var all = new DisplayPipeline();
+            Place(new TextOnViewportComponent(), JsonConvert.SerializeObject(nine), null, null, false).DrawViewportWires(new GH_PreviewArgs(all));
+            Assert.Equal(ColorTranslator.FromHtml("#BA5156").ToArgb(), all.Drawn.Last(x => x.Text == (string)nine[8].Rows[0]["Name"]).Color.ToArgb());
         }
     }
 }

@@ -228,6 +228,12 @@ namespace EvroNo.Tests
             Assert.Equal(cells.Select(c => "LinearDimension " + c.Length.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)), pipeline.Drawn.Where(r => r.Kind == "Annotation").Select(r => r.Text));
             Assert.Equal("LinearDimension 2000", pipeline.Drawn.First(r => r.Kind == "Annotation").Text);
             Assert.Empty(preview.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+
+            // A selected entry may be the panel id alone, without a prefix.
+            var selected = Solve(new ElevationPreviewComponent(), elevations, new object[] { "Panel " + cells[0].ID, cells[1].ID });
+            var withSelected = new DisplayPipeline();
+            selected.DrawViewportWires(new GH_PreviewArgs(withSelected));
+            Assert.Equal(cells.Select(c => c.ID), withSelected.Drawn.Where(r => r.Kind == "3dText").Select(r => r.Text));
         }
     }
 }

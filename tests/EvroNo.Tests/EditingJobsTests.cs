@@ -156,6 +156,13 @@ namespace EvroNo.Tests
             Answers(closed, "");
             Solve(new SetSegmentTypeComponent(), 1, true);            // 1: Panels, whole curve
             Assert.Empty(Read(closed).Segments);
+
+            // A curve not added to the configurator is passed over; the red line picked with it is typed.
+            var bare = k.AddRedLine(Open());
+            Answers($"{bare}#0", $"{closed}#1", "");
+            Solve(new SetSegmentTypeComponent(), 2, true);            // 2: Door
+            Assert.Equal("door", Read(closed).Segments[1].Type);
+            Assert.Null(k.Doc.Objects.FindId(bare).Attributes.GetUserString("Properties"));
         }
 
         [Fact]
@@ -174,6 +181,13 @@ namespace EvroNo.Tests
             Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(2000, 0, 0), new Point3d(2000, 1500, 0) }, line.ToArray());
             Assert.Equal("s", p2.Nodes.Single(n => n.Key == 1).Value.Type);
             Assert.Equal("door", p2.Segments.Single(s => s.Key == 1).Value.Type);
+
+            // On a closed line node 0 is a corner like any other, and vertex 3 is straight.
+            var closed = k.AddRedLine(Closed(), Props());
+            Answers(closed, "0,0,0", "1500,2000,0");
+            Solve(new DeleteNodeComponent(), true);
+            Read(closed, out line);
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(3000, 0, 0), new Point3d(3000, 2000, 0), new Point3d(0, 2000, 0), new Point3d(0, 0, 0) }, line.ToArray());
         }
 
         [Fact]

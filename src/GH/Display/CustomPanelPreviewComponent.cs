@@ -96,8 +96,7 @@ namespace EvroNo.GH.Display
 
                     GH_Material ghMat = new GH_Material(matBase);
 
-                    // The box is accumulated but the base class bounding box is not overridden
-                    // here.
+                    // The box is accumulated here and reported as the clipping box.
                     _boundingBox.Union(panel.Mesh.GetBoundingBox(false));
                     _previewItems.Add(new GH_CustomPreviewItem()
                     {
@@ -127,6 +126,8 @@ namespace EvroNo.GH.Display
         protected override void AfterSolveInstance()
         {
         }
+
+        public override BoundingBox ClippingBox => _boundingBox;
 
         public override void AppendRenderGeometry(GH_RenderArgs args)
         {

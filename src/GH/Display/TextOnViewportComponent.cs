@@ -132,10 +132,9 @@ namespace EvroNo.GH.Display
                 }
                 else
                 {
-                    // Only eight colours are listed, so the ninth unnamed table throws out of
-                    // range.
+                    // Eight colours are listed; from the ninth unnamed table on they repeat.
                     List<string> colors = new List<string> { "#BA5156", "#E5CB7C", "#7693c3", "#26B699", "#9C855F", "#39747b", "#9dbe86", "#8a81a3" };
-                    tableColor = ColorTranslator.FromHtml(colors[t]);
+                    tableColor = ColorTranslator.FromHtml(colors[t % colors.Count]);
                 }
 
                 //кол-во строк в таблице

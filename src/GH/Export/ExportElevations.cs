@@ -401,8 +401,9 @@ namespace EvroNo.GH.Export
 
                 // Сохранение модифицированного файла
                 file3dmPath2 = await file3dmPath;
-                // The model is written in 3dm format version 7.
-                file.Write(file3dmPath2, 7);
+                // The model is written in 3dm format version 7; with no path or a failed write
+                // nothing is opened.
+                if (string.IsNullOrEmpty(file3dmPath2) || !file.Write(file3dmPath2, 7)) return false;
 
                 file.Dispose();
             }
@@ -652,13 +653,13 @@ namespace EvroNo.GH.Export
 
         /// <summary>
         /// This walks backwards so that inserts do not shift the indices still to be visited. [a,
-        /// b, c] becomes [a, 10, b, 10, c].
+        /// b, c] becomes [a, v, b, v, c].
         /// </summary>
         public static void InsertGaps(List<double> allSegmSizes, double v)
         {
             for (int t = allSegmSizes.Count - 1;  t > 0; t--) 
             {
-                allSegmSizes.Insert(t, 10);
+                allSegmSizes.Insert(t, v);
             }
         }
         /// <summary>

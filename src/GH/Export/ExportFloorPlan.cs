@@ -213,8 +213,8 @@ namespace EvroNo.GH.Export
                 }
 
                 string filePath = await location;
-                // Written as a version 7 file.
-                file3dm.Write(filePath, 7);
+                // Written as a version 7 file; with no path or a failed write nothing is opened.
+                if (string.IsNullOrEmpty(filePath) || !file3dm.Write(filePath, 7)) return false;
                 file3dm.Dispose();
 
                 Utils.OpenFileAsync(filePath);

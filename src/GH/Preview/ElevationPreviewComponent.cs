@@ -59,17 +59,18 @@ namespace EvroNo.GH.Preview
       DA.GetData(2, ref bake);
     }
     /// <summary>
-    /// The union of elevation boxes leaves out the Y offsets applied when drawing, so shifted
-    /// elevations can fall outside the box.
+    /// The union of elevation boxes, each shifted along Y as it is drawn.
     /// </summary>
     public override BoundingBox ClippingBox
     {
       get
       {
         var bbox = BoundingBox.Unset;
+        double offsetY = 0;
         foreach (var elevation in Elevations)
         {
-          bbox.Union(elevation.GetBoundingBox());
+          bbox.Union(elevation.GetBoundingBox(Transform.Translation(Vector3d.YAxis * offsetY)));
+          offsetY += elevation.Height + 500;
         }
         return bbox;
       }
@@ -77,9 +78,8 @@ namespace EvroNo.GH.Preview
     public override void DrawViewportWires(IGH_PreviewArgs args)
     {
       double offsetX = 0;
-      // Selected entries are expected as "prefix id"; an entry without a space throws
-      // IndexOutOfRange during drawing.
-      var selectedIds = SelectedPanels.Select(i => i.Split(' ')[1]).ToList();
+      // Selected entries are expected as "prefix id"; an entry without a space is the id itself.
+      var selectedIds = SelectedPanels.Select(i => i.Contains(' ') ? i.Split(' ')[1] : i).ToList();
       for (int i = 0; i < Elevations.Count; i++)
       {
         var elevation = Elevations[i];

@@ -51,7 +51,9 @@ namespace EvroNo.GH.Utilities
             bool run = false;
             if (!DA.GetData(0, ref run)) { return; }
             if (!run) { return; }
+            OsnapModes userModes = ModelAidSettings.OsnapModes;
             DeleteKnot(RhinoDoc.ActiveDoc);
+            ModelAidSettings.OsnapModes = userModes;
         }
         /// <summary>
         /// Interactive: the user first picks a curve, then clicks a node on it; the loop repeats
@@ -62,7 +64,7 @@ namespace EvroNo.GH.Utilities
             const OsnapModes enabledModes
               = OsnapModes.End | OsnapModes.Near | OsnapModes.Point;
 
-            // This overwrites the user's global object snap modes and does not restore them
+            // This overwrites the user's global object snap modes; SolveInstance restores them
             // afterwards.
             ModelAidSettings.OsnapModes = enabledModes;
 
@@ -103,6 +105,11 @@ namespace EvroNo.GH.Utilities
             string _props3_str = ro.Attributes.GetUserString("Properties");
             // The object must carry a "Properties" user string holding PolyProps JSON; node and
             // segment keys are vertex indices.
+            if (string.IsNullOrEmpty(_props3_str))
+            {
+                RhinoApp.WriteLine("Сначала добавьте контур в Конфигуратор!");
+                return Result.Failure;
+            }
             PolyProps props3 = JsonConvert.DeserializeObject<PolyProps>(_props3_str);
 
             Dictionary<int, PPNode> nodes = props3.Nodes;
@@ -162,8 +169,8 @@ namespace EvroNo.GH.Utilities
                     // A node counts as straight when its interior angle is within 0.01 rad of pi,
                     // for example 3.13 to 3.15; nodes at real corners are refused.
                     bool blnAngleCheck = angles[nodeIndex] < Math.PI + 0.01 && angles[nodeIndex] > Math.PI - 0.01;
-                    // Node 0 is always allowed, whatever its angle.
-                    blnAngleCheck = blnAngleCheck || nodeIndex == 0;
+                    // Node 0 of an open polyline is always allowed, whatever its angle.
+                    blnAngleCheck = blnAngleCheck || (nodeIndex == 0 && !blnClosed);
 
                     if (blnAngleCheck)
                     {
@@ -243,19 +250,20 @@ namespace EvroNo.GH.Utilities
         }
         /// <summary>
         /// Returns the angle at each vertex between the vectors to its previous and next points,
-        /// wrapping around at both ends. The result is in the range 0 to pi, so left and right
-        /// turns cannot be told apart.
+        /// wrapping around at both ends (past the repeated end point of a closed polyline). The
+        /// result is in the range 0 to pi, so left and right turns cannot be told apart.
         /// </summary>
         static List<double> GetNodeAngles(Polyline polyline)
         {
             List<Point3d> points = polyline.ToList();
             List<double> angles = new List<double>();
+            int count = polyline.IsClosed ? points.Count - 1 : points.Count;
             for (int i = 0; i < points.Count; i++)
             {
                 int prv = i;
                 Point3d _O = points[i];
-                Point3d _X = points[(points.Count + prv - 1) % points.Count];
-                Point3d _Y = points[(prv + 1) % points.Count];
+                Point3d _X = points[(count + prv - 1) % count];
+                Point3d _Y = points[(prv + 1) % count];
                 double angle = Vector3d.VectorAngle(_X - _O, _Y - _O);
                 angles.Add(angle);
             }

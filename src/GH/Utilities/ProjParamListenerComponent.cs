@@ -105,6 +105,14 @@ namespace EvroNo.GH.Utilities
             DA.SetData(0, ParamVal);
         }
         /// <summary>
+        /// A deleted component stops listening.
+        /// </summary>
+        public override void RemovedFromDocument(GH_Document document)
+        {
+            UnhookRhinoEvents();
+            base.RemovedFromDocument(document);
+        }
+        /// <summary>
         /// The null checks keep each handler from being subscribed more than once across repeated
         /// solves.
         /// </summary>

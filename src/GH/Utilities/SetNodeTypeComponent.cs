@@ -37,7 +37,9 @@ namespace EvroNo.GH.Utilities
       bool run = false;
       if (!DA.GetData<bool>(0, ref run)) return;
       if (!run) return;
+      OsnapModes userModes = Rhino.ApplicationSettings.ModelAidSettings.OsnapModes;
       InsertKnot(Rhino.RhinoDoc.ActiveDoc);
+      Rhino.ApplicationSettings.ModelAidSettings.OsnapModes = userModes;
     }
 
     /// <summary>

@@ -66,7 +66,14 @@ namespace EvroNo.GH.Utilities
       foreach (var seg in segs)
       {
         var selectedSeg = RhinoDoc.ActiveDoc.Objects.FindId(seg.Key);
-        var pProps = JsonConvert.DeserializeObject<PolyProps>(selectedSeg.Attributes.GetUserString("Properties"));
+        var sProps = selectedSeg.Attributes.GetUserString("Properties");
+        // A curve without a "Properties" user string has not been added to the configurator.
+        if (string.IsNullOrEmpty(sProps))
+        {
+          RhinoApp.WriteLine("Сначала добавьте контур в Конфигуратор!");
+          continue;
+        }
+        var pProps = JsonConvert.DeserializeObject<PolyProps>(sProps);
         var segments = pProps.Segments;
         if (!(selectedSeg.Geometry is Curve))
         {
@@ -81,7 +88,7 @@ namespace EvroNo.GH.Utilities
           if (s == -1)
           {
             if (segType != SegmentType.Panels)
-              break;
+              continue;
             var keys = new List<int>(segments.Keys);
             foreach (var kId in keys)
             {
