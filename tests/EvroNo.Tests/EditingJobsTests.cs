@@ -114,6 +114,10 @@ namespace EvroNo.Tests
             Solve(new SetRedLinePropertiesComponent(), new object[] { closed.ToString(), open.ToString() }, "Plinth", "100", true);
             Assert.All(new[] { closed, open }, id => Assert.Equal(100, Read(id).Plinth));
             Assert.Equal(2800, Read(open).Height);
+
+            // a value that is not a number leaves the property as it was
+            Solve(new SetRedLinePropertiesComponent(), new object[] { closed.ToString() }, "Plinth", "abc", true);
+            Assert.Equal(100, Read(closed).Plinth);
         }
 
         [Fact]

@@ -90,9 +90,10 @@ namespace EvroNo.Grasshopper.Utilities
             var pl = doc.Objects.FindId(plGuid);
             if (pl == null) return Result.Failure;
 
-            // Requires a "Properties" JSON user string on the object; nodesDict and segmentsDict
-            // are keyed by vertex and segment index.
+            // Requires a "Properties" JSON user string on the object, else the command ends with
+            // Failure; nodesDict and segmentsDict are keyed by vertex and segment index.
             string properties = pl.Attributes.GetUserString("Properties");
+            if (properties == null) return Result.Failure;
             PolyProps polyProps = JsonConvert.DeserializeObject<PolyProps>(properties);
             var nodesDict = polyProps.Nodes;
             var segmentsDict = polyProps.Segments;
@@ -145,8 +146,9 @@ namespace EvroNo.Grasshopper.Utilities
                     // Only a node whose interior angle is within 0.01 rad of π is removable,
                     // meaning it lies on a straight run; e.g. 3.14 qualifies, π/2 does not.
                     bool angleCond = angles[nodeIndex] < Math.PI + 0.01 && angles[nodeIndex] > Math.PI - 0.01;
-                    // Node 0 can always be removed, whatever its angle.
-                    bool firstPointCond = nodeIndex == 0;
+                    // Node 0 of an open polyline is its start and can always be removed; on a
+                    // closed contour its angle decides as for any other node.
+                    bool firstPointCond = nodeIndex == 0 && !polyIsClosed;
 
                     if (angleCond || firstPointCond)
                     {
@@ -229,20 +231,22 @@ namespace EvroNo.Grasshopper.Utilities
 
         /// <summary>
         /// Returns, per vertex, the angle between the vectors to its previous and next vertices,
-        /// wrapping around at both ends; results lie in 0..π radians.
+        /// wrapping around at both ends (past the repeated last point of a closed polyline);
+        /// results lie in 0..π radians.
         /// </summary>
         private static List<double> GetNodeAngles(Polyline polyline)
         {
             List<Point3d> points = polyline.ToList();
             List<double> angles = new List<double>();
+            int count = polyline.IsClosed ? points.Count - 1 : points.Count;
 
             for (int i = 0; i < points.Count; i++)
             {
                 int currentIndex = i;
                 Point3d currentPoint = points[i];
                 // Adding Count before the modulo keeps the index non-negative at i = 0.
-                Point3d previousPoint = points[(points.Count + currentIndex - 1) % points.Count];
-                Point3d nextPoint = points[(currentIndex + 1) % points.Count];
+                Point3d previousPoint = points[(count + currentIndex - 1) % count];
+                Point3d nextPoint = points[(currentIndex + 1) % count];
 
                 double angle = Vector3d.VectorAngle(previousPoint - currentPoint, nextPoint - currentPoint); // радианы
                 angles.Add(angle);

@@ -66,8 +66,9 @@ namespace EvroNo.Grasshopper.Utilities
             var id = Utils.ParseUrl(url);
 
             // Blocks the UI thread until authorization and the request finish; the first run can
-            // open a browser for consent.
-            var json = ImportSubSys(id).GetAwaiter().GetResult();
+            // open a browser for consent. The work runs on a pool thread, so its continuations
+            // never wait for the blocked UI thread.
+            var json = Task.Run(() => ImportSubSys(id)).GetAwaiter().GetResult();
 
             DA.SetData(0, json);
         }

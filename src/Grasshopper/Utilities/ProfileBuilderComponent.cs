@@ -160,15 +160,15 @@ namespace EvroNo.GH.Utilities
                     
 
 
-                // A length too short for one solid part ends the whole solve, not just this item,
-                // so no outputs are set.
+                // A length too short for one gap part between the bottom and the top ends the whole
+                // solve, not just this item, so no outputs are set.
                 if (resultingProfileHeight <= 0) return;
 
                 // Example: length 1000, offset 88, top 32, solid 32, gap 32 gives a height of 848
                 // and floor(848 / 64) = 13 pairs.
                 int countWholes = (int)Math.Floor(resultingProfileHeight / (girderVerticalSize + girderGapSize));
 
-                // The layout is offset, then solid/gap pairs, then a closing solid, then the
+                // The layout is offset, then gap/solid pairs, then a closing gap, then the
                 // remainder. Its sum always equals the required length. In the example the
                 // remainder is 1000 - 88 - 832 - 32 = 48, across 29 parts.
                 var allParts = new List<double>() { offset };

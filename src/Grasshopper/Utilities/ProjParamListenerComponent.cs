@@ -92,10 +92,14 @@ namespace EvroNo.Grasshopper.Utilities
             // ToDictionary throws on duplicate keys in DefValues.
             DefParams = deserPars.ToDictionary(x => x.Key, x => x.Value);
 
-            // Turning On to false does not unhook the events; hooking is one-way here.
+            // Turning On to false unhooks the events again.
             if (inputOn)
             {
                 HookRhinoEvents();
+            }
+            else
+            {
+                UnhookRhinoEvents();
             }
 
             DA.SetData(0, ParamVal);
@@ -108,6 +112,15 @@ namespace EvroNo.Grasshopper.Utilities
                 Rhino.RhinoDoc.EndOpenDocument += m_end_open_document = new EventHandler<Rhino.DocumentOpenEventArgs>(OnOpenDocument);
             if (m_us_changed_document == null)
                 Rhino.RhinoDoc.UserStringChanged += m_us_changed_document = new EventHandler<Rhino.RhinoDoc.UserStringChangedArgs>(UserStringChanged);
+        }
+
+        /// <summary>
+        /// A deleted component stops listening; a later solve with On true hooks the events again.
+        /// </summary>
+        public override void RemovedFromDocument(GH_Document document)
+        {
+            UnhookRhinoEvents();
+            base.RemovedFromDocument(document);
         }
 
         private void UnhookRhinoEvents()
@@ -196,8 +209,8 @@ namespace EvroNo.Grasshopper.Utilities
 
         public void AddDefParams()
         {
-            // Defaults always go to the "ProjectInfo" section, whatever the Section input holds.
-            string existParam = RhinoDoc.ActiveDoc.Strings.GetValue("ProjectInfo", this.ParamKey);
+            // The value is read from, and the default written to, the Section input's section.
+            string existParam = RhinoDoc.ActiveDoc.Strings.GetValue(this.Section, this.ParamKey);
 
             if (string.IsNullOrEmpty(existParam))
             {
@@ -205,7 +218,7 @@ namespace EvroNo.Grasshopper.Utilities
                 {
                     // Writing the default can raise UserStringChanged, which then updates ParamVal
                     // on a later idle.
-                    RhinoDoc.ActiveDoc.Strings.SetString("ProjectInfo", this.ParamKey, DefParams[this.ParamKey]);
+                    RhinoDoc.ActiveDoc.Strings.SetString(this.Section, this.ParamKey, DefParams[this.ParamKey]);
                 }
                 else
                 {

@@ -265,9 +265,11 @@ namespace EvroNo.Grasshopper.Utilities
                         redLine.Attributes.SetUserString("VSizes", valuesStr);
                     }
 
-                    // Values are parsed with the current culture, and a string with more than four
-                    // parts overflows V and throws.
-                    List<double> valuesD = valuesStr.Split(';').Select(x => double.Parse(x)).ToList();
+                    // Values are parsed with the current culture; a line whose sizes don't all
+                    // parse gives no sizes, and parts past the fourth are not used.
+                    if (!valuesStr.Split(';').All(x => double.TryParse(x, out _)))
+                        continue;
+                    List<double> valuesD = valuesStr.Split(';').Select(x => double.Parse(x)).Take(V.Count).ToList();
 
                     for (int i = 0; i < valuesD.Count; i++)
                     {

@@ -250,10 +250,9 @@ namespace EvroNo.Grasshopper.Utilities
                                 var pan_1 = new Dictionary<int, PPNode>();
                                 if (node != null)
                                 {
-                                    // The new node is keyed at index, and the loop below adds
-                                    // existing node index too, so a stored node at that key makes
-                                    // Add throw.
-                                    pan_1.Add(index, node);
+                                    // The new vertex follows vertex index, so its node is keyed
+                                    // index + 1; the loop below moves a stored node there up by one.
+                                    pan_1.Add(index + 1, node);
                                 }
 
                                 var pps_2 = new Dictionary<int, PPSegProp>();
@@ -290,7 +289,16 @@ namespace EvroNo.Grasshopper.Utilities
                                 doc.Objects.Replace(objref, nurbsCurve);
                                 RhinoObject obj = doc.Objects.FindId(id);
                                 Utils.SetObjectAttributeUserString(obj, "Properties", jsonPP);
-                                
+
+                                // Later picks in this session work on the new vertex list: the
+                                // shifted nodes and segments, the new vertex's parameter, and the
+                                // split segment's two domains.
+                                nodes = pan_1;
+                                segments = pps_2;
+                                ts.Insert(index + 1, insertionPointTs);
+                                domains[index] = new Interval(ts[index], ts[index + 1]);
+                                domains.Insert(index + 1, new Interval(ts[index + 1], ts[index + 2]));
+
                             }
                             else return Rhino.Commands.Result.Failure;
                         }

@@ -77,8 +77,12 @@ namespace EvroNo.GH.Utilities
 
             if (porpInfo.PropertyType == typeof(double))
             {
-                // The result of the parse is ignored, so unparseable text is written as 0.
-                double.TryParse(value, out double val);
+                // Text that is not a number is refused, and no curve is changed.
+                if (!double.TryParse(value, out double val))
+                {
+                    RhinoApp.WriteLine("Некорректное значение параметра! Назначение не произошло!");
+                    return;
+                }
 
                 foreach (var g in guids)
                 {
@@ -89,6 +93,8 @@ namespace EvroNo.GH.Utilities
                     if (redLine is not null)
                     {
                         var props = redLine.Attributes.GetUserString("Properties");
+                        if (props == null)
+                            continue;
                         var redLineProps = JsonConvert.DeserializeObject<PolyProps>(props);
 
                         porpInfo.SetValue(redLineProps, val);

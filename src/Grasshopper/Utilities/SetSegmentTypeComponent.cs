@@ -72,10 +72,14 @@ namespace EvroNo.Grasshopper.Utilities
             foreach(var ids in objs)
             {
                 var ro = RhinoDoc.ActiveDoc.Objects.FindId(ids.Key);
-                // FindId, GetUserString and deserialisation are not checked for null, so a curve
-                // that was never added to the configurator fails here.
+                // A curve that was never added to the configurator has no "Properties" and is
+                // skipped; FindId is not checked for null.
                 var json = ro.Attributes.GetUserString("Properties");
-                
+                if (json == null)
+                {
+                    RhinoApp.WriteLine("Сначала добавьте контур в Конфигуратор!");
+                    continue;
+                }
                 var panProps = JsonConvert.DeserializeObject<PolyProps>(json);
                 var pps = panProps.Segments;
                 if (!(ro.Geometry is Curve curve))

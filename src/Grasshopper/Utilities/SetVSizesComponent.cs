@@ -83,6 +83,8 @@ namespace EvroNo.Grasshopper.Utilities
                 if (redLine is not null)
                 {
                     var props = redLine.Attributes.GetUserString("Properties");
+                    if (string.IsNullOrEmpty(props))
+                        continue;
                     var redLineProps = JsonConvert.DeserializeObject<PolyProps>(props);
 
                     // The list is copied so that each curve serialises its own instance.

@@ -42,8 +42,9 @@ namespace EvroNo.Grasshopper.Utilities
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             bool run = false;
-            // Run is read but not tested, so the file is read whenever the input has data.
+            // The file is read only while Run is true.
             if (!DA.GetData(0, ref run)) return;
+            if (!run) return;
             
             Assembly pluginAssembly = typeof(UploadBlocksComponent).Assembly;
             AssemblyName pluginAssemblyName = pluginAssembly.GetName();
