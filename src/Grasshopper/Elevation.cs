@@ -23,6 +23,10 @@ namespace EvroNo.Grasshopper
         public bool IsValid { get; set; }
         public Elevation()
         {
+            this.Axis = new List<UnrollAxis>();
+            this.Cells = new List<UnrollGridCell>();
+            this.SSElements = new List<KeyValuePair<string, List<VerticalProfile>>>();
+            this.XDimentions = new List<Interval>();
         }
         public Elevation(List<UnrollAxis> axis, List<UnrollGridCell> cells, List<KeyValuePair<string, List<VerticalProfile>>> ssElementsDict, List<Interval> xDimList, double length, double height)
         {

@@ -110,6 +110,7 @@ namespace EvroNo.Grasshopper
                     properties.Height = heightDefault;
                     var propStr = JsonConvert.SerializeObject(properties);
                     rhinoObject.Attributes.SetUserString("Properties", propStr);
+                    rhinoObject.CommitChanges();
                 }
             }
 

@@ -168,7 +168,7 @@ namespace EvroNo.Grasshopper
                 else if ((object)this.Value.Surface == null)
                     target = default(Q);
                 else
-                    target = (Q)(object)this.Value.Surface.ToBrep().DuplicateNakedEdgeCurves(true, false)[0];
+                    target = (Q)(object)new GH_Curve(this.Value.Surface.ToBrep().DuplicateNakedEdgeCurves(true, false)[0]);
                 return true;
             }
             if (typeof(Q).IsAssignableFrom(typeof(GH_Number)))
@@ -279,11 +279,10 @@ namespace EvroNo.Grasshopper
             }
         }
 
-        /// <summary>
-        /// Unlike the wire preview this does not check Value or Mesh for null before drawing.
-        /// </summary>
         public void DrawViewportMeshes(GH_PreviewMeshArgs args)
         {
+            if (Value == null || (object)Value.Mesh == null) return;
+
             var color = System.Drawing.Color.White;
 
             var mat = new Rhino.Display.DisplayMaterial(color);

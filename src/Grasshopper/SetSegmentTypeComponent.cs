@@ -62,8 +62,8 @@ namespace EvroNo.Grasshopper
 
             // Установка фильтра выбора
             var storedSelectionFilter = SelectionFilterSettings.GetCurrentState();
-            // The global filter is narrowed to curves during the pick and must be restored on both
-            // the empty and the success path below.
+            // The global filter is narrowed to curves during the pick and is restored on the empty
+            // path and after processing, even when processing throws.
             SelectionFilterSettings.GlobalGeometryFilter = ObjectType.Curve;
 
             var res = GetManyObject($"Выберите сегменты для назначения типа {type}. Для выбора сегмента полилинии зажмите Ctrl+Shift.", true, ObjectType.Curve, out ObjRef[] rhObjects);
@@ -79,85 +79,90 @@ namespace EvroNo.Grasshopper
                 // Группируем выбранные ссылки на кривые по id
                 Dictionary<Guid, List<int>> objGroups = rhObjects.GroupBy(rO => rO.ObjectId).ToDictionary(g => g.Key, g => g.Select(i => i.GeometryComponentIndex.Index).ToList());
 
-                // Построчно обрабатываем выбор
-                foreach (KeyValuePair<Guid, List<int>> objGroup in objGroups)
+                try
                 {
-                    // Находим объект с данным id
-                    RhinoObject obj = RhinoDoc.ActiveDoc.Objects.FindId(objGroup.Key);
+                    // Построчно обрабатываем выбор
+                    foreach (KeyValuePair<Guid, List<int>> objGroup in objGroups)
+                    {
+                        // Находим объект с данным id
+                        RhinoObject obj = RhinoDoc.ActiveDoc.Objects.FindId(objGroup.Key);
                     
-                    // Читаем юзерстринг типов сегментов
-                    string segmentsTypes = obj.Attributes.GetUserString("SegmentsTypes");
+                        // Читаем юзерстринг типов сегментов
+                        string segmentsTypes = obj.Attributes.GetUserString("SegmentsTypes");
 
-                    // Парсим юзерстринг в словарь
-                    /*
-                     * 1-panel,2-panel,3-door,4-glass и т.д.
-                     * Если обрабатывается сегмент до того как для них были созданы типы - юзерстринг типов будет пуст, 
-                     * в этих случаях будет использован парсинг в словарь пустых строк
-                     */
-                    Dictionary<int, string> oldSegmentsTypes = new Dictionary<int, string>();
-                    if (segmentsTypes != null)
-                    {
-                        // Expected format is "1-door,3-glass"; an index that is not an integer
-                        // makes int.Parse throw, and a repeated index makes Add throw.
-                        List<string> segments = segmentsTypes.Split(',').ToList();
-
-                        // Если список не пуст, парсим
-                        if (segments.Count != 0)
+                        // Парсим юзерстринг в словарь
+                        /*
+                         * 1-panel,2-panel,3-door,4-glass и т.д.
+                         * Если обрабатывается сегмент до того как для них были созданы типы - юзерстринг типов будет пуст, 
+                         * в этих случаях будет использован парсинг в словарь пустых строк
+                         */
+                        Dictionary<int, string> oldSegmentsTypes = new Dictionary<int, string>();
+                        if (segmentsTypes != null)
                         {
-                            foreach (string segment in segments)
+                            // Expected format is "1-door,3-glass"; an index that is not an integer
+                            // makes int.Parse throw, and a repeated index makes Add throw.
+                            List<string> segments = segmentsTypes.Split(',').ToList();
+
+                            // Если список не пуст, парсим
+                            if (segments.Count != 0)
                             {
-                                int index = int.Parse(segment.Split('-').First());
-                                string typeStr = segment.Split('-').Last();
-                                oldSegmentsTypes.Add(index, typeStr);
+                                foreach (string segment in segments)
+                                {
+                                    int index = int.Parse(segment.Split('-').First());
+                                    string typeStr = segment.Split('-').Last();
+                                    oldSegmentsTypes.Add(index, typeStr);
+                                }
                             }
                         }
-                    }
 
-                    // This is the same dictionary instance, not a copy, so edits below also change
-                    // oldSegmentsTypes.
-                    Dictionary<int, string> editedSegmentsTypes = oldSegmentsTypes;
+                        // This is the same dictionary instance, not a copy, so edits below also change
+                        // oldSegmentsTypes.
+                        Dictionary<int, string> editedSegmentsTypes = oldSegmentsTypes;
 
-                    // Работаем с объектом только если это кривая или что кастуется в кривую
-                    Curve curve = obj.Geometry as Curve;
-                    if (curve == null)
-                        RhinoApp.WriteLine("Один из выбранных объектов не является кривой.");
-                    else
-                    {
-                        // Перебираем сегменты и причесываем истрию
-                        foreach (int index in objGroup.Value)
+                        // Работаем с объектом только если это кривая или что кастуется в кривую
+                        Curve curve = obj.Geometry as Curve;
+                        if (curve == null)
+                            RhinoApp.WriteLine("Один из выбранных объектов не является кривой.");
+                        else
                         {
-                            // Если у нас выбран -1 - значит любой выбранный сегмент из этой кривой (Breps, Surfaces)
-                            if (index == -1)
+                            // Перебираем сегменты и причесываем истрию
+                            foreach (int index in objGroup.Value)
                             {
-                                // если надо стереть - ничего не делаем и сразу переходим к записи данных
-                                if (type == SegmentType.Panels)
-                                    editedSegmentsTypes.Clear();
+                                // Если у нас выбран -1 - значит любой выбранный сегмент из этой кривой (Breps, Surfaces)
+                                if (index == -1)
+                                {
+                                    // если надо стереть - ничего не делаем и сразу переходим к записи данных
+                                    if (type == SegmentType.Panels)
+                                        editedSegmentsTypes.Clear();
 
-                                // Index -1 means the whole curve was picked rather than a
-                                // sub-curve; panel clears every stored type, any other type
-                                // changes nothing, and the remaining picks of this curve are
-                                // skipped.
-                                break;
+                                    // Index -1 means the whole curve was picked rather than a
+                                    // sub-curve; panel clears every stored type, any other type
+                                    // changes nothing, and the remaining picks of this curve are
+                                    // skipped.
+                                    break;
+                                }
+
+                                // Для типов отличных от панелей заменяем существующий или добавляем новый
+                                if (type != SegmentType.Panels)
+                                    editedSegmentsTypes[index] = GetType(type);
+                                // Для панелей удаляем тип
+                                else
+                                    editedSegmentsTypes.Remove(index);
                             }
 
-                            // Для типов отличных от панелей заменяем существующий или добавляем новый
-                            if (type != SegmentType.Panels)
-                                editedSegmentsTypes[index] = GetType(type);
-                            // Для панелей удаляем тип
-                            else
-                                editedSegmentsTypes.Remove(index);
+                            // Обновляем строку
+                            string SegmentsTypes = Utils.GetUnionString(editedSegmentsTypes, "panel");
+
+                            // Сершиалайзим строку обратно в объект (UserString)
+                            SetObjectAttributeUserString(obj, "SegmentsTypes", SegmentsTypes);
                         }
-
-                        // Обновляем строку
-                        string SegmentsTypes = Utils.GetUnionString(editedSegmentsTypes, "panel");
-
-                        // Сершиалайзим строку обратно в объект (UserString)
-                        SetObjectAttributeUserString(obj, "SegmentsTypes", SegmentsTypes);
                     }
                 }
-
-                // Назначаем фильтр выбора обратно
-                SelectionFilterSettings.UpdateFromState(storedSelectionFilter);
+                finally
+                {
+                    // Назначаем фильтр выбора обратно
+                    SelectionFilterSettings.UpdateFromState(storedSelectionFilter);
+                }
 
                 // Подтверждаем что выполнили работу
                 DA.SetData(0, true);

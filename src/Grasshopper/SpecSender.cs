@@ -506,9 +506,9 @@ namespace EvroNo.Grasshopper
 
             // Ширина строк свода
             var rowSize = new List<int>() { 75 };
-            // The header row is 75 pixels high. Every other row gets a PixelSize of 0, one per
+            // The header row is 75 pixels high. Every other row gets a PixelSize of 25, one per
             // data row.
-            rowSize.AddRange(Enumerable.Repeat(0, rowCount - 1).ToList());
+            rowSize.AddRange(Enumerable.Repeat(25, rowCount - 1).ToList());
             List<DimensionProperties> heightDimsProps = GetDimPropsFromSizes(rowSize);
 
             // Создание объекта Sheet для Google Docs

@@ -82,12 +82,12 @@ public class SetDisplaySettingsComponent : GH_Component
             GridYColor = Color.Red,
             ThickLineFrequency = 10,
         };
-        RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetConstructionPlane(constrGrid);
 
         // Find returns null when no view has this title, and setting it active or reading its
         // viewport then fails.
         var modelV = RhinoDoc.ActiveDoc.Views.Find("Perspective", true);
         RhinoDoc.ActiveDoc.Views.ActiveView = modelV;
+        RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetConstructionPlane(constrGrid);
 
         //Activate construction plane
         RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ConstructionGridVisible = true;

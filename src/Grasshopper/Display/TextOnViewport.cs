@@ -146,16 +146,18 @@ namespace EvroNo.Grasshopper.Display
 
                 // Every row of every table must have the same number of cells because column
                 // widths are shared across all tables; otherwise the draw call throws.
-                if (rowInTablesCounts.Count() != 1)
+                if (rowInTablesCounts.Count() > 1)
                 {
                     throw new Exception("Что-то не то с количеством элементов в таблице");
                 }
 
-                int columnsCount = rowInTablesCounts.First();
+                int columnsCount = rowInTablesCounts.FirstOrDefault();
 
                 List<int> columnsWidths = new List<int>();
 
-                using (Graphics g = Graphics.FromImage(new Bitmap(1,1)))
+                using (Bitmap bitmap = new Bitmap(1, 1))
+                using (Graphics g = Graphics.FromImage(bitmap))
+                using (Font font = new Font(FontFamily, lineHeight, FontStyle.Regular, GraphicsUnit.Pixel))
                 {
                     for (int iC = 0; iC < columnsCount; iC++)
                     {
@@ -163,7 +165,7 @@ namespace EvroNo.Grasshopper.Display
                         // Widths are measured with GDI+ at the same pixel size used for drawing;
                         // viewport text can render at a slightly different width, and
                         // ColumnsOffset adds the gap between columns.
-                        SizeF size = g.MeasureString(biggestTextInOnePlace, new Font(FontFamily, lineHeight, FontStyle.Regular, GraphicsUnit.Pixel));
+                        SizeF size = g.MeasureString(biggestTextInOnePlace, font);
                         columnsWidths.Add((int)Math.Round(size.Width));
                     }
                 }

@@ -117,10 +117,9 @@ public class TextOnViewportComponent : GH_Component
                         var textWidth = Math.Abs(size.Width);
                         var textHeightt = Math.Abs(size.Height);
                         textWidthMain = textWidth;
-                        // Widths are seeded from the first row of the first table only, so a table
-                        // without rows at index 0 leaves the list empty and later indexing throws.
-                        // Later tables reuse the same column slots by position.
-                        if (i == 0 && j == 0) { columnsMain.Add(textWidth); } else {
+                        // Widths are seeded from the first row of any table; later rows and tables
+                        // reuse the same column slots by position.
+                        if (columnsMain.Count == k) { columnsMain.Add(textWidth); } else {
                             if (columnsMain[k] < textWidth)
                                 columnsMain[k] = textWidth;
                         }
@@ -140,7 +139,7 @@ public class TextOnViewportComponent : GH_Component
 
             //NOTE: amount of columns out of df
             var columns = DRADATOTable.SelectMany(r => r.Select(mr => mr.Count)).Distinct().ToList();
-           if (columns.Count() != 1) { throw new Exception("Что-то не то с количеством элементов в таблице"); }
+           if (columns.Count() > 1) { throw new Exception("Что-то не то с количеством элементов в таблице"); }
 
 
             //NOTE: start coords
@@ -185,7 +184,7 @@ public class TextOnViewportComponent : GH_Component
                         x += columnsMain[i] + ColumnsOffset;
                         // The total width is taken from the first row only; that is valid because
                         // the column check guarantees equal counts.
-                        if (tableIndex == 0 && rowIndex == 0) {
+                        if (tableRows == DRADATOTable.First(t => t.Count > 0) && rowIndex == 0) {
                             sizeTotalW += columnWidth;
                             if (i != tableRow.Count - 1) { sizeTotalW += ColumnsOffset; }
                         }

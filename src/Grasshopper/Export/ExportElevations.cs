@@ -388,8 +388,8 @@ namespace EvroNo.Grasshopper.Export
                 // runs alongside building the drawing.
                 filePath = await filePathTask;
                 // The file is written in version 7 format to match the package folder the template
-                // is read from.
-                file.Write(filePath, 7);
+                // is read from; a failed write is reported and nothing is opened.
+                if (!file.Write(filePath, 7)) { RhinoApp.WriteLine("Не удалось записать файл " + filePath); return false; }
                 file.Dispose();
             }
             System.Diagnostics.Process.Start(filePath);

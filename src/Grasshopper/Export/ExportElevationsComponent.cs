@@ -37,9 +37,9 @@ namespace EvroNo.Grasshopper.Export
             // Bake defaults to false, so an unconnected toggle never triggers an export.
             if (!Bake) return;
 
-            // The returned value is kept but never awaited or checked, so a failed export gives no
-            // message on the component.
-            var t = ExportElevations.Export(Elevations);
+            // The task is not awaited; a failure is written to the command line.
+            ExportElevations.Export(Elevations).ContinueWith(t => Rhino.RhinoApp.WriteLine("Ошибка экспорта: " + t.Exception.InnerException.Message),
+                System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted | System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
         }
 
         protected override Bitmap Icon => null;

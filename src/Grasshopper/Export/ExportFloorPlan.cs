@@ -246,9 +246,9 @@ namespace EvroNo.Grasshopper.Export
                 }
 
                 string filePath = await filePathTask;
-                // Written as a version 7 file. Dispose here comes before the using block ends, so
-                // the file is disposed twice.
-                file.Write(filePath, 7);
+                // Written as a version 7 file; a failed write is reported and nothing is opened.
+                // Dispose here comes before the using block ends, so the file is disposed twice.
+                if (!file.Write(filePath, 7)) { RhinoApp.WriteLine("Не удалось записать файл " + filePath); return false; }
                 file.Dispose();
                 
                 // Opens the written file with the program the shell associates with .3dm.

@@ -36,8 +36,9 @@ namespace EvroNo.Grasshopper.Export
             if (!Bake) return;
 
             // The export task is started but not awaited, so its result, including a missing
-            // template, appears only in the Rhino command line.
-            var t = ExportFloorPlan.Export(floorPlans);
+            // template or a failure, appears only in the Rhino command line.
+            ExportFloorPlan.Export(floorPlans).ContinueWith(t => Rhino.RhinoApp.WriteLine("Ошибка экспорта: " + t.Exception.InnerException.Message),
+                System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted | System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
         }
 
         protected override Bitmap Icon => null;

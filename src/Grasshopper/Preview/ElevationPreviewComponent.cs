@@ -71,11 +71,16 @@ namespace EvroNo.Grasshopper.Preview
             {
                 
                 BoundingBox bb = BoundingBox.Unset;
+                double panelOffsetY = 0;
 
+                // Each elevation is shifted along Y as DrawViewportWires draws it, and the box
+                // takes in the dimensions 20 units below the cells.
                 foreach(var elevation in Elevations)
                 {
-                    bb.Union(elevation.GetBoundingBox());
+                    bb.Union(elevation.GetBoundingBox(Transform.Translation(Vector3d.YAxis * panelOffsetY)));
+                    panelOffsetY += elevation.Height + 500;
                 }
+                bb.Inflate(20);
                 return bb;
             }
         }
@@ -83,9 +88,9 @@ namespace EvroNo.Grasshopper.Preview
         public override void DrawViewportWires(IGH_PreviewArgs args)
         {
             double panelOffsetY = 0; 
-            // Each selected entry must contain a space, because the part after the first space is
-            // taken. An entry without one throws on every redraw.
-            var closedSeams = SelectedPanels.Select(i => i.Split(' ')[1]).ToList(); 
+            // The part after the first space of each selected entry is taken; an entry without a
+            // space gives null.
+            var closedSeams = SelectedPanels.Select(i => i.Split(' ').ElementAtOrDefault(1)).ToList(); 
                 
             for (int eI = 0; eI < Elevations.Count; eI++)
             {
