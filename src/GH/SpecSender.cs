@@ -526,9 +526,9 @@ namespace EvroNo.GH
 
             // Row heights
             var rowHeightList = new List<int> { 75 };
-            // One height is given per data row after the 75-pixel header, which keeps the metadata
-            // count equal to rowCount.
-            rowHeightList.AddRange(Enumerable.Repeat(0, rowCount - 1).ToList());
+            // One height of 25 pixels, as on the panel sheet, is given per data row after the
+            // 75-pixel header, which keeps the metadata count equal to rowCount.
+            rowHeightList.AddRange(Enumerable.Repeat(25, rowCount - 1).ToList());
             var hRowDimensions = GetDimPropsFromSizes(rowHeightList);
 
             return new Sheet

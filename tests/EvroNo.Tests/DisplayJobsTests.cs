@@ -149,6 +149,11 @@ namespace EvroNo.Tests
             var all = new DisplayPipeline();
             Place(new TextOnViewportComponent(), JsonConvert.SerializeObject(nine), null, null, false).DrawViewportWires(new GH_PreviewArgs(all));
             Assert.Equal(ColorTranslator.FromHtml("#BA5156").ToArgb(), all.Drawn.Last(x => x.Text == (string)nine[8].Rows[0]["Name"]).Color.ToArgb());
+
+            // no tables: the header, the empty body and the title
+            var none = new DisplayPipeline();
+            Place(new TextOnViewportComponent(), "[]", null, null, false).DrawViewportWires(new GH_PreviewArgs(none));
+            Assert.Equal("ПОДСИСТЕМА", none.Drawn.Last().Text);
         }
     }
 }

@@ -168,6 +168,8 @@ namespace EvroNo.Tests
             Assert.Equal("No|ID|Артикул|Название|Полное название|Кол-во|Ед. изм.|Кол-во упаковок|Ед. изм.", string.Join("|", sub[0]));
             Assert.Equal(k.Tables.SelectMany(t => t.Rows.Cast<System.Data.DataRow>()).Select(r => string.Join("|", r.ItemArray).TrimEnd('|')),
                 sub.Skip(1).Select(r => string.Join("|", r)));
+            // The subsystem's data rows are as high as the panel rows, under a 75-pixel header.
+            Assert.Equal(new[] { 75 }.Concat(Enumerable.Repeat(25, sub.Count - 1)), stored.Sheets[1].Data[0].RowMetadata.Select(r => r.PixelSize ?? 0));
         }
     }
 }

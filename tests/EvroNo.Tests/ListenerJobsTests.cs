@@ -99,6 +99,7 @@ namespace EvroNo.Tests
             Assert.Equal(new[] { "Ошибка JSON" }, bad.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 
             var c = Place(new ProjParamListenerComponent(), true, "ProjectInfo", "Stage", "[{\"Key\":\"Stage\",\"Value\":\"P\"}]");
+            var site = Place(new ProjParamListenerComponent(), true, "Site", "Stage", "[{\"Key\":\"Stage\",\"Value\":\"Q\"}]");
             k.Doc.Strings.SetString("ProjectInfo", "Stage", "R");
             Idle();
             Assert.Equal(new[] { "R" }, Out(c));
@@ -108,6 +109,10 @@ namespace EvroNo.Tests
             Idle(); Idle();
             Assert.Equal("P", doc.Strings.GetValue("ProjectInfo", "Stage"));
             Assert.Equal(new[] { "P" }, Out(c));
+            // Each listener reads and writes its own section.
+            Assert.Equal("Q", doc.Strings.GetValue("Site", "Stage"));
+            Assert.Equal(new[] { "Q" }, Out(site));
+            SetInput(site, 0, false);
 
             // Switched off, it no longer follows the string.
             SetInput(c, 0, false);

@@ -204,9 +204,9 @@ namespace EvroNo.GH.Display
                 }
                 data.Add(table);
             }
-            // All rows in all tables must have one column count, or the draw throws; no tables at
-            // all also throws, since the count is then zero.
-            if (data.SelectMany(r => r.Select(mr => mr.Count)).Distinct().ToList().Count != 1)
+            // All rows in all tables must have one column count, or the draw throws; with no
+            // tables only the header and the empty body are drawn.
+            if (data.SelectMany(r => r.Select(mr => mr.Count)).Distinct().ToList().Count > 1)
             {
                 throw new Exception("Что-то не то с количеством элементов в таблице");
             }

@@ -401,9 +401,10 @@ namespace EvroNo.GH.Export
 
                 // Сохранение модифицированного файла
                 file3dmPath2 = await file3dmPath;
-                // The model is written in 3dm format version 7; with no path or a failed write
-                // nothing is opened.
-                if (string.IsNullOrEmpty(file3dmPath2) || !file.Write(file3dmPath2, 7)) return false;
+                // The model is written in 3dm format version 7; with no path nothing is written,
+                // and a failed write is reported; in both cases nothing is opened.
+                if (string.IsNullOrEmpty(file3dmPath2)) return false;
+                if (!file.Write(file3dmPath2, 7)) { RhinoApp.WriteLine("Не удалось записать файл " + file3dmPath2); return false; }
 
                 file.Dispose();
             }

@@ -213,8 +213,10 @@ namespace EvroNo.GH.Export
                 }
 
                 string filePath = await location;
-                // Written as a version 7 file; with no path or a failed write nothing is opened.
-                if (string.IsNullOrEmpty(filePath) || !file3dm.Write(filePath, 7)) return false;
+                // Written as a version 7 file; with no path nothing is written, and a failed write
+                // is reported; in both cases nothing is opened.
+                if (string.IsNullOrEmpty(filePath)) return false;
+                if (!file3dm.Write(filePath, 7)) { RhinoApp.WriteLine("Не удалось записать файл " + filePath); return false; }
                 file3dm.Dispose();
 
                 Utils.OpenFileAsync(filePath);

@@ -227,19 +227,18 @@ namespace EvroNo.GH.Utilities
             }
         }
         /// <summary>
-        /// Reads the parameter from the "ProjectInfo" section, not from Section. If it is missing,
-        /// the default is written, and that write can then fire UserStringChanged for the watched
-        /// key.
+        /// Reads the parameter from Section. If it is missing, the default is written there, and
+        /// that write can then fire UserStringChanged for the watched key.
         /// </summary>
         public void AddDefParams()
         {
-            string sVal = RhinoDoc.ActiveDoc.Strings.GetValue("ProjectInfo", ParamKey);
+            string sVal = RhinoDoc.ActiveDoc.Strings.GetValue(Section, ParamKey);
 
             if (string.IsNullOrEmpty(sVal))
             {
                 if (DefParams.ContainsKey(ParamKey))
                 {
-                    RhinoDoc.ActiveDoc.Strings.SetString("ProjectInfo", ParamKey, DefParams[ParamKey]);
+                    RhinoDoc.ActiveDoc.Strings.SetString(Section, ParamKey, DefParams[ParamKey]);
                 }
                 else
                 {

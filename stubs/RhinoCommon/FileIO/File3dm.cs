@@ -81,9 +81,11 @@ namespace Rhino.FileIO
                 if (list[i] != null) { list[i].Index = i; if (list[i].Id == Guid.Empty) list[i].Id = Guid.NewGuid(); }
         }
 
+        // As in Rhino, a file that can't be written gives false.
         public bool Write(string path, int version)
         {
-            File.WriteAllText(path, JsonConvert.SerializeObject(this, Json));
+            try { File.WriteAllText(path, JsonConvert.SerializeObject(this, Json)); }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return false; }
             return true;
         }
 
