@@ -167,6 +167,7 @@ public class TextOnViewportComponent : GH_Component
             strkTkn += RowOffset;
             strkTkn += bottomBand;
 
+            var firstRows = DRADATOTable.FirstOrDefault(t => t.Count > 0);
             for (int tableIndex = 0; tableIndex < DRADATOTable.Count; tableIndex++) {
                 var tableRows = DRADATOTable[tableIndex];
                 for (int rowIndex = 0; rowIndex < tableRows.Count; rowIndex++) {
@@ -184,7 +185,7 @@ public class TextOnViewportComponent : GH_Component
                         x += columnsMain[i] + ColumnsOffset;
                         // The total width is taken from the first row only; that is valid because
                         // the column check guarantees equal counts.
-                        if (tableRows == DRADATOTable.First(t => t.Count > 0) && rowIndex == 0) {
+                        if (tableRows == firstRows && rowIndex == 0) {
                             sizeTotalW += columnWidth;
                             if (i != tableRow.Count - 1) { sizeTotalW += ColumnsOffset; }
                         }
