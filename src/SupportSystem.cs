@@ -381,8 +381,8 @@ namespace EvroNo
                     }
                     else
                     {
-                        // A name can be listed twice when the import also recorded it as missing,
-                        // so the error count can be doubled.
+                        // Each place whose block can't be made or imported is listed once here; the
+                        // import's own list of missing names is not kept.
                         badBlocks.Add(name);
                     }
 
@@ -399,7 +399,7 @@ namespace EvroNo
                     }
                     else
                     {
-                        iDefIndex = ImportBlock(doc, docWidthBlocks, name, badBlocks);
+                        iDefIndex = ImportBlock(doc, docWidthBlocks, name, new List<string>());
                     }
 
                     if (iDefIndex >= 0)
@@ -425,7 +425,7 @@ namespace EvroNo
                     }
                     else
                     {
-                        iDefIndex = ImportBlock(doc, docWidthBlocks, name, badBlocks);
+                        iDefIndex = ImportBlock(doc, docWidthBlocks, name, new List<string>());
                     }
 
                     if (iDefIndex >= 0)

@@ -71,6 +71,8 @@ namespace EvroNo.Grasshopper
             int layerNumber = pos.Row;
 
             var polyObj = doc.Objects.FindId(guid);
+            // A deleted outline or one without a "Properties" string is left as it is.
+            if (polyObj == null || polyObj.Attributes.GetUserString("Properties") == null) return;
             // The outline object's "Properties" user string is read, updated and written back as a
             // whole, so all its other fields go through a JSON round trip.
             string jsonStr = polyObj.Attributes.GetUserString("Properties");
