@@ -135,7 +135,7 @@ namespace EvroNo
             if (Material.Name == "601") partCount = 5;
             Surface.SetDomain(0, new Interval(0, 1));
             Surface.SetDomain(1, new Interval(0, 1));
-            List<double> uvs = Enumerable.Range(0, partCount + 1).Select(x => (double)x / (double)partCount).ToList();
+            List<double> uvs = Enumerable.Range(0, partCount + 1).Select(x => (double)x / partCount).ToList();
             List<UVInterval> intervals = new List<UVInterval>();
             for (int i = 0; i < uvs.Count - 1; i++)
             {
@@ -171,7 +171,7 @@ namespace EvroNo
                     Plane localPln = new Plane(hookPlane);
                     localPln.Origin = worldP;
                     // The value stored is the radius, half the hole diameter.
-                    result.Add(new KeyValuePair<Plane, double> (localPln, holes[j].Diameter/ (double)2));
+                    result.Add(new KeyValuePair<Plane, double> (localPln, holes[j].Diameter/ 2));
                 }
             }
             return result;
@@ -221,7 +221,7 @@ namespace EvroNo
             {
                 // Number of rows needed so that no gap between used rows spans more than
                 // HookYaxisSteps profile levels, counting both ends.
-                int stepCount = (int)Math.Ceiling((double)(addPNLVLs.Count - 1) / (double)Material.HookYaxisSteps) + 1;
+                int stepCount = (int)Math.Ceiling((double)(addPNLVLs.Count - 1) / Material.HookYaxisSteps) + 1;
                 List<double> iniPnls = new List<double> { };
                 double newStep = addPNLVLs.Last() - addPNLVLs.First();
                 double firstPos = addPNLVLs.First();
@@ -266,8 +266,8 @@ namespace EvroNo
                 {
                     // S is measured back from the end of the curve, T from its middle, and U from
                     // its start; any other name leaves the hook at 0.
-                    case XaxisHookPosition.S: distFromCorner = (double)realLength - xAx.Offset; break;
-                    case XaxisHookPosition.T: distFromCorner = (double)realLength / 2.0 + xAx.Offset; break;
+                    case XaxisHookPosition.S: distFromCorner = realLength - xAx.Offset; break;
+                    case XaxisHookPosition.T: distFromCorner = realLength / 2.0 + xAx.Offset; break;
                     case XaxisHookPosition.U: distFromCorner = xAx.Offset; break;
                 }
                 for (int y = 0; y < yDirections.Count; y++)

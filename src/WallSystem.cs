@@ -377,7 +377,7 @@ namespace EvroNo
                 dir1.Unitize();
                 var dir2 = next.To - next.From;
                 dir2.Unitize();
-                var angle = (double)Vector3d.VectorAngle(dir1, dir2);
+                var angle = Vector3d.VectorAngle(dir1, dir2);
 
                 // Ends closer than 0.01 count as touching.
                 if (crr.To.DistanceTo(next.From) < 0.01)
@@ -1039,8 +1039,8 @@ namespace EvroNo
             {
                 var segment = segments[i];
                 // Seam trim is a fraction of the full seam width given to each side of a segment.
-                var seamLeft = (double)segment.LeftEdgeSettings.SeamTrim * seamWidth;
-                var seamRight = (double)segment.RightEdgeSettings.SeamTrim * seamWidth;
+                var seamLeft = segment.LeftEdgeSettings.SeamTrim * seamWidth;
+                var seamRight = segment.RightEdgeSettings.SeamTrim * seamWidth;
                 if (segment.Axis.LeftAxis != null)
                 {
                     var axisName = segment.Axis.LeftAxis.Name.ID;
