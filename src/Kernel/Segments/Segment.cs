@@ -112,19 +112,19 @@ namespace EvroNo.Kernel.Segments
 
             // U and S hook axes come from the right and left edge settings respectively; the
             // middle T axis uses a fixed offset of 24 on the right side.
-            var wh = RightEdgeSettings.HooksAxisOffset;
-            var mh = 24;
-            var ws = LeftEdgeSettings.HooksAxisOffset;
-            var hs = RightEdgeSettings.HookSide;
-            var ps = HookSide.Right;
-            var ns = LeftEdgeSettings.HookSide;
+            var uOffset = RightEdgeSettings.HooksAxisOffset;
+            var tOffset = 24;
+            var sOffset = LeftEdgeSettings.HooksAxisOffset;
+            var uSide = RightEdgeSettings.HookSide;
+            var tSide = HookSide.Right;
+            var sSide = LeftEdgeSettings.HookSide;
             var length = PanelCurve.GetLength();
             double panelMiddleMaxDim = 1300;
 
             List<XAxis> xAxis = new List<XAxis>
             {
-                new XAxis(XaxisHookPosition.U, wh, hs),
-                new XAxis(XaxisHookPosition.S, ws, ns)
+                new XAxis(XaxisHookPosition.U, uOffset, uSide),
+                new XAxis(XaxisHookPosition.S, sOffset, sSide)
             };
 
             if (Type == SegmentType.Panels)
@@ -179,7 +179,7 @@ namespace EvroNo.Kernel.Segments
                     // middle list.
                     if (length > panelMiddleMaxDim - double_tolerance)
                     {
-                        xAxis.Insert(1, new XAxis(XaxisHookPosition.T, mh, ps));
+                        xAxis.Insert(1, new XAxis(XaxisHookPosition.T, tOffset, tSide));
                         SupportGroupId = new KeyValuePair<string, NodeAngle>("PanelMid", midPanelSupportGroup); // Id для идентификации средней оси
 
                         axisNameTmp.PanelMiddleID = 1;
@@ -454,12 +454,12 @@ namespace EvroNo.Kernel.Segments
 
             // The count is chosen so that each piece plus its seam fits. For example, length 3000,
             // t0 = t1 = 0 and seam 4 give ceil(3004/1248) = 3.
-            int num = (int)Math.Ceiling((len - (t0 + t1) + seamSize) / (maxPanelWidth + seamSize));
+            int count = (int)Math.Ceiling((len - (t0 + t1) + seamSize) / (maxPanelWidth + seamSize));
 
-            if (num < 1)
+            if (count < 1)
                 return new List<Segment>();
 
-            if ((len - (t0 - seamSize / 2 + (t1 - seamSize / 2))) / num <= 0)
+            if ((len - (t0 - seamSize / 2 + (t1 - seamSize / 2))) / count <= 0)
                 return new List<Segment>();
 
             var curv = segCrv.DuplicateCurve();
@@ -468,19 +468,19 @@ namespace EvroNo.Kernel.Segments
             // Each end is shifted inward by its trim minus half a seam. The first and last
             // intervals are then widened to 0 and 1, so end pieces run to the curve ends.
             var positionalInt = new Interval((t0 - seamSize / 2) / len, 1 - (t1 - seamSize / 2) / len);
-            List<Interval> divInt = DivideInterval(positionalInt, num);
+            List<Interval> divInt = DivideInterval(positionalInt, count);
 
             for (int i = 0; i < divInt.Count; i++)
             {
-                Interval int_ = divInt[i];
+                Interval interval = divInt[i];
 
                 if (i == 0)
-                    int_.T0 = 0;
+                    interval.T0 = 0;
 
-                if (i == num - 1)
-                    int_.T1 = 1;
+                if (i == count - 1)
+                    interval.T1 = 1;
 
-                Curve trimedSegLine = curv.Trim(int_);
+                Curve trimedSegLine = curv.Trim(interval);
 
                 EdgeSettings leftEdgeSettings = new EdgeSettings(0.5f, 0, 19, HookSide.Left);
                 EdgeSettings rightEdgeSettings = new EdgeSettings(0.5f, 0, 19, HookSide.Right);
@@ -520,16 +520,16 @@ namespace EvroNo.Kernel.Segments
                 if (i == 0)
                     supSeg.LeftEdgeSettings = LeftEdgeSettings;
 
-                if (i == num - 1)
+                if (i == count - 1)
                     supSeg.RightEdgeSettings = RightEdgeSettings;
 
-                supSeg.PositionInterval = this.PositionInterval.ParameterIntervalAt(int_);
+                supSeg.PositionInterval = this.PositionInterval.ParameterIntervalAt(interval);
 
                 segments.Add(supSeg);
 
-                if (i != (num - 1))
+                if (i != (count - 1))
                 {
-                    double t = int_.T1;
+                    double t = interval.T1;
                     Point3d pt = curv.PointAt(t);
                     Vector3d vec = curv.TangentAt(t);
                     Vector3d vecMinus = vec; vecMinus.Rotate(Math.PI, Vector3d.ZAxis);
@@ -538,13 +538,13 @@ namespace EvroNo.Kernel.Segments
 
                     // The support position uses an even split of PositionInterval, not the trimmed
                     // interval used for the geometry.
-                    double widthFraction = (1.0 / num) * (i + 1);
+                    double widthFraction = (1.0 / count) * (i + 1);
 
                     var relPos = PositionInterval.ParameterAt(widthFraction);
 
-                    var pa = supSeg.Axis.LeftAxis.Duplicate();
-                    pa.Name.DivideID = i+ 1;
-                    supportGroup.Add(new SupportGroup(new KeyValuePair<string, NodeAngle>("Seam", supPtMidpoint), pa, relPos, polyProps, projectSettings));
+                    var seamAxis = supSeg.Axis.LeftAxis.Duplicate();
+                    seamAxis.Name.DivideID = i+ 1;
+                    supportGroup.Add(new SupportGroup(new KeyValuePair<string, NodeAngle>("Seam", supPtMidpoint), seamAxis, relPos, polyProps, projectSettings));
 
 
                 }
