@@ -336,9 +336,9 @@ namespace EvroNo
                             // Shelf length of the rounded corner from the rounding radius and
                             // tail, plus half the seam. It is used as the edge extension on both
                             // sides.
-                            var a = Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
-                            LeftEdgeSettings = BuildSettingsLeft(0.5f, a, 19, "outside", highUOffset, highUOffset);
-                            RightEdgeSettings = BuildSettingsRight(0.5f, a, 19, "outside", 0, 0);
+                            var shelf = Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
+                            LeftEdgeSettings = BuildSettingsLeft(0.5f, shelf, 19, "outside", highUOffset, highUOffset);
+                            RightEdgeSettings = BuildSettingsRight(0.5f, shelf, 19, "outside", 0, 0);
 
                             SupportGroupId = new KeyValuePair<string, NodeAngle>("FlatP-OuterC-Closet", NodeAngle);
                         }
@@ -375,12 +375,12 @@ namespace EvroNo
                             // Signed angle measured around Z. Vector2 is rotated by half of it so
                             // that the shelf is computed against the bisector. The rotation only
                             // changes a local copy of the vector.
-                            double anangle = Vector3d.VectorAngle(vec2, vec1, Vector3d.ZAxis);
+                            double signedAngle = Vector3d.VectorAngle(vec2, vec1, Vector3d.ZAxis);
 
-                            vec2.Rotate(anangle / 2, Vector3d.ZAxis);
+                            vec2.Rotate(signedAngle / 2, Vector3d.ZAxis);
                             vec2.Unitize();
-                            var e =  Utils.GetRoundCShelf(vec1, vec2, radius, tail)+seam/2;
-                            LeftEdgeSettings = BuildSettingsLeft(0.5f, e, 19, "outside", highUOffset, highUOffset);
+                            var shelf =  Utils.GetRoundCShelf(vec1, vec2, radius, tail)+seam/2;
+                            LeftEdgeSettings = BuildSettingsLeft(0.5f, shelf, 19, "outside", highUOffset, highUOffset);
                             RightEdgeSettings = BuildSettingsRight(0, -50, 19, "outside", 0, 0);
 
                             SupportGroupId = new KeyValuePair<string, NodeAngle>("FlatP-CoaxC-Glass", NodeAngle);
@@ -438,9 +438,9 @@ namespace EvroNo
                                 Vector3d vec1 = NodeAngle.Vector1;
                                 Vector3d vec2 = NodeAngle.Vector2;
 
-                                var a = Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
-                                LeftEdgeSettings = BuildSettingsLeft(0.5f, a, 0, "outside", 0, 0);
-                                RightEdgeSettings = BuildSettingsRight(0.5f, a, 19, "outside", highUOffset, highUOffset);
+                                var shelf = Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
+                                LeftEdgeSettings = BuildSettingsLeft(0.5f, shelf, 0, "outside", 0, 0);
+                                RightEdgeSettings = BuildSettingsRight(0.5f, shelf, 19, "outside", highUOffset, highUOffset);
 
                                 SupportGroupId = new KeyValuePair<string, NodeAngle>("Closet-OuterC-FlatP", NodeAngle);
                             }
@@ -484,16 +484,16 @@ namespace EvroNo
                                 Vector3d vec1 = NodeAngle.Vector1;
                                 Vector3d vec2 = NodeAngle.Vector2;
 
-                                double anangle = Vector3d.VectorAngle(vec2, vec1, Vector3d.ZAxis);
+                                double signedAngle = Vector3d.VectorAngle(vec2, vec1, Vector3d.ZAxis);
 
                                 // This mirrors the panel–glass case: Vector1 is rotated by minus
                                 // half the signed angle.
-                                vec1.Rotate(-anangle / 2, Vector3d.ZAxis);
+                                vec1.Rotate(-signedAngle / 2, Vector3d.ZAxis);
                                 vec1.Unitize();
-                                double a =  Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
+                                double shelf =  Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
 
                                 LeftEdgeSettings = BuildSettingsLeft(0, -50, 19, "outside", 0, 0);
-                                RightEdgeSettings = BuildSettingsRight(0.5f, a, 19, "outside", highUOffset, highUOffset);
+                                RightEdgeSettings = BuildSettingsRight(0.5f, shelf, 19, "outside", highUOffset, highUOffset);
 
                                 SupportGroupId = new KeyValuePair<string, NodeAngle>("Glass-CoaxC-FlatP", NodeAngle);
                             }
@@ -531,11 +531,11 @@ namespace EvroNo
             Vector3d vec1 = NodeAngle.Vector1;
             Vector3d vec2 = NodeAngle.Vector2;
 
-            double a =
+            double shelf =
                 Utils.GetRoundCShelf(vec1, vec2, radius, tail) + seam / 2;
             if (RightUType == BendType.UType)
             {
-                LeftEdgeSettings = BuildSettingsLeft(0.5f, a, 19, "outside", lowUOffset, lowUOffset);
+                LeftEdgeSettings = BuildSettingsLeft(0.5f, shelf, 19, "outside", lowUOffset, lowUOffset);
                 RightEdgeSettings = BuildSettingsRight(0.5f, 0, uDist, "inside", 0, 0);
 
                 SupportGroupId = new KeyValuePair<string, NodeAngle>("FlatP-OuterC-UP", NodeAngle);
@@ -543,14 +543,14 @@ namespace EvroNo
             else if (LeftUType == BendType.UType)
             {
                 LeftEdgeSettings = BuildSettingsLeft(0.5f, 0, uDist, "inside", 0, 0);
-                RightEdgeSettings = BuildSettingsRight(0.5f, a, 19, "outside", lowUOffset, lowUOffset);
+                RightEdgeSettings = BuildSettingsRight(0.5f, shelf, 19, "outside", lowUOffset, lowUOffset);
 
                 SupportGroupId = new KeyValuePair<string, NodeAngle>("UP-OuterC-FlatP", NodeAngle);
             }
             else
             {
-                LeftEdgeSettings = BuildSettingsLeft(0.5f, a, 19, "outside", highUOffset, highUOffset);
-                RightEdgeSettings = BuildSettingsRight(0.5f, a, 19, "outside", highUOffset, highUOffset);
+                LeftEdgeSettings = BuildSettingsLeft(0.5f, shelf, 19, "outside", highUOffset, highUOffset);
+                RightEdgeSettings = BuildSettingsRight(0.5f, shelf, 19, "outside", highUOffset, highUOffset);
 
                 SupportGroupId = new KeyValuePair<string, NodeAngle>("RoundedCorner", NodeAngle);
             }
