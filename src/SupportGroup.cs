@@ -267,7 +267,7 @@ namespace EvroNo
 							// The quarter turn points the connector along the glass side; the
 							// mirrored Glass-CoaxC-UP case places it unrotated.
 							plane.Rotate((Math.PI / 2), Vector3d.ZAxis);
-							plane.Origin = plane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = plane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-180", plane));
@@ -282,7 +282,7 @@ namespace EvroNo
 						foreach (var lvl in classicLvls)
 						{
 							var plane = rightPlane;
-							plane.Origin = plane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = plane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-180", plane));
@@ -316,7 +316,7 @@ namespace EvroNo
 						foreach (var lvl in classicLvls)
 						{
 							var plane = middleCPlane;
-							plane.Origin = middleCPlane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = middleCPlane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-090", plane));
@@ -326,31 +326,31 @@ namespace EvroNo
 
 						/* generation elements plinth and cornice */
 
-						var debugPlane = middleCPlane;
-						debugPlane.Origin = middleCPlane.PointAt((thickness + gypsumWallOffset), (thickness + gypsumWallOffset));
+						var plinthPlane = middleCPlane;
+						plinthPlane.Origin = middleCPlane.PointAt((thickness + gypsumWallOffset), (thickness + gypsumWallOffset));
 
-						PieceElements.Add(new PieceElement("FLOOR-CEILING-090-C", debugPlane));
+						PieceElements.Add(new PieceElement("FLOOR-CEILING-090-C", plinthPlane));
 						AddFasteners("SCREW-CALC-SUL-FL", 2);
 
 						// The two floor connectors sit 184 along each leg of the 90° trim, 1 off
 						// the face and 1 above the floor, with axes swapped so that each faces its
 						// own leg.
-						var plinthPlaneB = new Plane(debugPlane.PointAt(1, 184, 1),
-													  debugPlane.YAxis,
-													 -debugPlane.XAxis);
+						var plinthPlaneB = new Plane(plinthPlane.PointAt(1, 184, 1),
+													  plinthPlane.YAxis,
+													 -plinthPlane.XAxis);
 
 						PieceElements.Add(new PieceElement("CONNECTOR-FL-CE", plinthPlaneB));
 
-						var plinthPlaneE = new Plane(debugPlane.PointAt(184, 1, 1),
-													 -debugPlane.XAxis,
-													 -debugPlane.YAxis);
+						var plinthPlaneE = new Plane(plinthPlane.PointAt(184, 1, 1),
+													 -plinthPlane.XAxis,
+													 -plinthPlane.YAxis);
 						PieceElements.Add(new PieceElement("CONNECTOR-FL-CE", plinthPlaneE));
 
-						var corniceePlane = debugPlane;
+						var corniceePlane = plinthPlane;
 						// Flip reverses the normal before the origin is raised to wall height, so
 						// the ceiling trim faces down.
 						corniceePlane.Flip();
-						corniceePlane.Origin = debugPlane.PointAt(0, 0, wallHeight);
+						corniceePlane.Origin = plinthPlane.PointAt(0, 0, wallHeight);
 						PieceElements.Add(new PieceElement("FLOOR-CEILING-090-C", corniceePlane));
 						AddFasteners("SCREW-CALC-SUL-FL", 2);
 						AddTapes("STRIP-GASKED", 353);
@@ -394,7 +394,7 @@ namespace EvroNo
 						foreach (var lvl in classicLvls)
 						{
 							var plane = rightPlane;
-							plane.Origin = rightPlane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = rightPlane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-090", plane));
@@ -443,7 +443,7 @@ namespace EvroNo
 						foreach (var lvl in classicLvls)
 						{
 							var plane = rightPlane;
-							plane.Origin = rightPlane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = rightPlane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-090", plane));
@@ -524,7 +524,7 @@ namespace EvroNo
 						foreach (var lvl in classicLvls)
 						{
 							var plane = rightPlane;
-							plane.Origin = rightPlane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = rightPlane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-090", plane));
@@ -560,7 +560,7 @@ namespace EvroNo
 						foreach (var lvl in classicLvls)
 						{
 							var plane = rightPlane;
-							plane.Origin = rightPlane.PointAt((thickness + 2.5), (thickness + 2.5));
+							plane.Origin = rightPlane.PointAt((thickness + glPlOffset), (thickness + glPlOffset));
 
 							plane.Transform(Transform.Translation((Vector3d.ZAxis * lvl)));
 							PieceElements.Add(new PieceElement("CONNECTOR-090", plane));
@@ -1483,10 +1483,10 @@ namespace EvroNo
 		private void AppendU32ShortProfile(Plane plane, Point2d shortProfPos2d, PolyProps pp, ProjectSettings ps)
 		{
 			var shortProfileLength = ChooseProfileHeight(pp.Height, "S", false);
-			var vPType1 = "VP-CO-032-23-U";
+			var verticalProfileType = "VP-CO-032-23-U";
 			var mz = shortProfPos2d.Y;
 
-			var profile = new VerticalProfile(vPType1, "S", shortProfileLength, plane, this.AxisName.ID, shortProfPos2d, ps.Profiles[VerticalProfileType.Default]);
+			var profile = new VerticalProfile(verticalProfileType, "S", shortProfileLength, plane, this.AxisName.ID, shortProfPos2d, ps.Profiles[VerticalProfileType.Default]);
 			VerticalProfiles.Add(profile);
 
 			foreach (var wallFastLvl in profile.GetFastLvlsByProfLength())
