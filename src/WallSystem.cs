@@ -366,7 +366,7 @@ namespace EvroNo
             // Each entry is a joint between line i and line i+1, the list taken as a loop. One
             // point means the lines touch; two points mean a gap, where the chain ends and the
             // next one starts.
-            var tmpLst = new List<List<Point3d>>();
+            var joints = new List<List<Point3d>>();
             // No input lines give no runs.
             if (partList.Count == 0) return new List<List<Line>>();
             for (int i = 0; i < partList.Count; i++)
@@ -384,31 +384,31 @@ namespace EvroNo
                 {
                     // Коллинеарные или почти коллинеарные линии объединяем в одну точку
                     if (angle > 0.01)
-                        tmpLst.Add(new List<Point3d> { crr.To });
+                        joints.Add(new List<Point3d> { crr.To });
                 }
                 else
                 {
                     // Разрываем точку на две
-                    tmpLst.Add(new List<Point3d> { crr.To, next.From });
+                    joints.Add(new List<Point3d> { crr.To, next.From });
                 }
             }
             // Second pass: joints become point chains. A two-point joint closes the current chain
             // with its first point and starts a new chain with its second.
-            var tmpLst2 = new List<List<Point3d>>();
+            var chains = new List<List<Point3d>>();
             var crrLst = new List<Point3d>();
-            for (int i = 0; i < tmpLst.Count; i++)
+            for (int i = 0; i < joints.Count; i++)
             {
-                var list = tmpLst[i];
+                var list = joints[i];
                 if (list.Count == 2)
                 {
                     crrLst.Add(new Point3d(list.First()));
-                    tmpLst2.Add(crrLst);
-                    if (i == tmpLst.Count - 1)
+                    chains.Add(crrLst);
+                    if (i == joints.Count - 1)
                     {
                         // At the last joint the chain wraps: its second point is put in front of
                         // the first chain. So the run that crosses the end of the list starts
                         // where the last line ended.
-                        tmpLst2[0].Insert(0, list.Last());
+                        chains[0].Insert(0, list.Last());
                     }
                     else
                     {
@@ -420,11 +420,11 @@ namespace EvroNo
                 {
                     // When the last joint is a touching one, the run closes on itself. The point
                     // goes at both ends so the polyline forms a loop.
-                    if (i == tmpLst.Count - 1)
+                    if (i == joints.Count - 1)
                     {
                         crrLst.Add(new Point3d(list.First()));
                         crrLst.Insert(0, new Point3d(list.First()));
-                        tmpLst2.Add(crrLst);
+                        chains.Add(crrLst);
                     }
                     else
                     {
@@ -434,7 +434,7 @@ namespace EvroNo
             }
             // Every polyline edge becomes one line, and each line is then cut into pieces no
             // longer than 3000.
-            return tmpLst2.SelectMany(pl => new Polyline(pl).GetSegments().ToList()).Select(p => WallSystem.DividePlinthCarnicPathes(p, 3000)).ToList();
+            return chains.SelectMany(pl => new Polyline(pl).GetSegments().ToList()).Select(p => WallSystem.DividePlinthCarnicPathes(p, 3000)).ToList();
         }
 
         /// <summary>
@@ -530,11 +530,11 @@ namespace EvroNo
             var radius = polyProps.RCornerParam.Radius;
             var tail = polyProps.RCornerParam.Tail;
             // The arc is extended by the tail plus half a seam at each end.
-            var height = tail + seam / 2;
+            var extension = tail + seam / 2;
             var plinthHeight = polyProps.Plinth;
             var vSizes = polyProps.VSizes;
-            var bottomOffset = height;
-            var topOffset = height;
+            var bottomOffset = extension;
+            var topOffset = extension;
 
             var pl = WallSystem.GetPlane(rightNode, isOutOrIn, radius, tail);
             var curve = Utils.GetCornerCurve(pl, radius, bottomOffset, topOffset);
@@ -615,7 +615,7 @@ namespace EvroNo
             return new Plane(centerOrigin, xVector, yVector);
         }
 
-        // I. Функция, которая делит полилинию на Segment
+        // Функция, которая делит полилинию на Segment
         public static List<Segment> DefineSegments(
             int sysIndex,
             Polyline redPolyline,
@@ -695,7 +695,7 @@ namespace EvroNo
             }
             for (int i = 0; i < redLines.Count - 1; i++)
             {
-                var zero = redLines[i].To;
+                var vertex = redLines[i].To;
                 var vec1 = redLines[i].From - redLines[i].To;
                 var vec2 = redLines[i + 1].To - redLines[i + 1].From;
                 var nodeType = DefineNodeType(vec1, vec2, RhinoMath.ToRadians(3));
@@ -740,7 +740,7 @@ namespace EvroNo
                     NodeID = i + 1,
                     BreakID = breakID,
                 };
-                var nodeAngle = new NodeAngle(zero, vec1, vec2);
+                var nodeAngle = new NodeAngle(vertex, vec1, vec2);
                 nodeList.Add(new Node(nodeName, nodeType, nodeAngle, nodeDirection, parameters[i + 1], nodeIsUType));
             }
             if (!isClosed)
@@ -1117,8 +1117,8 @@ namespace EvroNo
                     }
 
                     // Each cell is placed at the middle of its height range.
-                    var height2 = (cell.VInterval.T1 - cell.VInterval.T0) / 2 + cell.VInterval.T0;
-                    var plane = new Plane(new Point3d(floorPosition, height2, 0), Vector3d.XAxis, Vector3d.YAxis);
+                    var middleHeight = (cell.VInterval.T1 - cell.VInterval.T0) / 2 + cell.VInterval.T0;
+                    var plane = new Plane(new Point3d(floorPosition, middleHeight, 0), Vector3d.XAxis, Vector3d.YAxis);
                     var unrollGridCell = new UnrollGridCell(cellType, plane, cell.ID, segmentDepth, cellLength, cellMaterial);
                     cells.Add(unrollGridCell);
                 }
@@ -1188,7 +1188,6 @@ namespace EvroNo
                     else if (group.ToList().Count == 1)
                     {
                         var axis = group.First();
-                        var id = axis.ID;
                         var profilesForAxis = sysVProfiles.Where(ps => ps.AxisID == axis.ID).ToList();
                         axes.Add(axis);
                         axesProfiles.Add(new KeyValuePair<string, List<VerticalProfile>>(axis.ID, profilesForAxis));
