@@ -130,10 +130,10 @@ namespace EvroNo.Profiles
                 // A turn of less than π in the world XY plane uses the outer radius. Otherwise it
                 // uses the inner radius, OutRadius minus Thickness. This keeps the wall thickness
                 // constant around the bend.
-                var angle = Vector3d.VectorAngle(v1, v2, Plane.WorldXY) < Math.PI ? Parameters.OutRadius : offsetInside;
+                var radius = Vector3d.VectorAngle(v1, v2, Plane.WorldXY) < Math.PI ? Parameters.OutRadius : offsetInside;
                 // Tangent length of the fillet is tan(angle/2)·radius. For a 90° turn with radius
                 // 3, each line is shortened by 3.
-                var s = Math.Tan(true_angle / 2) * angle;
+                var s = Math.Tan(true_angle / 2) * radius;
 
                 // Nearly collinear pieces (under 0.01 rad) get no arc, because the fillet would
                 // have no length.
