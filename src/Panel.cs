@@ -70,8 +70,8 @@ namespace EvroNo
             Mesh = Utils.PanelMeshFromCurve(baseCurveLifted, Vector3d.ZAxis, Height, Thickness);
             // Hooks are laid out on the reversed lifted curve, so distances along it run from the
             // end of the base curve.
-            Curve crockHookPath = baseCurveLifted.DuplicateCurve();
-            crockHookPath.Reverse();
+            Curve hookPath = baseCurveLifted.DuplicateCurve();
+            hookPath.Reverse();
             // FirstOrDefault on a list of class items gives null when no U or S axis exists, and
             // reading Offset then throws.
             VR = xDirectionAxis.Where(x => x.Name == XaxisHookPosition.U).FirstOrDefault().Offset;
@@ -79,7 +79,7 @@ namespace EvroNo
             Material = Utils.GetPanelCellMat(cell, polyProps, projectSettings);
             // Hooks must be built before FlipToCNC, which reads their holes; Material must be set
             // first because GetGrid reads its step count.
-            Hooks = GetGrid(crockHookPath, xDirectionAxis, projectSettings);
+            Hooks = GetGrid(hookPath, xDirectionAxis, projectSettings);
             FlipToCNC();
             Validation(projectSettings);
         }

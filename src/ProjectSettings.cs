@@ -56,11 +56,11 @@ namespace EvroNo
             // Resources are read from the installed package folder for this assembly name and
             // version; a missing file throws here and no settings object is made.
             string resFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "McNeel", "Rhinoceros", "packages", "8.0", name, version.ToString(), "Resources");
-            string der = System.IO.File.ReadAllText(System.IO.Path.Combine(resFolder, "PanelMatsTypes.yaml"));
+            string matsYaml = System.IO.File.ReadAllText(System.IO.Path.Combine(resFolder, "PanelMatsTypes.yaml"));
             // The YAML keys use underscores, so a key like hook_yaxis_steps maps to
             // HookYaxisSteps.
             var deserializer = new DeserializerBuilder().WithNamingConvention(UnderscoredNamingConvention.Instance).Build();
-            var mats = deserializer.Deserialize<List<EvroNo.Kernel.Panels.Material>>(der);
+            var mats = deserializer.Deserialize<List<EvroNo.Kernel.Panels.Material>>(matsYaml);
             this.PanelMaterials = mats;
             var supElsTypes = JsonConvert.DeserializeObject<List<SupportElType>>(System.IO.File.ReadAllText(System.IO.Path.Combine(resFolder, "SupportElements.json")));
 

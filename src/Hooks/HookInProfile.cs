@@ -123,20 +123,20 @@ namespace EvroNo.Hooks
             if (LocalCoordinates != Point2d.Unset)
             {
                 var xLoc = LocalCoordinates.X;
-                var clb = LocalCoordinates.Y;
+                var yLoc = LocalCoordinates.Y;
                 var len = crv.GetLength();
 
                 // LocalCoordinates.X is a distance along the curve, not a parameter, so it is
                 // converted to a parameter first; the success flag is discarded.
                 _ = crv.LengthParameter(xLoc, out double div);
-                Point3d plp = crv.PointAt(div);
+                Point3d origin = crv.PointAt(div);
                 // LocalCoordinates.Y lifts the hook origin along world Z rather than along the
                 // curve normal.
-                plp.Transform(Transform.Translation(0, 0, clb));
+                origin.Transform(Transform.Translation(0, 0, yLoc));
                 Vector3d dir = crv.TangentAt(div);
                 // The plane's X axis follows the curve tangent and its Y axis is world Z, so the
                 // hook plane stands vertical along the axis.
-                Plane = new Plane(plp, dir, Vector3d.ZAxis);
+                Plane = new Plane(origin, dir, Vector3d.ZAxis);
             }
             else
             {
