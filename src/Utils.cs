@@ -208,16 +208,16 @@ namespace EvroNo
 
                         if (matsTypes.ContainsKey(firstValue))
                         {
-                            Dictionary<int, string> dict2 = matsTypes[firstValue];
-                            if (dict2.ContainsKey(secondValue))
+                            Dictionary<int, string> rowTypes = matsTypes[firstValue];
+                            if (rowTypes.ContainsKey(secondValue))
                             {
-                                dict2[secondValue] = typeName;
+                                rowTypes[secondValue] = typeName;
                             }
                             else
                             {
-                                dict2.Add(secondValue, typeName);
+                                rowTypes.Add(secondValue, typeName);
                             }
-                            matsTypes[firstValue] = dict2;
+                            matsTypes[firstValue] = rowTypes;
                         }
                         else
                         {
@@ -365,7 +365,6 @@ namespace EvroNo
             Dictionary<string, List<string>> dict = new Dictionary<string, List<string>>();
             foreach (string hookName in allPosibleHooksNames)
             {
-                string smallName = hookName;
                 HookInProfile h = hooks.FirstOrDefault(h => h.Name == hookName);
                 if(h != null)
                 {
@@ -382,7 +381,7 @@ namespace EvroNo
                         // Keys are the hook name plus the hole index, for example "AS0" or "AS1".
                         // A hook with more than three holes adds more keys than the header
                         // reserves, and the CSV row then shifts the columns after it.
-                        dict.Add(smallName+i.ToString(), coords);
+                        dict.Add(hookName+i.ToString(), coords);
                     }
                 }
                 else
@@ -392,7 +391,7 @@ namespace EvroNo
                     for(int i=0; i<3; i++)
                     {
                         List<string> emptyCoords = new List<string>() { string.Empty, string.Empty, string.Empty , string.Empty};
-                        dict.Add(smallName + i.ToString(), emptyCoords);
+                        dict.Add(hookName + i.ToString(), emptyCoords);
                     }
                 }
             }
