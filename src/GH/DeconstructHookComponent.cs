@@ -46,12 +46,10 @@ namespace EvroNo.GH
             {
                 // Every string must deserialize to a HookInProfile; a null result (for example
                 // from the JSON "null") makes the next line throw.
-                HookInProfile hipD = JsonConvert.DeserializeObject<HookInProfile>(item);
-                Rhino.Geometry.Plane pl = hipD.Plane;
-                string side = hipD.Side.ToString();
+                HookInProfile hook = JsonConvert.DeserializeObject<HookInProfile>(item);
 
-                plList.Add(pl);
-                sideList.Add(side); 
+                plList.Add(hook.Plane);
+                sideList.Add(hook.Side.ToString());
 
             }
 

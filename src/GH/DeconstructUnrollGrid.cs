@@ -122,24 +122,24 @@ namespace EvroNo.GH
                             // inside the axis plane; with position (2, 3) the origin lands at
                             // plane.PointAt(2, 3).
                             var transform = Rhino.Geometry.Transform.Translation(axis.Plane.PointAt(el.Position2D.X, el.Position2D.Y) - Plane.WorldXY.Origin);
-                            var el_Model2DF = el.Model2DF;
-                            for (int i3 = 0; i3 < el_Model2DF.Count; i3++)
+                            var curves = el.Model2DF;
+                            for (int i3 = 0; i3 < curves.Count; i3++)
                             {
-                                var item = el_Model2DF[i3];
+                                var item = curves[i3];
                                 // The curves are transformed in place inside the list that
                                 // Model2DF builds anew on each read, so the elevation's profiles
                                 // are not moved and a new solve starts from the same curves.
                                 item.Transform(transform);
-                                el_Model2DF[i3] = item;
+                                curves[i3] = item;
                             }
 
                             var subElemPath = subPath.AppendElement(a);
-                            curve_tree.AppendRange(el_Model2DF.Select(g => new GH_Curve(g)), subElemPath);
+                            curve_tree.AppendRange(curves.Select(g => new GH_Curve(g)), subElemPath);
                         }
                     }
 
                     // Indices go out as numbers because the output is a number parameter.
-                    index_tree.AppendRange(indices.Select(ix => new GH_Number(ix * 1.0)), path);
+                    index_tree.AppendRange(indices.Select(ix => new GH_Number(ix)), path);
                     height_tree.Append(new GH_Number(elevation.Height), path);
 
                     for (int k = 0; k < cells.Count; k++)
@@ -165,11 +165,11 @@ namespace EvroNo.GH
                     // Floor and ceiling span from 0 to the elevation length at heights 0 and
                     // Height in the world XY plane, so a 10 by 3 elevation gives lines at Y 0 and
                     // Y 3.
-                    var line1 = new Line(new Point3d(0, 0, 0), new Point3d(elevation.Length, 0, 0));
-                    var line2 = new Line(new Point3d(0, elevation.Height, 0), new Point3d(elevation.Length, elevation.Height, 0));
+                    var floor = new Line(new Point3d(0, 0, 0), new Point3d(elevation.Length, 0, 0));
+                    var ceiling = new Line(new Point3d(0, elevation.Height, 0), new Point3d(elevation.Length, elevation.Height, 0));
 
-                    floor_tree.Append(new GH_Line(line1), path);
-                    ceiling_tree.Append(new GH_Line(line2), path);
+                    floor_tree.Append(new GH_Line(floor), path);
+                    ceiling_tree.Append(new GH_Line(ceiling), path);
                 }
             }
 
