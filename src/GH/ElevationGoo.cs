@@ -163,7 +163,7 @@ namespace EvroNo.GH
                 }
                 else
                 {
-                    target = (Q)(object)new GH_Number((double)Value.Cells.Count);
+                    target = (Q)(object)new GH_Number(Value.Cells.Count);
                 }
                 return true;
             }
@@ -217,10 +217,10 @@ namespace EvroNo.GH
             if (Value == null) { return; }
             if (Value.Cells != null && Value.Cells.Count > 0)
             {
-                foreach (UnrollGridCell panel in Value.Cells)
+                foreach (UnrollGridCell cell in Value.Cells)
                 {
                     // Each cell is drawn from its Boundary as a black polyline.
-                    args.Pipeline.DrawCurve(panel.Boundary.ToPolyline().ToPolylineCurve(), System.Drawing.Color.Black);
+                    args.Pipeline.DrawCurve(cell.Boundary.ToPolyline().ToPolylineCurve(), System.Drawing.Color.Black);
                 }
 
 

@@ -160,7 +160,7 @@ namespace EvroNo.GH
                 }
                 else
                 {
-                    target = (Q)(object)new GH_Number((double)Value.PanelProjections.Count);
+                    target = (Q)(object)new GH_Number(Value.PanelProjections.Count);
                 }
                 return true;
             }
