@@ -202,22 +202,22 @@ namespace EvroNo.GH
             }
 
             // Entries that fail to parse as a Guid are skipped without error.
-            var equalsGuidsStr = stringGuids.Split(',').ToList();
-            List<Guid> equalsGuids = new List<Guid>();
-            foreach (var guidString in equalsGuidsStr)
+            var guidStrings = stringGuids.Split(',').ToList();
+            List<Guid> redLineGuids = new List<Guid>();
+            foreach (var guidString in guidStrings)
             {
-                if (Guid.TryParse(guidString, out Guid gui))
+                if (Guid.TryParse(guidString, out Guid parsedGuid))
                 {
-                    equalsGuids.Add(gui);
+                    redLineGuids.Add(parsedGuid);
                 }
             }
 
-            if (equalsGuids.Count < 1)
+            if (redLineGuids.Count < 1)
             {
                 return;
             }
 
-            List<Guid> gs = new List<Guid>();
+            List<Guid> matchedGuids = new List<Guid>();
 
             // Zero means "not yet seen" and -1 means "selected outlines disagree", so a real
             // height or seam of 0 is reported as "*".
@@ -233,7 +233,7 @@ namespace EvroNo.GH
 
             foreach (var guid in SelectedGuids)
             {
-                if (!equalsGuids.Contains(guid)) { continue; }
+                if (!redLineGuids.Contains(guid)) { continue; }
 
                 RhinoObject rO = Rhino.RhinoDoc.ActiveDoc.Objects.FindId(guid);
                 if (rO == null)
@@ -241,7 +241,7 @@ namespace EvroNo.GH
                     continue;
                 }
 
-                gs.Add(guid);
+                matchedGuids.Add(guid);
 
                 var propsSerial = rO.Attributes.GetUserString("Properties");
                 if (propsSerial == null)
@@ -311,21 +311,21 @@ namespace EvroNo.GH
             {
                 Seam = "*";
             }
-            TrueGuids = gs;
+            TrueGuids = matchedGuids;
             List<string> trueVals = new List<string>();
 
-            foreach (var vl in vSizes)
+            foreach (var column in vSizes)
             {
                 // Columns stop at the first empty one; since every matched outline adds to all
                 // four, either all are filled or none are.
-                if (vl.Count == 0) { break; }
+                if (column.Count == 0) { break; }
 
-                var fstVal = vl.First();
-                var b = vl.All((x) => { return x == fstVal; });
+                var fstVal = column.First();
+                var allSame = column.All((x) => { return x == fstVal; });
 
                 // A column shows its value only when every selected outline has the same one: 891
                 // and 891 give "891", 891 and 1220 give "*".
-                trueVals.Add(b ? fstVal.ToString() : "*");
+                trueVals.Add(allSame ? fstVal.ToString() : "*");
             }
             TrueVals = trueVals;
         }
