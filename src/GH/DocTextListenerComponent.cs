@@ -23,7 +23,7 @@ namespace EvroNo.GH
         /// Last computed id list; null after a new document, and SolveInstance passes it straight
         /// to the output.
         /// </summary>
-        List<string> actualString;
+        List<string> actualGuids;
         /// <summary>
         /// Each handler field is non-null only while subscribed, so hooking twice never adds a
         /// second subscription.
@@ -82,7 +82,7 @@ namespace EvroNo.GH
                 HookRhinoEvents();  
             // Outputs the list held from the last Idle pass; this solve never rereads the
             // document.
-            DA.SetDataList(0, actualString);
+            DA.SetDataList(0, actualGuids);
         }
 
         /// <summary>
@@ -230,31 +230,31 @@ namespace EvroNo.GH
             switch (m_event_type)
             {
                 case EventType.NewDocument:
-                    actualString = null;
+                    actualGuids = null;
                     this.ExpireSolution(true);
                     break;
 
                 case EventType.EndOpenDocument:
                     RhinoApp.WriteLine("Документ открыт");
-                    actualString = GetDUT().Select(g => g.ToString()).ToList();
+                    actualGuids = GetDUT().Select(g => g.ToString()).ToList();
                     this.ExpireSolution(true);
                     break;
 
                 case EventType.ReplaceRhinoObject:
                     RhinoApp.WriteLine("Контур обновлён");
-                    actualString = GetDUT().Select(g => g.ToString()).ToList();
+                    actualGuids = GetDUT().Select(g => g.ToString()).ToList();
                     this.ExpireSolution(true);
                     break;
 
                 case EventType.ModifyObjectAttributes:
                     RhinoApp.WriteLine("Атрибуты объекта обновлены");
-                    actualString = GetDUT().Select(g => g.ToString()).ToList();
+                    actualGuids = GetDUT().Select(g => g.ToString()).ToList();
                     this.ExpireSolution(true);
                     break;
 
                 case EventType.UserStringChanged:
                     RhinoApp.WriteLine("Изменен список контуров");
-                    actualString = GetDUT().Select(g => g.ToString()).ToList();
+                    actualGuids = GetDUT().Select(g => g.ToString()).ToList();
                     this.ExpireSolution(true);
                     break;
             }
@@ -270,7 +270,7 @@ namespace EvroNo.GH
         /// </summary>
         private List<System.Guid> GetDUT()
         {
-            List<Guid> guid = new List<Guid>();
+            List<Guid> guids = new List<Guid>();
 
             // Считываем UserString
             string guidListString = RhinoDoc.ActiveDoc.Strings.GetValue("RedLineGuids");
@@ -284,9 +284,9 @@ namespace EvroNo.GH
                         continue;
                     var dut = RhinoDoc.ActiveDoc.Objects.FindId(dutGuid);
                     if (dut != null)
-                        guid.Add(dutGuid);
+                        guids.Add(dutGuid);
                 }
-                return guid;
+                return guids;
             }
 
             return new List<Guid>();

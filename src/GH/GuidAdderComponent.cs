@@ -110,7 +110,7 @@ namespace EvroNo.GH
                 // serialized as JSON and stored on the object.
                 if (jsonString == null)
                 {
-                    PolyProps p = new PolyProps()
+                    PolyProps defaultProps = new PolyProps()
                     {
                         Guid = currentObjGuid.ToString(),
                         Height = height,
@@ -123,7 +123,7 @@ namespace EvroNo.GH
                         Plinth = 45,
                         Cornice = 30
                     };
-                    jsonString = JsonConvert.SerializeObject(p);
+                    jsonString = JsonConvert.SerializeObject(defaultProps);
                     obj.Attributes.SetUserString("Properties", jsonString);
                 }
                 else
