@@ -145,15 +145,15 @@ namespace EvroNo.GH.Utilities
 
             for (int i = 0; i < values.Count; i++)
             {
-                List<string> names = values[i].Select(e => e.ToString()).ToList();
+                List<string> cells = values[i].Select(e => e.ToString()).ToList();
 
                 // Short rows are padded with nulls so that indexes 0 to 5 are always valid.
-                names = EnsureSize(names, 6, null);
+                cells = EnsureSize(cells, 6, null);
 
 
                 // Rows with no instruction number are skipped; rows with no name (column C) are
                 // skipped too, while rows missing only the article or units are still added.
-                if (string.IsNullOrEmpty(names[0]))
+                if (string.IsNullOrEmpty(cells[0]))
                 {
                     MessageList.Add($"Отсутствует номер по инструкции у элемента в строке {i + 2}");
                 }
@@ -161,26 +161,26 @@ namespace EvroNo.GH.Utilities
                 {
                    
 
-                    if (string.IsNullOrEmpty(names[1]))
+                    if (string.IsNullOrEmpty(cells[1]))
                     {
                         MessageList.Add($"Отсутствует артикул у элемента в строке {i + 2}. Элемент добавлен в набор без артикула.");
                     }
 
-                    if (string.IsNullOrEmpty(names[2]))
+                    if (string.IsNullOrEmpty(cells[2]))
                     {
                         MessageList.Add($"Отсутствует ID элемента в строке {i + 2}.");
                     }
                     else
                     {
-                        if (string.IsNullOrEmpty(names[4]))
+                        if (string.IsNullOrEmpty(cells[4]))
                         {
                             MessageList.Add($"Отсутствуют единицы измерения у элемента в строке {i + 2}. Элемент добавлен в набор без артикула.");
                         }
                         int number = 0;
                         // A missing or non-numeric package count becomes 0.
-                        if (int.TryParse(names[5], out int res))
+                        if (int.TryParse(cells[5], out int res))
                             number = res;
-                        SupportElType el = new SupportElType { InstructionID = names[0], Article = names[1], Name = names[2], Description = names[3], Units = names[4], NumberPerPackage = number };
+                        SupportElType el = new SupportElType { InstructionID = cells[0], Article = cells[1], Name = cells[2], Description = cells[3], Units = cells[4], NumberPerPackage = number };
                         elements.Add(el);
                     }
 

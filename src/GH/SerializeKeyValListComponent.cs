@@ -28,7 +28,7 @@ namespace EvroNo.GH
             List<string> keyValList = new List<string>();
             DA.GetDataList(0, keyValList);
 
-            var dict = keyValList.Select((l) =>
+            var pairs = keyValList.Select((l) =>
                 {
                     // Only the text before the first colon and after the last colon is kept, so
                     // "a:b:c" gives key "a" and value "c"; a line with no colon gives the same
@@ -39,9 +39,9 @@ namespace EvroNo.GH
 
             // A list of pairs, not a dictionary, is serialized, so duplicate keys are all kept in
             // input order.
-            var drs = JsonConvert.SerializeObject(dict);
+            var json = JsonConvert.SerializeObject(pairs);
 
-            DA.SetData(0, drs);
+            DA.SetData(0, json);
         }
 
         protected override System.Drawing.Bitmap Icon
