@@ -285,7 +285,7 @@ namespace EvroNo.GH
             }));
 
             // Flat-out Dictionary to List
-            var flatTitle = title.SelectMany(k => k.Value.Select(s => s)).ToList();
+            var flatTitle = title.SelectMany(k => k.Value).ToList();
             //Titles
             var columnCount = flatTitle.Count;
             // The row count has to equal the rows added below: 3 title rows, 5 info rows, 1 seam,
@@ -383,7 +383,7 @@ namespace EvroNo.GH
             var rows = new List<RowData>();
 
             // DataTable colors
-            var headdata = new List<string> { "#F2F2F2", "#434343", "#7693c3", "#b8d3d4", "#39747b", "#9dbe86", "#8a81a3", "#FCF1C7", "#BD7145" };
+            var headerColors = new List<string> { "#F2F2F2", "#434343", "#7693c3", "#b8d3d4", "#39747b", "#9dbe86", "#8a81a3", "#FCF1C7", "#BD7145" };
 
             // Ширина столбцов
             var columnSizes = new List<int> { 30, 50, 75, 175, 500, 70, 50, 70, 120 };
@@ -407,12 +407,12 @@ namespace EvroNo.GH
             {
                 // Header colours are taken by column position from the nine hex values above, so a
                 // tenth column would index past the list.
-                var getColor1 = Utils.ConvertColorFromHex(headdata[i], out _);
-                var requestedColor = new Color { Red = 0, Green = 0, Blue = 0 };
+                var backgroundColor = Utils.ConvertColorFromHex(headerColors[i], out _);
+                var textColor = new Color { Red = 0, Green = 0, Blue = 0 };
                 // Only the ID column header gets white text; the rest are black.
                 if (headers[i] == "ID")
                 {
-                    requestedColor = new Color { Red = 1, Green = 1, Blue = 1 };
+                    textColor = new Color { Red = 1, Green = 1, Blue = 1 };
                 }
 
                 // Column names not listed in the switch get an empty header cell.
@@ -462,9 +462,9 @@ namespace EvroNo.GH
                         WrapStrategy = "LEGACY_WRAP",
                         TextFormat = new TextFormat
                         {
-                            ForegroundColorStyle = new ColorStyle { RgbColor = requestedColor }
+                            ForegroundColorStyle = new ColorStyle { RgbColor = textColor }
                         },
-                        BackgroundColorStyle = new ColorStyle { RgbColor = getColor1 }
+                        BackgroundColorStyle = new ColorStyle { RgbColor = backgroundColor }
                     }
                 };
                 headerRow.Values.Add(headerCell);
@@ -611,12 +611,12 @@ namespace EvroNo.GH
         {
             for (var i = 0; i < panels.Count; i++)
             {
-                var color2 = new Color { Red = 1, Green = 1, Blue = 1 };
+                var rowColor = new Color { Red = 1, Green = 1, Blue = 1 };
                 // Odd rows get light grey shading and even rows stay white, matching the subsystem
                 // sheet.
                 if (i % 2 != 0)
                 {
-                    color2 = new Color { Red = 0.95f, Green = 0.95f, Blue = 0.95f };
+                    rowColor = new Color { Red = 0.95f, Green = 0.95f, Blue = 0.95f };
                 }
 
                 var dataRow = new RowData();
@@ -653,7 +653,7 @@ namespace EvroNo.GH
                 var square = panel.CalculateSquare().ToString("0.0");
 
                 var matFace = panel.Material.Face.Split('/').Last().Trim();
-                var matDepth = panel.Material.Edge.Split('/').Last().Trim();
+                var matEdge = panel.Material.Edge.Split('/').Last().Trim();
 
                 // This is the perimeter in metres, rounded up to hundredths. For 2800 x 1261 it is
                 // 4.061 x 2 = 8.122, which rounds up to 8.13 and is written as "8.1".
@@ -688,7 +688,7 @@ namespace EvroNo.GH
                     new(thickness, "numDouble"),
                     new(square, "numDouble"),
                     new(matFace, "text"),
-                    new(matDepth, "text"),
+                    new(matEdge, "text"),
                     new(lineMeter, "numDouble"),
                     new(productionDrawing, "text"),
                     new (assemblyPlan, "text"),
@@ -715,7 +715,7 @@ namespace EvroNo.GH
                         {
                             HorizontalAlignment = "CENTER",
                             VerticalAlignment = "MIDDLE",
-                            BackgroundColorStyle = new ColorStyle { RgbColor = color2 }
+                            BackgroundColorStyle = new ColorStyle { RgbColor = rowColor }
                         }
                     };
 
@@ -825,13 +825,13 @@ namespace EvroNo.GH
             {
                 var key = title[i].Key;
                 var value = title[i].Value;
-                var color1 = Utils.ConvertColorFromHex("#e1e1e1", out var alpha);
+                var backgroundColor = Utils.ConvertColorFromHex("#e1e1e1", out var alpha);
 
                 // alpha is overwritten along with the colour, so the text-colour test below uses
                 // the alpha of whichever hex value was chosen.
                 if (i < argbColors.Count)
                 {
-                    color1 = Utils.ConvertColorFromHex(argbColors[i], out alpha);
+                    backgroundColor = Utils.ConvertColorFromHex(argbColors[i], out alpha);
                 }
 
                 // Hook groups are titled name plus slot digit, e.g. "AS1". The last character
@@ -841,30 +841,30 @@ namespace EvroNo.GH
                     switch (title[i].Key.Last())
                     {
                         case '1':
-                            color1 = new Color { Red = 0.2f, Green = 0.2f, Blue = 0.2f };
+                            backgroundColor = new Color { Red = 0.2f, Green = 0.2f, Blue = 0.2f };
                             alpha = 0;
                             break;
 
                         case '2':
-                            color1 = new Color { Red = 0.3f, Green = 0.3f, Blue = 0.3f };
+                            backgroundColor = new Color { Red = 0.3f, Green = 0.3f, Blue = 0.3f };
                             alpha = 0;
                             break;
 
                         case '3':
-                            color1 = new Color { Red = 0.4f, Green = 0.4f, Blue = 0.4f };
+                            backgroundColor = new Color { Red = 0.4f, Green = 0.4f, Blue = 0.4f };
                             alpha = 0;
                             break;
                     }
                 }
 
-                var getColor2 = new Color { Red = 0, Green = 0, Blue = 0 };
+                var textColor = new Color { Red = 0, Green = 0, Blue = 0 };
                 // Low alpha gives white text and anything else black. Hook groups set alpha to 0,
                 // so their labels are always white.
                 if (alpha < 0.33)
                 {
-                    getColor2 = new Color { Red = 1, Green = 1, Blue = 1 };
+                    textColor = new Color { Red = 1, Green = 1, Blue = 1 };
                 }
-                color1.Alpha = 0.5f;
+                backgroundColor.Alpha = 0.5f;
 
                 var headerCell = new CellData
                 {
@@ -882,9 +882,9 @@ namespace EvroNo.GH
                         {
                             Bold = true,
                             FontSize = 10,
-                            ForegroundColor = getColor2
+                            ForegroundColor = textColor
                         },
-                        BackgroundColorStyle = new ColorStyle { RgbColor = color1 },
+                        BackgroundColorStyle = new ColorStyle { RgbColor = backgroundColor },
                         Padding = padding
                     }
                 };
@@ -906,7 +906,7 @@ namespace EvroNo.GH
                             HorizontalAlignment = "CENTER",
                             VerticalAlignment = "MIDDLE",
                             WrapStrategy = "WRAP",
-                            BackgroundColorStyle = new ColorStyle { RgbColor = color1 },
+                            BackgroundColorStyle = new ColorStyle { RgbColor = backgroundColor },
                             Padding = padding
                         }
                     };
@@ -916,27 +916,27 @@ namespace EvroNo.GH
                 foreach (var sub in value)
                 {
                     var rotation = 0;
-                    var colorGen = new List<string> {"X", "Y", "D", "Z"};
+                    var coordinateKeys = new List<string> {"X", "Y", "D", "Z"};
                     // Coordinate sub-headers switch to light greys with black text. The new colour
                     // persists for any later sub-headers in the same group.
-                    if (colorGen.Contains(sub.Key))
+                    if (coordinateKeys.Contains(sub.Key))
                     {
                         switch (sub.Key)
                         {
                             case "X":
-                                color1 = new Color { Red = 0.85f, Green = 0.85f, Blue = 0.85f };
+                                backgroundColor = new Color { Red = 0.85f, Green = 0.85f, Blue = 0.85f };
                                 break;
                             case "Y":
-                                color1 = new Color { Red = 0.8f, Green = 0.8f, Blue = 0.8f };
+                                backgroundColor = new Color { Red = 0.8f, Green = 0.8f, Blue = 0.8f };
                                 break;
                             case "D":
-                                color1 = new Color { Red = 0.75f, Green = 0.75f, Blue = 0.75f };
+                                backgroundColor = new Color { Red = 0.75f, Green = 0.75f, Blue = 0.75f };
                                 break;
                             case "Z":
-                                color1 = new Color { Red = 0.7f, Green = 0.7f, Blue = 0.7f };
+                                backgroundColor = new Color { Red = 0.7f, Green = 0.7f, Blue = 0.7f };
                                 break;
                         }
-                        getColor2 = new Color { Red = 0, Green = 0, Blue = 0 };
+                        textColor = new Color { Red = 0, Green = 0, Blue = 0 };
                     }
                     // Sub-headers longer than two characters are rotated 90 degrees to fit the
                     // narrow columns; this uses the 100-pixel sub-header row height.
@@ -960,10 +960,10 @@ namespace EvroNo.GH
                             {
                                 Bold = false,
                                 FontSize = 10,
-                                ForegroundColor = getColor2
+                                ForegroundColor = textColor
                             },
                             TextRotation = new TextRotation { Angle = rotation },
-                            BackgroundColorStyle = new ColorStyle { RgbColor = color1 },
+                            BackgroundColorStyle = new ColorStyle { RgbColor = backgroundColor },
                             Padding = padding
                         }
                     };
@@ -981,7 +981,7 @@ namespace EvroNo.GH
         /// </summary>
         private static void AddSeam (List<RowData> rows)
         {
-            var titleRow = new RowData
+            var seamRow = new RowData
             {
                 Values = new List<CellData>
                 {
@@ -991,7 +991,7 @@ namespace EvroNo.GH
                     }
                 }
             };
-            rows.Add(titleRow);
+            rows.Add(seamRow);
         }
 
         private static void AddTitleRow(List<RowData> rows, string title)
