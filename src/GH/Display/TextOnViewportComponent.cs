@@ -148,13 +148,11 @@ namespace EvroNo.GH.Display
                     {
                         string column = dataTable.Columns[j].ColumnName;
                         string cellElement = row[column].ToString();
-                        int cellWidth = 0;
 
                         //размер строки в пространстве
                         Rectangle cellSize = args.Display.Measure2dText(cellElement, new Point2d(0, 0), false, 0, textHeight, fontFace);
                         int absCellWidth = Math.Abs(cellSize.Width);
                         int absCellHeigh = Math.Abs(cellSize.Height);
-                        cellWidth = absCellWidth;
 
 
 
@@ -176,7 +174,7 @@ namespace EvroNo.GH.Display
                             maxRowHeight = absCellHeigh;
                         }
 
-                        (Color textColor, HorizontalAlignment textAlign, int width) cellStyle = (Color.White, HorizontalAlignment.Left, cellWidth);
+                        (Color textColor, HorizontalAlignment textAlign, int width) cellStyle = (Color.White, HorizontalAlignment.Left, absCellWidth);
                         if (column == "ID")
                         {
                             cellStyle.textAlign = HorizontalAlignment.Center;
@@ -213,40 +211,40 @@ namespace EvroNo.GH.Display
 
             // Размеры и смещения
             int xOffset = 15;
-            int xOption = 30;
+            int yOffset = 30;
 
             int cellGroupWidth = 0;
             int cellGroupHeight = 0;
-            int cYOffest = xOption;
+            int cYOffest = yOffset;
 
             int rowOffset = 7;
 
             // The start Y is 30 plus RowOffset; with the default of 5 the title sits at Y 35.
             cYOffest += RowOffset;
             //Ширина столбцов, сравнивается с шириной заголовка
-            int totalG2Width = columnWidth.Sum() + ColumnsOffset * (columnWidth.Count - 1);
+            int totalColumnsWidth = columnWidth.Sum() + ColumnsOffset * (columnWidth.Count - 1);
 
 
             //Заголовок
             string title = "ЭЛЕМЕНТЫ ПОДСИСТЕМЫ";
             // The title is 20% larger than the cells: 12 * 1.2 = 14.4, which rounds to 14.
-            int newHeight = (int)Math.Round(textHeight * 1.2);
-            Point2d newPoint = new Point2d(xOffset, cYOffest);
-            Rectangle newPointSize = args.Display.Measure2dText(title, newPoint, false, 0, newHeight, fontFace);
+            int titleHeight = (int)Math.Round(textHeight * 1.2);
+            Point2d titlePoint = new Point2d(xOffset, cYOffest);
+            Rectangle titleSize = args.Display.Measure2dText(title, titlePoint, false, 0, titleHeight, fontFace);
 
             // When the long title is wider than the column block, a shorter one is used; the
             // measured size kept below is still the long title's.
-            if (newPointSize.Width > totalG2Width)
+            if (titleSize.Width > totalColumnsWidth)
             {
                 title = "ПОДСИСТЕМА";
             }
 
             List<(string text, Color color, Point2d point, int textSize)> tableElements = new List<(string text, Color color, Point2d point, int textSize)>()
             {
-                (title, Color.White, newPoint, newHeight)
+                (title, Color.White, titlePoint, titleHeight)
             };
 
-            int titleHeightOffset = Math.Abs(newPointSize.Height);
+            int titleHeightOffset = Math.Abs(titleSize.Height);
             cYOffest += titleHeightOffset;
 
             cYOffest += RowOffset;
@@ -255,11 +253,11 @@ namespace EvroNo.GH.Display
             //Выводим в виде строк построчно
             for (int d = 0; d < data.Count; d++)
             {
-                List<List<KeyValuePair<string, (Color color, HorizontalAlignment alignment, int width)>>> tables = data[d];
+                List<List<KeyValuePair<string, (Color color, HorizontalAlignment alignment, int width)>>> table = data[d];
 
-                for (int ri = 0; ri < tables.Count; ri++)
+                for (int ri = 0; ri < table.Count; ri++)
                 {
-                    List<KeyValuePair<string, (Color color, HorizontalAlignment alignment, int width)>> tableRow = tables[ri];
+                    List<KeyValuePair<string, (Color color, HorizontalAlignment alignment, int width)>> tableRow = table[ri];
 
                     int colXOffset = xOffset;
 
@@ -294,7 +292,7 @@ namespace EvroNo.GH.Display
                     }
                     cYOffest += maxRowHeight + RowOffset;
                     cellGroupHeight += maxRowHeight;
-                    if (ri != tables.Count - 1)
+                    if (ri != table.Count - 1)
                     {
                         cellGroupHeight += RowOffset;
                     }
@@ -310,10 +308,10 @@ namespace EvroNo.GH.Display
             int rowOffsetTotal = RowOffset * 2;
 
             //Отрисовка
-            args.Display.Draw2dRectangle(new Rectangle(0, xOption, xOffset + cellGroupWidth + rowOffset, RowOffset + titleHeightOffset + RowOffset), Color.Black, 0, headerColor);
+            args.Display.Draw2dRectangle(new Rectangle(0, yOffset, xOffset + cellGroupWidth + rowOffset, RowOffset + titleHeightOffset + RowOffset), Color.Black, 0, headerColor);
             // The body band starts right under the header, with a margin of 7 * 2 plus RowOffset *
             // 2 added to the table height.
-            args.Display.Draw2dRectangle(new Rectangle(0, xOption + RowOffset + titleHeightOffset + RowOffset, xOffset + cellGroupWidth + rowOffset, cellGroupHeight + (rowOffset * 2) + rowOffsetTotal), Color.Black, 0, cellcolor);
+            args.Display.Draw2dRectangle(new Rectangle(0, yOffset + RowOffset + titleHeightOffset + RowOffset, xOffset + cellGroupWidth + rowOffset, cellGroupHeight + (rowOffset * 2) + rowOffsetTotal), Color.Black, 0, cellcolor);
 
             // Text is drawn after both bands so it stays on top of them.
             tableElements.ForEach(t => args.Display.Draw2dText(t.text, t.color, t.point, false, t.textSize, fontFace));
