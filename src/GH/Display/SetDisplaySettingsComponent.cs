@@ -131,8 +131,8 @@ namespace EvroNo.GH.Display
             {
                 // A fixed 10000 x 10000 x 2500 box frames the camera whatever geometry was passed
                 // in.
-                BoundingBox cameraPosition = new BoundingBox(new Point3d(-5000, -5000, 0), new Point3d(5000, 5000, 2500));
-                RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ZoomBoundingBox(cameraPosition);
+                BoundingBox zoomBox = new BoundingBox(new Point3d(-5000, -5000, 0), new Point3d(5000, 5000, 2500));
+                RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ZoomBoundingBox(zoomBox);
 
                 // The mode list is loaded first so FindByName can locate "Rendered"; a null result
                 // would throw on the next line.
