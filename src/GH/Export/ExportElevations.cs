@@ -36,7 +36,7 @@ namespace EvroNo.GH.Export
                 return false;
             }
 
-            string file3dmPath2;
+            string filePath;
 
             // Открытие файла-шаблона
 
@@ -134,9 +134,8 @@ namespace EvroNo.GH.Export
                         // PROFILES 
 
                         var profilesAndPoints = elevation.SSElements.ElementAt(eSSegmInd);
-                        foreach (var profileAndPoint in profilesAndPoints.Value)
+                        foreach (var profile in profilesAndPoints.Value)
                         {
-                            var profile = profileAndPoint;
                             string idnString = "2DF_" + profile.Name;
                             var insertionPoint = transformedSegmAxisPlane.PointAt(profile.Position2D.X, profile.Position2D.Y);
                             // Block geometry is defined around the world origin. Translating by
@@ -159,7 +158,7 @@ namespace EvroNo.GH.Export
                             {
                                 idDefIndex = Create2DBlock(file, profile, quality);
                             }                           
-                            var InstanceRef = file.Objects.AddInstanceObject(idDefIndex, bBoxTranslation);
+                            file.Objects.AddInstanceObject(idDefIndex, bBoxTranslation);
                             
                         }
                     }
@@ -189,34 +188,34 @@ namespace EvroNo.GH.Export
 
                     file.Objects.AddCurve(pTPPolyline, clAttr);
 
-                    var columsHimgHatches = new List<Hatch>();
+                    var floorHatches = new List<Hatch>();
                     // Both bands use the same pattern at -45° and scale 20. They differ only in
                     // their target layer.
-                    columsHimgHatches.AddRange(
+                    floorHatches.AddRange(
                         Hatch.Create(pTBPolyline, custHatchPattern.Index, -Math.PI / 4, 20, 0.01).ToList()
                         );
-                    foreach (var hatch in columsHimgHatches)
+                    foreach (var hatch in floorHatches)
                     {
                         file.Objects.AddHatch(hatch, flSelfHatchAtrr);
                     }
-                    var columsLowerHatches = new List<Hatch>();
-                    columsLowerHatches.AddRange(
+                    var ceilingHatches = new List<Hatch>();
+                    ceilingHatches.AddRange(
                         Hatch.Create(pTPPolyline, custHatchPattern.Index, -Math.PI / 4, 20, 0.01).ToList()
                         );
-                    foreach (var hatch in columsLowerHatches)
+                    foreach (var hatch in ceilingHatches)
                     {
                         file.Objects.AddHatch(hatch, clSelfHatchAtrr);
                     }
 
                     // The highest cell top in Y is OriginY + Boundary.Y.Max. The X dimension line
                     // is moved up to it. Max throws if the elevation has no cells.
-                    var xRightMostCurrentCell = elevation.Cells.Max(c => c.Plane.OriginY + c.Boundary.Y.Max);
+                    var cellsTopY = elevation.Cells.Max(c => c.Plane.OriginY + c.Boundary.Y.Max);
                     Plane dimLinePlane = basisPlane;
                     Plane yDimLinePlane = dimLinePlane;
                     // Rotating 90° about Z turns the plane's X axis along world Y, so the
                     // dimensions built on it measure heights.
                     yDimLinePlane.Rotate(Math.PI / 2, Vector3d.ZAxis);
-                    dimLinePlane.Transform(Transform.Translation(Vector3d.YAxis * xRightMostCurrentCell));
+                    dimLinePlane.Transform(Transform.Translation(Vector3d.YAxis * cellsTopY));
 
                     // X DIMENTIONS
 
@@ -264,11 +263,11 @@ namespace EvroNo.GH.Export
 
                     foreach (var cell in elevation.Cells)
                     {
-                        var lineSP = cell.Boundary;
-                        // Rectangle3d is a value type, so shifting lineSP leaves cell.Boundary
+                        var cellRect = cell.Boundary;
+                        // Rectangle3d is a value type, so shifting cellRect leaves cell.Boundary
                         // unchanged.
-                        lineSP.Transform(Transform.Translation(Vector3d.YAxis * upShift));
-                        var cellBoundary3d = lineSP.ToPolyline().ToPolylineCurve();
+                        cellRect.Transform(Transform.Translation(Vector3d.YAxis * upShift));
+                        var cellBoundary3d = cellRect.ToPolyline().ToPolylineCurve();
 
                         switch (cell.Type)
                         {
@@ -290,10 +289,10 @@ namespace EvroNo.GH.Export
                                     {
                                         string materialName = cellMat.Name;
 
-                                        Plane matNamePlane = lineSP.Plane;
+                                        Plane matNamePlane = cellRect.Plane;
                                         // The material label sits 40 in along both plane axes from
                                         // corner 0 of the cell rectangle.
-                                        matNamePlane.Origin = lineSP.Corner(0) + lineSP.Plane.XAxis * 40 + lineSP.Plane.YAxis * 40;
+                                        matNamePlane.Origin = cellRect.Corner(0) + cellRect.Plane.XAxis * 40 + cellRect.Plane.YAxis * 40;
 
                                         file.Objects.AddText(cell.Material.Name, matNamePlane, 2, "Arial", false, false, TextJustification.BottomLeft, panelMaterialAttr);
                                     }
@@ -400,16 +399,16 @@ namespace EvroNo.GH.Export
 
 
                 // Сохранение модифицированного файла
-                file3dmPath2 = await file3dmPath;
+                filePath = await file3dmPath;
                 // The model is written in 3dm format version 7; with no path nothing is written,
                 // and a failed write is reported; in both cases nothing is opened.
-                if (string.IsNullOrEmpty(file3dmPath2)) return false;
-                if (!file.Write(file3dmPath2, 7)) { RhinoApp.WriteLine("Не удалось записать файл " + file3dmPath2); return false; }
+                if (string.IsNullOrEmpty(filePath)) return false;
+                if (!file.Write(filePath, 7)) { RhinoApp.WriteLine("Не удалось записать файл " + filePath); return false; }
 
                 file.Dispose();
             }
             // The file is opened only after the using block has closed the written model.
-            Utils.OpenFileAsync(file3dmPath2);
+            Utils.OpenFileAsync(filePath);
             return true;   
         }
 
@@ -447,7 +446,7 @@ namespace EvroNo.GH.Export
             var fastType = profile.Parameters.WallFasteningType;
             var levels = profile.GetFastLvlsByProfLength();
 
-            var fasttors = new List<Transform>();
+            var fastenerTransforms = new List<Transform>();
 
             var fastOffsets = GetFastOffsets(profile.Name);
             foreach (var level in levels)
@@ -471,12 +470,12 @@ namespace EvroNo.GH.Export
                     // then the translation. Swapping them would swing the translated point around
                     // the origin.
                     var transform = Transform.Multiply(translation, rotation);
-                    fasttors.Add(transform);
+                    fastenerTransforms.Add(transform);
                 }
             }
 
             // The key names the block definition, "2DF_" plus the fastening type.
-            return new KeyValuePair<string, List<Transform>>("2DF_" + fastType, fasttors);
+            return new KeyValuePair<string, List<Transform>>("2DF_" + fastType, fastenerTransforms);
         }
 
         private static List<KeyValuePair<string, List<Transform>>> GetOtherDetails(Profiles.VerticalProfile profile)
