@@ -107,7 +107,7 @@ namespace EvroNo.GH.Export
 
                             Plane plane = Plane.WorldXY;
                             int hatchIndex = 0;
-                            double angle2 = 0;
+                            double hatchAngle = 0;
                             double scale = 0;
                             // Only these four material codes pick a pattern; any other code leaves
                             // index 0, angle 0 and scale 0.
@@ -117,27 +117,27 @@ namespace EvroNo.GH.Export
                                     hatchIndex = hatchMetall1Index;
                                     // The pattern is turned by a further -2.356194490192345
                                     // radians (-135 degrees) on top of the panel angle.
-                                    angle2 = -2.356194490192345 + angle;
+                                    hatchAngle = -2.356194490192345 + angle;
                                     scale = 3;
                                     break;
                                 case "501":
                                     hatchIndex = hatchMetall2Index;
-                                    angle2 = -2.356194490192345 + angle;
+                                    hatchAngle = -2.356194490192345 + angle;
                                     scale = 3;
                                     break;
                                 case "601":
                                     hatchIndex = hatchMetall3Index;
-                                    angle2 = -2.356194490192345 + angle;
+                                    hatchAngle = -2.356194490192345 + angle;
                                     scale = 3;
                                     break;
                                 case "507":
                                     hatchIndex = hatchMetall4Index;
-                                    angle2 = -2.356194490192345 + angle;
+                                    hatchAngle = -2.356194490192345 + angle;
                                     scale = 3;
                                     break;
                             }
 
-                            Hatch hatch = Hatch.Create(plane, offsetCurve, new List<Curve>(), hatchIndex, angle2, scale);
+                            Hatch hatch = Hatch.Create(plane, offsetCurve, new List<Curve>(), hatchIndex, hatchAngle, scale);
                             objectAttributesPanel.LayerIndex = layerHatches.Index;
                             file3dm.Objects.AddHatch(hatch, objectAttributesPanel);
 

@@ -18,7 +18,7 @@ namespace EvroNo.GH.Export
         {
             Layer layerSupport = file.AllLayers.FindName("Supports", Guid.Empty);
             // Throws if the template lacks the Supports layer.
-            Layer layerByeProf = file.AllLayers.FindName("VerticalProfiles", layerSupport.Id);
+            Layer layerVerticalProfiles = file.AllLayers.FindName("VerticalProfiles", layerSupport.Id);
 
             File3dmInstanceDefinitionTable Definition = file.AllInstanceDefinitions;
 
@@ -30,7 +30,7 @@ namespace EvroNo.GH.Export
             {
                 geoms.Add(baseGeom);
                 ObjectAttributes att = new ObjectAttributes();
-                att.LayerIndex = layerByeProf.Index;
+                att.LayerIndex = layerVerticalProfiles.Index;
                 // Attributes are kept in step with geoms; Definition.Add pairs them by position.
                 attributes.Add(att);
             }
@@ -38,13 +38,13 @@ namespace EvroNo.GH.Export
             //OTHER BLOCK
             foreach (var otherDef in otherDefs)
             {
-                string name_ = otherDef.Key;
-                InstanceDefinitionGeometry geometry = Definition.FindName(name_);
+                string otherName = otherDef.Key;
+                InstanceDefinitionGeometry geometry = Definition.FindName(otherName);
                 // A referenced block that does not exist is reported and skipped, not treated as
                 // an error.
                 if (geometry == null)
                 {
-                    RhinoApp.WriteLine("Блок " + name_ + " не найден.");
+                    RhinoApp.WriteLine("Блок " + otherName + " не найден.");
                     continue;
                 }
 
@@ -54,7 +54,7 @@ namespace EvroNo.GH.Export
                     geoms.Add(instance);
 
                     ObjectAttributes att = new ObjectAttributes();
-                    att.LayerIndex = layerByeProf.Index;
+                    att.LayerIndex = layerVerticalProfiles.Index;
                     attributes.Add(att);
                 }
             }
@@ -63,8 +63,7 @@ namespace EvroNo.GH.Export
             // Deleting first keeps the name unique so Add can succeed.
             if (instanceDefinition != null) { Definition.Delete(instanceDefinition); }
 
-            int index_ = Definition.Add(name, string.Empty, Plane.WorldXY.Origin, geoms, attributes);
-            return index_;
+            return Definition.Add(name, string.Empty, Plane.WorldXY.Origin, geoms, attributes);
         }
     }
 }
