@@ -77,7 +77,7 @@ namespace EvroNo.GH.Preview
     }
     public override void DrawViewportWires(IGH_PreviewArgs args)
     {
-      double offsetX = 0;
+      double offsetY = 0;
       // Selected entries are expected as "prefix id"; an entry without a space is the id itself.
       var selectedIds = SelectedPanels.Select(i => i.Contains(' ') ? i.Split(' ')[1] : i).ToList();
       for (int i = 0; i < Elevations.Count; i++)
@@ -85,7 +85,7 @@ namespace EvroNo.GH.Preview
         var elevation = Elevations[i];
         // Each elevation is shifted along Y by the sum of the heights of earlier elevations plus
         // 500 apiece. Heights 2700 and 3000 place the third elevation at 6200.
-        var xform = Transform.Translation(Vector3d.YAxis * offsetX);
+        var xform = Transform.Translation(Vector3d.YAxis * offsetY);
         foreach (var cell in elevation.Cells)
         {
           var rect = cell.Boundary;
@@ -135,7 +135,7 @@ namespace EvroNo.GH.Preview
             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message);
           }
         }
-        offsetX += elevation.Height + 500;
+        offsetY += elevation.Height + 500;
       }
     }
     public override void DrawViewportMeshes(IGH_PreviewArgs args)
