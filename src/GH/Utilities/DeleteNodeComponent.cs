@@ -102,18 +102,18 @@ namespace EvroNo.GH.Utilities
                 return Result.Failure;
 
 
-            string _props3_str = ro.Attributes.GetUserString("Properties");
+            string propsJson = ro.Attributes.GetUserString("Properties");
             // The object must carry a "Properties" user string holding PolyProps JSON; node and
             // segment keys are vertex indices.
-            if (string.IsNullOrEmpty(_props3_str))
+            if (string.IsNullOrEmpty(propsJson))
             {
                 RhinoApp.WriteLine("Сначала добавьте контур в Конфигуратор!");
                 return Result.Failure;
             }
-            PolyProps props3 = JsonConvert.DeserializeObject<PolyProps>(_props3_str);
+            PolyProps props = JsonConvert.DeserializeObject<PolyProps>(propsJson);
 
-            Dictionary<int, PPNode> nodes = props3.Nodes;
-            Dictionary<int, PPSegProp> segments = props3.Segments;
+            Dictionary<int, PPNode> nodes = props.Nodes;
+            Dictionary<int, PPSegProp> segments = props.Segments;
 
 
             bool blnClosed = polyline.IsClosed;
@@ -210,9 +210,9 @@ namespace EvroNo.GH.Utilities
                                 newsegments.Add(item.Key - 1, item.Value);
                             }
                         }
-                        props3.Nodes = newnodes;
-                        props3.Segments = newsegments;
-                        string output = JsonConvert.SerializeObject(props3);
+                        props.Nodes = newnodes;
+                        props.Segments = newsegments;
+                        string output = JsonConvert.SerializeObject(props);
 
                         // Replace keeps the same object id, so the id is looked up again to write
                         // the updated properties onto the new geometry.
@@ -260,10 +260,9 @@ namespace EvroNo.GH.Utilities
             int count = polyline.IsClosed ? points.Count - 1 : points.Count;
             for (int i = 0; i < points.Count; i++)
             {
-                int prv = i;
                 Point3d _O = points[i];
-                Point3d _X = points[(count + prv - 1) % count];
-                Point3d _Y = points[(prv + 1) % count];
+                Point3d _X = points[(count + i - 1) % count];
+                Point3d _Y = points[(i + 1) % count];
                 double angle = Vector3d.VectorAngle(_X - _O, _Y - _O);
                 angles.Add(angle);
             }

@@ -42,10 +42,10 @@ namespace EvroNo.GH.Utilities
       {
         // ToList takes a snapshot first so deleting does not change the table while it is being
         // enumerated.
-        var toDeleteRed = doc.Objects
+        var toDeleteObjects = doc.Objects
           .Where(o => o.Attributes.LayerIndex != rLayer.Index)
           .ToList();
-        toDeleteRed.ForEach(o => doc.Objects.Delete(o));
+        toDeleteObjects.ForEach(o => doc.Objects.Delete(o));
       }
       var toDelete = doc.Layers
           .Where(l => l.Name != "WPSCRedLines")
@@ -66,9 +66,9 @@ namespace EvroNo.GH.Utilities
         List<Guid> goodGuids = new List<Guid>();
         foreach (var guid in guids)
         {
-          if (!Guid.TryParse(guid, out var gg)) continue;
-          if (null != Rhino.RhinoDoc.ActiveDoc.Objects.FindId(gg))
-            goodGuids.Add(gg);
+          if (!Guid.TryParse(guid, out var parsedGuid)) continue;
+          if (null != Rhino.RhinoDoc.ActiveDoc.Objects.FindId(parsedGuid))
+            goodGuids.Add(parsedGuid);
         }
         var newguids = string.Join(",", goodGuids);
         doc.Strings.SetString("RedLineGuids", newguids);
