@@ -138,10 +138,10 @@ namespace EvroNo.GH.Utilities
       gp.SetCommandPrompt("Поставьте узел на контуре");
       var roundedName = new Rhino.UI.LocalizeStringPair("PossiblyRounded", "ДопустимоСкругление");
       OptionToggle ot = new OptionToggle(true, "Off", "On");
-      int ops0 = gp.AddOptionToggle(roundedName, ref ot);
+      int roundedOptionIndex = gp.AddOptionToggle(roundedName, ref ot);
       string[] options = new string[] { "Auto", "Left", "Right" };
       int op = 0;
-      int ops1 = gp.AddOptionList("Orientation", options, op);
+      int orientationOptionIndex = gp.AddOptionList("Orientation", options, op);
       gp.Constrain(nurbs, false);
       string rType = "r";
       string rSide = null;
@@ -165,11 +165,11 @@ namespace EvroNo.GH.Utilities
         {
           double insertionPointTs;
           double pointParam;
-          var zcrv = gp.PointOnCurve(out pointParam);
-          var pp = zcrv.PointAt(pointParam);
+          var pickedCurve = gp.PointOnCurve(out pointParam);
+          var pp = pickedCurve.PointAt(pointParam);
           crv.ClosestPoint(pp, out insertionPointTs);
           // On a closed curve, parameter 1 is the same point as vertex 0.
-          if (zcrv.IsClosed && insertionPointTs == 1)
+          if (pickedCurve.IsClosed && insertionPointTs == 1)
           {
             insertionPointTs = 0;
           }
@@ -203,22 +203,22 @@ namespace EvroNo.GH.Utilities
           }
           else
           {
-            if (null == zcrv)
+            if (null == pickedCurve)
               return Rhino.Commands.Result.Failure;
             if (!nurbs.Knots.InsertKnot(pointParam))
               return Rhino.Commands.Result.Failure;
             // The first matching interval is the segment the new point splits; Where/First throws
             // if no interval includes the parameter.
-            var interval = polyPointsT.Select((d, i) => new { dom = d, index = i }).Where(o => o.dom.IncludesParameter(insertionPointTs)).First().index;
+            var segmentIndex = polyPointsT.Select((d, i) => new { dom = d, index = i }).Where(o => o.dom.IncludesParameter(insertionPointTs)).First().index;
             var newNodes = new Dictionary<int, PPNode>();
-            // The new vertex follows vertex `interval`, so it gets key interval + 1.
-            if (pNode != null) newNodes.Add(interval + 1, pNode);
+            // The new vertex follows vertex `segmentIndex`, so it gets key segmentIndex + 1.
+            if (pNode != null) newNodes.Add(segmentIndex + 1, pNode);
             var newSegs = new Dictionary<int, PPSegProp>();
             foreach (var node in nodes)
             {
               // Keys up to and including the split segment keep their index and later ones move up
-              // by one. With interval 1, node 2 becomes 3 and segment 1 keeps its properties.
-              if (node.Key < interval + 1)
+              // by one. With segmentIndex 1, node 2 becomes 3 and segment 1 keeps its properties.
+              if (node.Key < segmentIndex + 1)
               {
                 newNodes.Add(node.Key, node.Value);
               }
@@ -229,7 +229,7 @@ namespace EvroNo.GH.Utilities
             }
             foreach (var segment in segments)
             {
-              if (segment.Key < interval + 1)
+              if (segment.Key < segmentIndex + 1)
               {
                 newSegs.Add(segment.Key, segment.Value);
               }
@@ -255,14 +255,14 @@ namespace EvroNo.GH.Utilities
         }
         else if (ri == GetResult.Option)
         {
-          if (gp.OptionIndex() == ops0)
+          if (gp.OptionIndex() == roundedOptionIndex)
           {
 
             // Turning the toggle off marks the node "s". The message above reports this as
             // straight instead of rounded.
             type = ot.CurrentValue ? rType : "s";
           }
-          else if (gp.OptionIndex() == ops1)
+          else if (gp.OptionIndex() == orientationOptionIndex)
           {
             op = gp.Option().CurrentListOptionIndex;
             switch(op)

@@ -106,14 +106,13 @@ namespace EvroNo.GH.Utilities
             var type = GetType(segType);
             if (segments.ContainsKey(s))
             {
-              var ss = segments[s];
-              ss.Type = type;
-              segments[s] = ss;
+              var segProp = segments[s];
+              segProp.Type = type;
+              segments[s] = segProp;
             }
             else
             {
-              var k = new PPSegProp() { Type = type };
-              segments.Add(s, k);
+              segments.Add(s, new PPSegProp() { Type = type });
             }
           }
           else
