@@ -58,8 +58,8 @@ namespace EvroNo.GH.Utilities
             GH_Point basePoint = null;
             GH_Structure<GH_Number> lengthList;
             double offset = 0;
-            double girderVerticalSize = 0;
-            double girderGapSize = 0;
+            double gapPartSize = 0;
+            double solidPartSize = 0;
             double topBorderSize = 0;
             List<int> voidsIndexs = new List<int>();
 
@@ -68,8 +68,8 @@ namespace EvroNo.GH.Utilities
             DA.GetDataTree(2, out lengthList);
             DA.GetData(3, ref rackStep);
             DA.GetData(4, ref offset);
-            DA.GetData(5, ref girderVerticalSize);
-            DA.GetData(6, ref girderGapSize);
+            DA.GetData(5, ref gapPartSize);
+            DA.GetData(6, ref solidPartSize);
             DA.GetData(7, ref topBorderSize);
             DA.GetDataList(8, voidsIndexs);
 
@@ -82,9 +82,9 @@ namespace EvroNo.GH.Utilities
 
 
 
-            var openMeshList = new GH_Structure<GH_Mesh>();
+            var profileList = new GH_Structure<GH_Mesh>();
             var basePointList = new GH_Structure<GH_Point>();
-            var adaptGirder = new GH_Structure<GH_Boolean>();
+            var isClosedList = new GH_Structure<GH_Boolean>();
 
             // Each length is moved further along Y by one rackStep, so the profiles lie side by
             // side.
@@ -99,7 +99,6 @@ namespace EvroNo.GH.Utilities
                 var currFace = profileMesh.Faces[index];
 
                 // Faces are read as quads. For a triangle, index 3 repeats index 2.
-                var listindex = new List<int>() { currFace[0], currFace[1], currFace[2], currFace[3] };
                 var listFaceColors = new List<Color>()
                 {
                     FacesColors[currFace[0]],
@@ -148,14 +147,13 @@ namespace EvroNo.GH.Utilities
                 var duplicatedOpenMesh = openMesh.DuplicateMesh();
                 var duplicatedCloseMesh = closerMeshV.DuplicateMesh();
                 var currentTransform = Transform.Translation(Vector3d.YAxis * currentStep);
-                var lenball = length.Value;
                 duplicatedMesh.Transform(currentTransform);
                 duplicatedOpenMesh.Transform(currentTransform);
                 duplicatedCloseMesh.Transform(currentTransform);
-                    var requaredLength = lenball;
+                    var requaredLength = length.Value;
                 
                 var withoutOffset = requaredLength - offset - topBorderSize;
-                    var resultingProfileHeight = withoutOffset - girderVerticalSize;
+                    var resultingProfileHeight = withoutOffset - gapPartSize;
 
                     
 
@@ -166,7 +164,7 @@ namespace EvroNo.GH.Utilities
 
                 // Example: length 1000, offset 88, top 32, solid 32, gap 32 gives a height of 848
                 // and floor(848 / 64) = 13 pairs.
-                int countWholes = (int)Math.Floor(resultingProfileHeight / (girderVerticalSize + girderGapSize));
+                int countWholes = (int)Math.Floor(resultingProfileHeight / (gapPartSize + solidPartSize));
 
                 // The layout is offset, then gap/solid pairs, then a closing gap, then the
                 // remainder. Its sum always equals the required length. In the example the
@@ -175,14 +173,14 @@ namespace EvroNo.GH.Utilities
                 for (int k = 0; k < countWholes; k++)
                 {
 
-                    allParts.Add(girderVerticalSize);
-                    allParts.Add(girderGapSize);
+                    allParts.Add(gapPartSize);
+                    allParts.Add(solidPartSize);
 
                 }
 
-                allParts.Add(girderVerticalSize);
+                allParts.Add(gapPartSize);
 
-                var reminder = requaredLength - offset - ((girderVerticalSize + girderGapSize) * countWholes) - girderVerticalSize;
+                var reminder = requaredLength - offset - ((gapPartSize + solidPartSize) * countWholes) - gapPartSize;
                 allParts.Add(reminder);
                 // Merging must happen before the extrusion loop, because even and odd indices
                 // decide which mesh each part uses.
@@ -246,7 +244,7 @@ namespace EvroNo.GH.Utilities
                 outputMesh.Weld(Math.PI / 6);
                 outputMesh.Compact();
                 outputMesh.Normals.ComputeNormals();
-                openMeshList.Append(new GH_Mesh(outputMesh), path);
+                profileList.Append(new GH_Mesh(outputMesh), path);
                 if (basePoint != null)
                 {
                     var np = basePoint.Value;
@@ -255,7 +253,7 @@ namespace EvroNo.GH.Utilities
                 }
                 // The closed flag goes to the same path as the mesh, so the two trees stay aligned
                 // item for item.
-                adaptGirder.Append(new GH_Boolean(outputMesh.IsClosed), path);
+                isClosedList.Append(new GH_Boolean(outputMesh.IsClosed), path);
 
 
 
@@ -270,9 +268,9 @@ namespace EvroNo.GH.Utilities
 
 
 
-            DA.SetDataTree(0, openMeshList);
+            DA.SetDataTree(0, profileList);
             DA.SetDataTree(1, basePointList);
-            DA.SetDataTree(2, adaptGirder);
+            DA.SetDataTree(2, isClosedList);
 
         }
 
@@ -315,7 +313,6 @@ namespace EvroNo.GH.Utilities
             var extrudedMesh = new Mesh();
 
             // Добавляем вершины сеток нижний и верхний
-            var coordinateVertex = mesh.Vertices;
             foreach (var vertex in mesh.Vertices)
             {
                 var coordinateVertexScratch = vertex;
@@ -341,20 +338,20 @@ namespace EvroNo.GH.Utilities
                 // A count of 1 means no other vertex lies within 0.1 of this corner. Side walls on
                 // the A-D and B-C edges are built only when both ends are unshared, which keeps
                 // internal walls between touching faces out of the result.
-                var overlapsAD = mesh.Vertices
+                var overlapsA = mesh.Vertices
                 .Where(v => mesh.Vertices[currFace.A].DistanceTo(v) < 0.1)
                 .Count();
-                var overlapsBC = mesh.Vertices
+                var overlapsB = mesh.Vertices
                 .Where(v => mesh.Vertices[currFace.B].DistanceTo(v) < 0.1)
                 .Count();
-                var overlapsCB = mesh.Vertices
+                var overlapsC = mesh.Vertices
                 .Where(v => mesh.Vertices[currFace.C].DistanceTo(v) < 0.1)
                 .Count();
-                var overlapsDA = mesh.Vertices
+                var overlapsD = mesh.Vertices
                 .Where(v => mesh.Vertices[currFace.D].DistanceTo(v) < 0.1)
                 .Count();
 
-                if (overlapsAD == 1 && overlapsDA == 1)
+                if (overlapsA == 1 && overlapsD == 1)
                 {
                     extrudedMesh.Faces.AddFace(
                   currFace.D,
@@ -379,7 +376,7 @@ namespace EvroNo.GH.Utilities
                   currFace.D + mesh.Vertices.Count,
                   currFace.C + mesh.Vertices.Count);
 
-                if (overlapsBC == 1 && overlapsCB == 1)
+                if (overlapsB == 1 && overlapsC == 1)
                 {
                     extrudedMesh.Faces.AddFace(
                   currFace.B,
