@@ -70,12 +70,12 @@ namespace EvroNo.GH.Utilities
 
             // The key must exactly match a public PolyProps property name. Unknown names, or
             // properties that are not of type double, are silently ignored.
-            var porpInfo = typeof(PolyProps).GetProperty(key);
+            var propInfo = typeof(PolyProps).GetProperty(key);
 
-            if (porpInfo == null) 
+            if (propInfo == null) 
                 return;
 
-            if (porpInfo.PropertyType == typeof(double))
+            if (propInfo.PropertyType == typeof(double))
             {
                 // Text that is not a number is refused, and no curve is changed.
                 if (!double.TryParse(value, out double val))
@@ -97,7 +97,7 @@ namespace EvroNo.GH.Utilities
                             continue;
                         var redLineProps = JsonConvert.DeserializeObject<PolyProps>(props);
 
-                        porpInfo.SetValue(redLineProps, val);
+                        propInfo.SetValue(redLineProps, val);
 
                         string userData = JsonConvert.SerializeObject(redLineProps);
 
@@ -115,7 +115,7 @@ namespace EvroNo.GH.Utilities
                         }
 
                         // This message is printed even when SetUserString failed.
-                        RhinoApp.WriteLine($"Значение параметра Красных линий {porpInfo.Name} изменено на {val:0.00}");
+                        RhinoApp.WriteLine($"Значение параметра Красных линий {propInfo.Name} изменено на {val:0.00}");
                     }
                 }
             }
