@@ -43,7 +43,7 @@ namespace EvroNo.Grasshopper.Utilities
             if (!DA.GetData(0, ref run)) return;
             if (!run) return;
 
-            var go = DeleteKnot(RhinoDoc.ActiveDoc);
+            DeleteKnot(RhinoDoc.ActiveDoc);
         }
 
         /// <summary>
@@ -102,7 +102,6 @@ namespace EvroNo.Grasshopper.Utilities
 
             var pPoints = polyline.ToList();
             var angles = GetNodeAngles(polyline);
-            var segments = polyline.GetSegments().ToList();
 
             // A closed polyline repeats its first point at the end; dropping it makes node indices
             // unique, e.g. a 5-point closed square gives 4 nodes.
@@ -242,11 +241,10 @@ namespace EvroNo.Grasshopper.Utilities
 
             for (int i = 0; i < points.Count; i++)
             {
-                int currentIndex = i;
                 Point3d currentPoint = points[i];
                 // Adding Count before the modulo keeps the index non-negative at i = 0.
-                Point3d previousPoint = points[(count + currentIndex - 1) % count];
-                Point3d nextPoint = points[(currentIndex + 1) % count];
+                Point3d previousPoint = points[(count + i - 1) % count];
+                Point3d nextPoint = points[(i + 1) % count];
 
                 double angle = Vector3d.VectorAngle(previousPoint - currentPoint, nextPoint - currentPoint); // радианы
                 angles.Add(angle);
