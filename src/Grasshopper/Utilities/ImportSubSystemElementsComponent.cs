@@ -193,8 +193,7 @@ namespace EvroNo.Grasshopper.Utilities
                 RhinoApp.WriteLine(invalidElement);
             }
 
-            string jsonString = JsonConvert.SerializeObject(supportTypes);
-            return jsonString;
+            return JsonConvert.SerializeObject(supportTypes);
         }
 
         /// <summary>
