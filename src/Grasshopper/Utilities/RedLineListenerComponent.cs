@@ -233,7 +233,7 @@ namespace EvroNo.Grasshopper.Utilities
             List<Guid> trues = new List<Guid>();
 
             // Mesurings
-            List<List<double>> V = new List<List<double>>()
+            List<List<double>> vSizes = new List<List<double>>()
             {
                 new List<double>(),
                 new List<double>(),
@@ -269,11 +269,11 @@ namespace EvroNo.Grasshopper.Utilities
                     // parse gives no sizes, and parts past the fourth are not used.
                     if (!valuesStr.Split(';').All(x => double.TryParse(x, out _)))
                         continue;
-                    List<double> valuesD = valuesStr.Split(';').Select(x => double.Parse(x)).Take(V.Count).ToList();
+                    List<double> valuesD = valuesStr.Split(';').Select(x => double.Parse(x)).Take(vSizes.Count).ToList();
 
                     for (int i = 0; i < valuesD.Count; i++)
                     {
-                        V[i].Add(valuesD[i]);
+                        vSizes[i].Add(valuesD[i]);
                     }
 
                     #endregion Add values
@@ -292,7 +292,7 @@ namespace EvroNo.Grasshopper.Utilities
 
             // Each of the four positions gives one output: the shared value if every selected line
             // agrees, otherwise "*". Sizes 891 and 594 give "*"; two 1220s give "1220".
-            foreach (List<double> lD in V)
+            foreach (List<double> lD in vSizes)
             {
                 if (lD.Count == 0)
                 {
