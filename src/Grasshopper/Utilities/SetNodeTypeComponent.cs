@@ -100,13 +100,12 @@ namespace EvroNo.Grasshopper.Utilities
                 var nodes = polyProps.Nodes;
                 var segments = polyProps.Segments;
 
-                bool isRounded = polyline.IsClosed;
+                bool isClosed = polyline.IsClosed;
 
                 var pts = polyline.ToList();
-                    var segs = polyline.GetSegments().ToList(); 
                 // A closed polyline repeats its first point at the end; dropping it keeps one
                 // parameter per distinct vertex.
-                if (isRounded)
+                if (isClosed)
                     pts.RemoveAt(pts.Count - 1);
 
                 // Normalising the domain to 0..1 makes the parameters in ts comparable to the
@@ -123,7 +122,7 @@ namespace EvroNo.Grasshopper.Utilities
                 // vertices are pinned to exactly 0 and 1. For a closed square the vertices give ts
                 // = 0, 0.25, 0.5, 0.75, and the appended 1 closes the last span.
                 ts[0] = 0;
-                if (isRounded)
+                if (isClosed)
                 {
                     ts.Add(1);
                 }
@@ -137,8 +136,7 @@ namespace EvroNo.Grasshopper.Utilities
                 var domains = new List<Interval>();
                 for (int i = 0; i < ts.Count - 1; i++)
                 {
-                    var newIn = new Interval(ts[i], ts[i + 1]);
-                    domains.Add(newIn);
+                    domains.Add(new Interval(ts[i], ts[i + 1]));
                 }
 
                 
@@ -177,7 +175,6 @@ namespace EvroNo.Grasshopper.Utilities
                             Side = side
                         };
                     }
-                    PPSegProp segProp = new PPSegProp();
                     var get_rc = pt.Get();
                     if (pt.CommandResult() != Rhino.Commands.Result.Success)
                         return pt.CommandResult();
@@ -247,24 +244,24 @@ namespace EvroNo.Grasshopper.Utilities
                                 int index = domains.Select((d, i) => new { dom = d, index = i })
                                         .Where(o => o.dom.IncludesParameter(insertionPointTs))
                                         .First().index;
-                                var pan_1 = new Dictionary<int, PPNode>();
+                                var newNodes = new Dictionary<int, PPNode>();
                                 if (node != null)
                                 {
                                     // The new vertex follows vertex index, so its node is keyed
                                     // index + 1; the loop below moves a stored node there up by one.
-                                    pan_1.Add(index + 1, node);
+                                    newNodes.Add(index + 1, node);
                                 }
 
-                                var pps_2 = new Dictionary<int, PPSegProp>();
+                                var newSegs = new Dictionary<int, PPSegProp>();
                                 foreach (var nod in nodes)
                                 {
                                     if (nod.Key < index + 1)
                                     {
-                                        pan_1.Add(nod.Key, nod.Value);
+                                        newNodes.Add(nod.Key, nod.Value);
                                     }
                                     else
                                     {
-                                        pan_1.Add(nod.Key + 1, nod.Value);
+                                        newNodes.Add(nod.Key + 1, nod.Value);
                                     }
                                 }
 
@@ -272,16 +269,16 @@ namespace EvroNo.Grasshopper.Utilities
                                 {
                                     if (seg.Key < index + 1)
                                     {
-                                        pps_2.Add(seg.Key, seg.Value);
+                                        newSegs.Add(seg.Key, seg.Value);
                                     }
                                     else
                                     {
-                                        pps_2.Add(seg.Key + 1, seg.Value);
+                                        newSegs.Add(seg.Key + 1, seg.Value);
                                     }
                                 }
 
-                                polyProps.Nodes = pan_1;
-                                polyProps.Segments = pps_2;
+                                polyProps.Nodes = newNodes;
+                                polyProps.Segments = newSegs;
                                 string jsonPP = JsonConvert.SerializeObject(polyProps);
                                 // The curve is replaced before the attributes are written, so the
                                 // lookup by id returns the new object that carries the shifted
@@ -293,8 +290,8 @@ namespace EvroNo.Grasshopper.Utilities
                                 // Later picks in this session work on the new vertex list: the
                                 // shifted nodes and segments, the new vertex's parameter, and the
                                 // split segment's two domains.
-                                nodes = pan_1;
-                                segments = pps_2;
+                                nodes = newNodes;
+                                segments = newSegs;
                                 ts.Insert(index + 1, insertionPointTs);
                                 domains[index] = new Interval(ts[index], ts[index + 1]);
                                 domains.Insert(index + 1, new Interval(ts[index + 1], ts[index + 2]));
