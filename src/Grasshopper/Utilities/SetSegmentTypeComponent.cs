@@ -68,7 +68,6 @@ namespace EvroNo.Grasshopper.Utilities
             // picked rather than one segment.
             var objs = rhObjects.GroupBy(rO => rO.ObjectId).ToDictionary(g => g.Key, g => g.Select(i => i.GeometryComponentIndex.Index).ToList());
 
-            var segs = new List<Line>();
             foreach(var ids in objs)
             {
                 var ro = RhinoDoc.ActiveDoc.Objects.FindId(ids.Key);
@@ -80,8 +79,8 @@ namespace EvroNo.Grasshopper.Utilities
                     RhinoApp.WriteLine("Сначала добавьте контур в Конфигуратор!");
                     continue;
                 }
-                var panProps = JsonConvert.DeserializeObject<PolyProps>(json);
-                var pps = panProps.Segments;
+                var polyProps = JsonConvert.DeserializeObject<PolyProps>(json);
+                var pps = polyProps.Segments;
                 if (!(ro.Geometry is Curve curve))
                 {
                     RhinoApp.WriteLine("Один из выбранных объектов не является кривой.");
@@ -96,8 +95,8 @@ namespace EvroNo.Grasshopper.Utilities
                     {
                         if(st == SegmentType.Panels)
                         {
-                            var ls = new List<int>(pps.Keys);
-                            foreach(var i in ls)
+                            var keys = new List<int>(pps.Keys);
+                            foreach(var i in keys)
                             {
                                 var pp = pps[i];
                                 var materials = pp.Materials;
@@ -151,8 +150,8 @@ namespace EvroNo.Grasshopper.Utilities
                     }
                 }
 
-                panProps.Segments = pps;
-                var jsonPP = JsonConvert.SerializeObject(panProps);
+                polyProps.Segments = pps;
+                var jsonPP = JsonConvert.SerializeObject(polyProps);
 
                 SetObjectAttributeUserString(ro, "Properties", jsonPP);
                
