@@ -94,9 +94,7 @@ namespace EvroNo.Grasshopper
                 {
                     return BoundingBox.Empty;
                 }
-                // The object cast compares the reference itself, bypassing any equality operator
-                // the mesh type defines.
-                if ((object)this.Value.Mesh == null)
+                if (this.Value.Mesh == null)
                 {
                     return BoundingBox.Empty;
                 }
@@ -110,7 +108,7 @@ namespace EvroNo.Grasshopper
             {
                 return BoundingBox.Empty;
             }
-            if ((object)this.Value.Mesh == null)
+            if (this.Value.Mesh == null)
             {
                 return BoundingBox.Empty;
             }
@@ -135,7 +133,7 @@ namespace EvroNo.Grasshopper
             {
                 if (this.Value == null)
                     target = default(Q);
-                else if ((object)this.Value.Surface == null)
+                else if (this.Value.Surface == null)
                     target = default(Q);
                 else
                     target = (Q)(object)new GH_Surface(this.Value.Surface);
@@ -145,7 +143,7 @@ namespace EvroNo.Grasshopper
             {
                 if (this.Value == null)
                     target = default(Q);
-                else if ((object)this.Value.Surface == null)
+                else if (this.Value.Surface == null)
                     target = default(Q);
                 else
                     target = (Q)(object)new GH_Brep(Utils.PanelBrepFromSurface(this.Value.Surface.ToBrep().Faces[0], this.Value.Thickness));
@@ -155,7 +153,7 @@ namespace EvroNo.Grasshopper
             {
                 if (this.Value == null)
                     target = default(Q);
-                else if ((object)this.Value.Surface == null)
+                else if (this.Value.Surface == null)
                     target = default(Q);
                 else
                     target = (Q)(object)new GH_Mesh(this.Value.Mesh);
@@ -165,7 +163,7 @@ namespace EvroNo.Grasshopper
             {
                 if (this.Value == null)
                     target = default(Q);
-                else if ((object)this.Value.Surface == null)
+                else if (this.Value.Surface == null)
                     target = default(Q);
                 else
                     target = (Q)(object)new GH_Curve(this.Value.Surface.ToBrep().DuplicateNakedEdgeCurves(true, false)[0]);
@@ -175,7 +173,7 @@ namespace EvroNo.Grasshopper
             {
                 if (this.Value == null)
                     target = default(Q);
-                else if ((object)this.Value.Surface == null)
+                else if (this.Value.Surface == null)
                     target = default(Q);
                 else
                     target = (Q)(object)new GH_Number(this.Value.CalculateSquare());
@@ -210,7 +208,7 @@ namespace EvroNo.Grasshopper
             {
                 return null;
             }
-            if ((object)this.Value.Surface == null)
+            if (this.Value.Surface == null)
             {
                 return null;
             }
@@ -225,7 +223,7 @@ namespace EvroNo.Grasshopper
             {
                 return null;
             }
-            if ((object)this.Value.Surface == null)
+            if (this.Value.Surface == null)
             {
                 return null;
             }
@@ -246,7 +244,7 @@ namespace EvroNo.Grasshopper
         {
             if (Value == null) return;
 
-            if ((object)Value.Mesh != null)
+            if (Value.Mesh != null)
             {
                 // unwelded edges wires
                 var edges = Utils.GetUnweldedEdges(Value.Mesh);
@@ -281,7 +279,7 @@ namespace EvroNo.Grasshopper
 
         public void DrawViewportMeshes(GH_PreviewMeshArgs args)
         {
-            if (Value == null || (object)Value.Mesh == null) return;
+            if (Value == null || Value.Mesh == null) return;
 
             var color = System.Drawing.Color.White;
 
