@@ -57,14 +57,14 @@ namespace EvroNo.Grasshopper
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool b = false;
-            DA.GetData<bool>(0, ref b);
+            bool run = false;
+            DA.GetData<bool>(0, ref run);
 
             // Always unhook first so re-solving with On true never attaches the handlers a second
             // time, and On false leaves them detached.
             UnhookRhinoEvents();
 
-            if (b)
+            if (run)
                 HookRhinoEvents();
 
             // Outputs are whatever the last idle pass computed; this solve only republishes them.
@@ -190,23 +190,23 @@ namespace EvroNo.Grasshopper
         {
             // Comma-separated ids of the marked outline objects; entries that fail to parse are
             // ignored.
-            string str = RhinoDoc.ActiveDoc.Strings.GetValue("RedLineGuids");
-            if (string.IsNullOrEmpty(str))
+            string stringGuids = RhinoDoc.ActiveDoc.Strings.GetValue("RedLineGuids");
+            if (string.IsNullOrEmpty(stringGuids))
                 return;
-            List<string> list1 = str.Split(',').ToList();
-            List<Guid> guidList1 = new List<Guid>();
-            foreach (string s in list1)
+            List<string> guidStrings = stringGuids.Split(',').ToList();
+            List<Guid> redLineGuids = new List<Guid>();
+            foreach (string s in guidStrings)
             {
                 Guid result;
                 if (Guid.TryParse(s, out result))
-                    guidList1.Add(result);
+                    redLineGuids.Add(result);
             }
-            if (guidList1.Count < 1)
+            if (redLineGuids.Count < 1)
                 return;
-            List<Guid> guidList2 = new List<Guid>();
+            List<Guid> trueGuids = new List<Guid>();
             // One bucket per size slot 0 to 3; each matching object adds exactly one value to
             // every bucket, 0 where it has no value in that slot.
-            List<List<double>> valList1 = new List<List<double>>()
+            List<List<double>> slotValues = new List<List<double>>()
             {
                 new List<double>(),
                 new List<double>(),
@@ -215,12 +215,12 @@ namespace EvroNo.Grasshopper
             };
             foreach (Guid key in SelectedGuids)
             {
-                if (guidList1.Contains(key))
+                if (redLineGuids.Contains(key))
                 {
                     RhinoObject rhinoObject = RhinoDoc.ActiveDoc.Objects.FindId(key);
                     if (rhinoObject != null)
                     {
-                        guidList2.Add(key);
+                        trueGuids.Add(key);
                         string userString = rhinoObject.Attributes.GetUserString("Properties");
                         // A marked object without "Properties" stops the whole pass, leaving
                         // TrueGuids and TrueVals as they were before this call.
@@ -237,36 +237,36 @@ namespace EvroNo.Grasshopper
                 1220.0,
                 594.0
               };
-                        string str1 = JsonConvert.SerializeObject(objectValue);
-                        rhinoObject.Attributes.SetUserString("Properties", str1);
+                        string propsJson = JsonConvert.SerializeObject(objectValue);
+                        rhinoObject.Attributes.SetUserString("Properties", propsJson);
                         // With three sizes, slot 3 receives 0 for that object.
                         for (int index = 0; index < 4; ++index)
                         {
                             if (objectValue.vSizes.ElementAtOrDefault<double>(index) != 0.0)
-                                valList1[index].Add(objectValue.vSizes[index]);
+                                slotValues[index].Add(objectValue.vSizes[index]);
                             else
-                                valList1[index].Add(0.0);
+                                slotValues[index].Add(0.0);
                         }
                         ExpireSolution(false);
                     }
                 }
             }
-            TrueGuids = guidList2;
-            List<string> stringList1 = new List<string>();
+            TrueGuids = trueGuids;
+            List<string> trueVals = new List<string>();
             // Per slot, a value shared by every object prints as that number, otherwise "*".
             // Example: sizes 891 and 1220 in slot 0 give "*"; 594 and 594 in slot 2 give "594".
-            foreach (List<double> valList2 in valList1)
+            foreach (List<double> values in slotValues)
             {
                 // All buckets fill together, so an empty first bucket means nothing matched and no
                 // values are output.
-                if (valList2.Count == 0)
+                if (values.Count == 0)
                     break;
                 {
-                    double val = valList2.First<double>();
-                    stringList1.Add(valList2.All<double>((Func<double, bool>)(x => x == val)) ? val.ToString() : "*");
+                    double val = values.First<double>();
+                    trueVals.Add(values.All<double>(x => x == val) ? val.ToString() : "*");
                 }
             }
-            TrueVals = stringList1;
+            TrueVals = trueVals;
         }
 
         public void CleanOutput()
