@@ -80,14 +80,14 @@ public class TextOnViewportComponent : GH_Component
         } else {
             //NOTE: system measures
             int textHeight = 12;
-            Color HeaderBackColor = Color.FromArgb(100, 0, 0, 0);
-            Color BodyBackColor = Color.FromArgb(210, 0, 0, 0);
+            Color bodyBackColor = Color.FromArgb(100, 0, 0, 0);
+            Color headerBackColor = Color.FromArgb(210, 0, 0, 0);
             List<int> columnsMain = new();
             int maxRowHeight = 0;
             List<List<List<KeyValuePair<string, (Color, HorizontalAlignment, int)>>>> DRADATOTable = new();
             for (int i = 0; i < Table.Count; i++) {
                 var dt = Table[i];
-                List<List<KeyValuePair<string, (Color, HorizontalAlignment, int)>>> kitty = new();
+                List<List<KeyValuePair<string, (Color, HorizontalAlignment, int)>>> tableRows = new();
                 var columnColor = Color.Black;
                 if (!string.IsNullOrEmpty(dt.TableName)) {
                     switch (dt.TableName) {
@@ -101,8 +101,8 @@ public class TextOnViewportComponent : GH_Component
                 }else {
                     // Eight colours indexed by table position; an unnamed table at index 8 or
                     // beyond throws.
-                    List<string> col = new() { "#BA5156", "#E5CB7C", "#7693c3", "#26B699", "#9C855F","#39747b","#9dbe86","#8a81a3" };
-                    columnColor = ColorTranslator.FromHtml(col[i]);
+                    List<string> colors = new() { "#BA5156", "#E5CB7C", "#7693c3", "#26B699", "#9C855F","#39747b","#9dbe86","#8a81a3" };
+                    columnColor = ColorTranslator.FromHtml(colors[i]);
                 }
                 for (int j = 0; j < dt.Rows.Count; j++) {
                     DataRow dr = dt.Rows[j];
@@ -111,35 +111,33 @@ public class TextOnViewportComponent : GH_Component
                         DataColumn dc = dt.Columns[k];
                         var header = dc.ColumnName;
 
-                        var v = dr[header].ToString();
-                        var textWidthMain = 0;
-                        var size = args.Display.Measure2dText(v, new Point2d(000, 000), false, 0, textHeight, fontFace);
+                        var cellText = dr[header].ToString();
+                        var size = args.Display.Measure2dText(cellText, new Point2d(000, 000), false, 0, textHeight, fontFace);
                         var textWidth = Math.Abs(size.Width);
-                        var textHeightt = Math.Abs(size.Height);
-                        textWidthMain = textWidth;
+                        var cellTextHeight = Math.Abs(size.Height);
                         // Widths are seeded from the first row of any table; later rows and tables
                         // reuse the same column slots by position.
                         if (columnsMain.Count == k) { columnsMain.Add(textWidth); } else {
                             if (columnsMain[k] < textWidth)
                                 columnsMain[k] = textWidth;
                         }
-                        if (maxRowHeight < textHeightt) maxRowHeight = textHeightt;
+                        if (maxRowHeight < cellTextHeight) maxRowHeight = cellTextHeight;
 
-                        (Color, HorizontalAlignment, int) data = (Color.White, HorizontalAlignment.Left, textWidthMain);
+                        (Color, HorizontalAlignment, int) data = (Color.White, HorizontalAlignment.Left, textWidth);
                         if (header == "ID") data.Item2 = HorizontalAlignment.Right;
                         else if (header == "Name") data.Item1 = columnColor;
                         else if (header == "Value") data.Item2 = HorizontalAlignment.Right;
                         else if (header == "Units") data.Item1 = Color.Gray;
-                        row.Add(new KeyValuePair<string, (Color, HorizontalAlignment, int)>(v, data));
+                        row.Add(new KeyValuePair<string, (Color, HorizontalAlignment, int)>(cellText, data));
                     }
-                    kitty.Add(row);
+                    tableRows.Add(row);
                 }
-                DRADATOTable.Add(kitty);
+                DRADATOTable.Add(tableRows);
             }
 
             //NOTE: amount of columns out of df
-            var columns = DRADATOTable.SelectMany(r => r.Select(mr => mr.Count)).Distinct().ToList();
-           if (columns.Count() > 1) { throw new Exception("Что-то не то с количеством элементов в таблице"); }
+            var rowLengths = DRADATOTable.SelectMany(r => r.Select(mr => mr.Count)).Distinct().ToList();
+           if (rowLengths.Count() > 1) { throw new Exception("Что-то не то с количеством элементов в таблице"); }
 
 
             //NOTE: start coords
@@ -147,15 +145,15 @@ public class TextOnViewportComponent : GH_Component
             int gaby = 30;
             int sizeTotalW = 0;
             int sizeTotalH = 0;
-            int strkTkn = gaby;
+            int rowY = gaby;
             int bottomBand = 7;
-            strkTkn += RowOffset;
+            rowY += RowOffset;
 
             //NOTE: text handling stuff
             var totalWidth = columnsMain.Sum() + (ColumnsOffset * (columnsMain.Count - 1));
             var title = "ЭЛЕМЕНТЫ ПОДСИСТЕМЫ";
             var titleSize = (int)Math.Round(textHeight * 1.2);
-            var titlePoint = new Point2d(gabx,strkTkn);
+            var titlePoint = new Point2d(gabx,rowY);
             var bboxTitle = args.Display.Measure2dText(title, titlePoint, false, 0, titleSize, fontFace);
             // Shorter title used when the full one is wider than the table.
             if (bboxTitle.Width > totalWidth) {
@@ -163,9 +161,9 @@ public class TextOnViewportComponent : GH_Component
             }
             var textData = new List<(string, Color, Point2d, int)>() { (title,Color.White, titlePoint,titleSize) };
             var titleHeight = Math.Abs(bboxTitle.Height);
-            strkTkn += titleHeight;
-            strkTkn += RowOffset;
-            strkTkn += bottomBand;
+            rowY += titleHeight;
+            rowY += RowOffset;
+            rowY += bottomBand;
 
             var firstRows = DRADATOTable.FirstOrDefault(t => t.Count > 0);
             for (int tableIndex = 0; tableIndex < DRADATOTable.Count; tableIndex++) {
@@ -181,7 +179,7 @@ public class TextOnViewportComponent : GH_Component
                         // Right alignment pads by the column's slack; with a column of 60 and text
                         // of 45 the cell starts 15 to the right.
                         if (tableRow[i].Value.Item2 == HorizontalAlignment.Right) { xOffset = columnsMain[i] - cellTextWidth; }
-                        textData.Add((cellText, cellColor, new Point2d(x + xOffset, strkTkn), textHeight));
+                        textData.Add((cellText, cellColor, new Point2d(x + xOffset, rowY), textHeight));
                         x += columnsMain[i] + ColumnsOffset;
                         // The total width is taken from the first row only; that is valid because
                         // the column check guarantees equal counts.
@@ -190,23 +188,22 @@ public class TextOnViewportComponent : GH_Component
                             if (i != tableRow.Count - 1) { sizeTotalW += ColumnsOffset; }
                         }
                     }
-                    strkTkn += maxRowHeight + RowOffset;
+                    rowY += maxRowHeight + RowOffset;
                     sizeTotalH += maxRowHeight;
                     if (rowIndex != tableRows.Count - 1)
                         sizeTotalH += RowOffset;
                 }
                 // This adds a blank row's gap between tables; the height total adds the same
                 // amount, minus one offset, only between tables.
-                strkTkn += maxRowHeight + RowOffset;
+                rowY += maxRowHeight + RowOffset;
                 if (tableIndex != DRADATOTable.Count - 1)
                     sizeTotalH += maxRowHeight + RowOffset * 2;
             }
-            var tempRowOffset = RowOffset * 2;
             // The title band spans the title height plus one row offset above and below it.
-            args.Display.Draw2dRectangle(new Rectangle(0, gaby, gabx + sizeTotalW + bottomBand, RowOffset + titleHeight + RowOffset), Color.Black, 0, BodyBackColor);
+            args.Display.Draw2dRectangle(new Rectangle(0, gaby, gabx + sizeTotalW + bottomBand, RowOffset + titleHeight + RowOffset), Color.Black, 0, headerBackColor);
             // The body band begins just under the title band and is padded by two bottom bands and
             // two row offsets.
-            args.Display.Draw2dRectangle(new Rectangle(0, gaby + RowOffset + titleHeight + RowOffset, gabx + sizeTotalW + bottomBand, sizeTotalH + (bottomBand * 2) + tempRowOffset), Color.Black, 0, HeaderBackColor);
+            args.Display.Draw2dRectangle(new Rectangle(0, gaby + RowOffset + titleHeight + RowOffset, gabx + sizeTotalW + bottomBand, sizeTotalH + (bottomBand * 2) + RowOffset * 2), Color.Black, 0, bodyBackColor);
             textData.ForEach(t => args.Display.Draw2dText(t.Item1, t.Item2, t.Item3, false, t.Item4, fontFace));
         }
     }
