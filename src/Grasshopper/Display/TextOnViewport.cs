@@ -84,7 +84,7 @@ namespace EvroNo.Grasshopper.Display
         public override bool IsPreviewCapable => true;
         public override void DrawViewportWires(IGH_PreviewArgs args)
         {
-            string FontFamily = "Roboto";
+            string fontFace = "Roboto";
             
             if (Table == null)
             {
@@ -92,9 +92,9 @@ namespace EvroNo.Grasshopper.Display
             }
             else
             {
-                // fontSize is really the y coordinate of the current row: each row moves it down
-                // 15 px, and each table adds another 15 px gap.
-                int fontSize = 35;
+                // The y coordinate of the current row: each row moves it down 15 px, and each
+                // table adds another 15 px gap.
+                int rowY = 35;
                 int lineHeight = 12;
                 
                 Color backgroundColor = Color.FromArgb(50, 255, 255, 255);
@@ -157,7 +157,7 @@ namespace EvroNo.Grasshopper.Display
 
                 using (Bitmap bitmap = new Bitmap(1, 1))
                 using (Graphics g = Graphics.FromImage(bitmap))
-                using (Font font = new Font(FontFamily, lineHeight, FontStyle.Regular, GraphicsUnit.Pixel))
+                using (Font font = new Font(fontFace, lineHeight, FontStyle.Regular, GraphicsUnit.Pixel))
                 {
                     for (int iC = 0; iC < columnsCount; iC++)
                     {
@@ -172,20 +172,20 @@ namespace EvroNo.Grasshopper.Display
 
                 foreach (var listTable in listOfTables)
                 {
-                    foreach (var subTable in listTable)
+                    foreach (var tableRow in listTable)
                     {
                         int x = 15;
-                        for (int iC = 0; iC < subTable.Count; iC++)
+                        for (int iC = 0; iC < tableRow.Count; iC++)
                         {
-                            string value = subTable[iC].Key;
-                            Color color = subTable[iC].Value;
+                            string value = tableRow[iC].Key;
+                            Color color = tableRow[iC].Value;
 
-                            args.Display.Draw2dText(value, color, new Point2d(x, fontSize), false, lineHeight, FontFamily);
+                            args.Display.Draw2dText(value, color, new Point2d(x, rowY), false, lineHeight, fontFace);
                             x += columnsWidths[iC] + ColumnsOffset;
                         }
-                        fontSize += 15;
+                        rowY += 15;
                     }
-                    fontSize += 15;
+                    rowY += 15;
                 }
             }
         }
