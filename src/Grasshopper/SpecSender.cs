@@ -393,8 +393,8 @@ namespace EvroNo.Grasshopper
             {
                 string hex = hexColors[i];
                 // Only the background color is used; the shade output is ignored here.
-                var tColor = Utils.ConvertColorFromHex(hex, out float shade);
-                var color = new Google.Apis.Sheets.v4.Data.Color()
+                var backColor = Utils.ConvertColorFromHex(hex, out float shade);
+                var textColor = new Google.Apis.Sheets.v4.Data.Color()
                 {
                     Red = 0,
                     Green = 0,
@@ -403,7 +403,7 @@ namespace EvroNo.Grasshopper
                 // Black text by default; the "ID" header gets white text.
                 if (names[i] == "ID")
                 {
-                    color = new Google.Apis.Sheets.v4.Data.Color()
+                    textColor = new Google.Apis.Sheets.v4.Data.Color()
                     {
                         Red = 1,
                         Green = 1,
@@ -441,12 +441,12 @@ namespace EvroNo.Grasshopper
                         {
                             ForegroundColorStyle = new ColorStyle()
                             {
-                                RgbColor = color
+                                RgbColor = textColor
                             }
                         },
                         BackgroundColorStyle = new ColorStyle()
                         {
-                            RgbColor = tColor
+                            RgbColor = backColor
                         }
                     }
                 };
@@ -1033,25 +1033,25 @@ namespace EvroNo.Grasshopper
                 Color = black
             };
 
-            foreach (var rl in rowsList)
+            foreach (var infoRow in rowsList)
             {
                 RowData rowData = new RowData();
                 rowData.Values = new List<CellData>();
 
-                foreach (var rlEl in rl)
+                foreach (var infoCell in infoRow)
                 {
-                    CellData Cell = new CellData
+                    CellData cell = new CellData
                     {
-                        UserEnteredValue = new ExtendedValue { StringValue = rlEl.Name },
+                        UserEnteredValue = new ExtendedValue { StringValue = infoCell.Name },
                         UserEnteredFormat = new CellFormat
                         {
-                            HorizontalAlignment = rlEl.HAlignment,
+                            HorizontalAlignment = infoCell.HAlignment,
                             VerticalAlignment = "MIDDLE",
                             WrapStrategy = "WRAP",
                             TextFormat = new TextFormat()
                             {
                                 FontSize = 10,
-                                Bold = rlEl.TextBold
+                                Bold = infoCell.TextBold
                             },
                             Borders = new Borders()
                             {
@@ -1062,7 +1062,7 @@ namespace EvroNo.Grasshopper
                             }
                         }
                     };
-                    rowData.Values.Add(Cell);
+                    rowData.Values.Add(cell);
                 }
                 rows.Add(rowData);
             }
