@@ -166,11 +166,11 @@ namespace EvroNo.Grasshopper
             }
             else if (Value.PanelProjections.Count > 0)
             {
-                foreach (var cell in Value.PanelProjections)
+                foreach (var panel in Value.PanelProjections)
                 {
                     // Each panel curve is drawn as is, so a null Curve on any panel reaches
                     // DrawCurve.
-                    args.Pipeline.DrawCurve(cell.Curve, Color.Black, 1);
+                    args.Pipeline.DrawCurve(panel.Curve, Color.Black, 1);
                 }
             }
         }

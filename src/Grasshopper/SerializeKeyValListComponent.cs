@@ -52,11 +52,11 @@ namespace EvroNo.Grasshopper
 
             // Splits each line on ':', keeping the first and last pieces. "a:b:c" gives key "a"
             // and value "c"; a line with no ':' gets its whole text as both key and value.
-            var managerNamesList = lines.Select(l => new KeyValuePair<string, string>(l.Split(':').First(), l.Split(':').Last())).ToList();
+            var keyValuePairs = lines.Select(l => new KeyValuePair<string, string>(l.Split(':').First(), l.Split(':').Last())).ToList();
 
             // A list of pairs, not a dictionary, so duplicate keys are kept and the JSON is an
             // array of objects with Key and Value fields in input order.
-            string jsonStr = JsonConvert.SerializeObject(managerNamesList);
+            string jsonStr = JsonConvert.SerializeObject(keyValuePairs);
 
             DA.SetData(0, jsonStr);
         }

@@ -62,10 +62,10 @@ namespace EvroNo.Grasshopper.Display
                 return;
             }
 
-            Color mat = Color.Ivory;
-            DA.GetData(1, ref mat);
+            Color color = Color.Ivory;
+            DA.GetData(1, ref color);
 
-            var dispMat = new DisplayMaterial(mat);
+            var dispMat = new DisplayMaterial(color);
 
             _previewItems = new List<global::Grasshopper.Kernel.Components.GH_CustomPreviewItem>();
             _boundingBox = BoundingBox.Empty;

@@ -58,7 +58,7 @@ namespace EvroNo.Grasshopper.Export
                 var objects = file.Objects;
 
                 // Last() throws if the template holds no model geometry.
-                File3dmObject ooo = objects.Where(o => o.ComponentType == ModelComponentType.ModelGeometry).ToList().Last();
+                File3dmObject lastGeometry = objects.Where(o => o.ComponentType == ModelComponentType.ModelGeometry).ToList().Last();
 
 
                 Layer panelsLayer = file.AllLayers.FindName("Panels", Guid.Empty);

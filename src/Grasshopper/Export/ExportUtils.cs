@@ -25,7 +25,7 @@ namespace EvroNo.Grasshopper.Export
             // Throws if the template has no Supports layer.
             Layer vertProfLayer = file.AllLayers.FindName("VerticalProfiles", supportLayer.Id);
 
-            var defiOptionsGeos = file.AllInstanceDefinitions;
+            var instanceDefinitions = file.AllInstanceDefinitions;
 
             List<GeometryBase> geoms = new List<GeometryBase>();
             List<ObjectAttributes> attrs = new List<ObjectAttributes>();
@@ -43,7 +43,7 @@ namespace EvroNo.Grasshopper.Export
             foreach(var iDef in otherDefs)
             {
                 var defName = iDef.Key;
-                var iDefGeos = defiOptionsGeos.FindName(defName);
+                var iDefGeos = instanceDefinitions.FindName(defName);
                 if(iDefGeos == null)
                 {
                     RhinoApp.WriteLine("Блок " + defName + " не найден.");
@@ -62,11 +62,11 @@ namespace EvroNo.Grasshopper.Export
 
             }
 
-            var defi = defiOptionsGeos.FindName(name);
+            var defi = instanceDefinitions.FindName(name);
             // Replacing an existing definition instead of adding a duplicate keeps each name tied
             // to one block.
-            if (defi != null) defiOptionsGeos.Delete(defi);
-            var defIndex = defiOptionsGeos.Add(name, string.Empty, Plane.WorldXY.Origin, geoms, attrs);
+            if (defi != null) instanceDefinitions.Delete(defi);
+            var defIndex = instanceDefinitions.Add(name, string.Empty, Plane.WorldXY.Origin, geoms, attrs);
 
             return defIndex;
         }
