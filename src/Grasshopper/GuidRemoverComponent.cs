@@ -48,7 +48,7 @@ namespace EvroNo.Grasshopper
             go.SetCommandPrompt("Выберите кривую для удаления");
 
             // получаем список выбранных пользователем объектов
-            GetResult res = go.GetMultiple(1, 0);
+            go.GetMultiple(1, 0);
             List<string> guidRemoves = go.Objects().Select(o => o.ObjectId.ToString()).ToList();
 
             // Проверяем user text на наличие наших guids

@@ -43,7 +43,7 @@ namespace EvroNo.Grasshopper
             // time.
             go.DeselectAllBeforePostSelect = false;
             go.OneByOnePostSelect = true;
-            var getRc = go.Get();
+            go.Get();
             // Stops on cancel or when nothing was picked so Object(0) below is always valid.
             if (go.CommandResult() != Result.Success || go.ObjectCount == 0)
                 return;

@@ -62,8 +62,7 @@ namespace EvroNo.Grasshopper
 
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             var guidStr = panel.PolyGuid;
-            var guidBool = Guid.TryParse(guidStr, out Guid guid);
-            if (!guidBool) return;
+            if (!Guid.TryParse(guidStr, out Guid guid)) return;
             // Column selects the segment and Row selects the layer within that segment's material
             // map.
             Position pos = panel.Position;

@@ -66,7 +66,7 @@ namespace EvroNo.Grasshopper
 
             // The returned task is neither awaited nor observed, so SolveInstance returns before
             // sending ends and a failure in the send is not reported here.
-            Task go = SpecSender.SpecSendAsync(panelData, supportTypes);
+            SpecSender.SpecSendAsync(panelData, supportTypes);
         }
 
         protected override System.Drawing.Bitmap Icon

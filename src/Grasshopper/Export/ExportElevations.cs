@@ -303,7 +303,7 @@ namespace EvroNo.Grasshopper.Export
                                     // The material mark is placed 40 right and 40 up from the
                                     // first corner of the panel.
                                     textMatPlane.Origin = boundary.Corner(0) + boundary.Plane.XAxis * 40 + boundary.Plane.YAxis * 40;
-                                    Guid textObjGuid = file.Objects.AddText(cell.Material.Name, textMatPlane, 2, "Arial", false, false, TextJustification.BottomLeft, pnlMarksMatAttr);
+                                    file.Objects.AddText(cell.Material.Name, textMatPlane, 2, "Arial", false, false, TextJustification.BottomLeft, pnlMarksMatAttr);
                                 }
 
                                 //Хатчинг
@@ -412,8 +412,7 @@ namespace EvroNo.Grasshopper.Export
             parts2DF.AddRange(GetOtherDetails(profile));
 
 
-            int idn = ExportUtils.Create2DVProfIDef(file, "2DF_" + profile.Name, parts, parts2DF);
-            return idn;
+            return ExportUtils.Create2DVProfIDef(file, "2DF_" + profile.Name, parts, parts2DF);
         }
 
         private static KeyValuePair<string, List<Transform>> GetFastData(VerticalProfile profile)

@@ -36,7 +36,7 @@ namespace EvroNo.Grasshopper.Unroll
 
             if (!bake) return;
 
-            var res = ExportFloorPlan.Export(floorPlans);
+            ExportFloorPlan.Export(floorPlans);
         }
         protected override System.Drawing.Bitmap Icon => null;
         public override Guid ComponentGuid => new Guid("9AF9C262-8F03-49BB-AE04-31AF1EB707CB");
