@@ -629,7 +629,7 @@ namespace EvroNo.Grasshopper.Export
             Vector3d dimYDirection = dimXDirection;
             // The Y direction is the X direction turned a quarter turn about Z, so the plane stays
             // flat and right-handed.
-            dimYDirection.Rotate(1.5707963267948966, Vector3d.ZAxis);
+            dimYDirection.Rotate(Math.PI / 2, Vector3d.ZAxis);
 
             Plane dimPlane = new Plane(dimSPoint, dimXDirection, dimYDirection);
 
