@@ -1,7 +1,7 @@
 namespace EvroNo
 {
     /// <summary>
-    /// Declared in ConnectorType.cs; Undefine is the zero default.
+    /// Which side a connector faces; Undefine is the zero default.
     /// </summary>
     public enum ConnectorOrientation
     {
