@@ -393,7 +393,7 @@ namespace EvroNo.Grasshopper
             {
                 string hex = hexColors[i];
                 // Only the background color is used; the shade output is ignored here.
-                var backColor = Utils.ConvertColorFromHex(hex, out float shade);
+                var backgroundColor = Utils.ConvertColorFromHex(hex, out float shade);
                 var textColor = new Google.Apis.Sheets.v4.Data.Color()
                 {
                     Red = 0,
@@ -446,7 +446,7 @@ namespace EvroNo.Grasshopper
                         },
                         BackgroundColorStyle = new ColorStyle()
                         {
-                            RgbColor = backColor
+                            RgbColor = backgroundColor
                         }
                     }
                 };
